@@ -92,9 +92,7 @@ namespace nfcec
     /// <summary>
     /// Classe de interface COM
     /// </summary>
-    [ClassInterface(ClassInterfaceType.AutoDual), ProgId("nfcec.nfcecsharp")]
-    [ComVisible(true)]
-    public class nfcecsharp : Infecsharp
+    public partial class nfcecsharp : Infecsharp
     {
         public string EventoConcFinanceira(string idLote, string chnfe, string seqEvento, string CNPJBenef, string UF, string vPag, string tPag, string dPag, string CNPJIF, string cAut)
         {

@@ -5,8 +5,6 @@ using System.Windows.Forms;
 using System.Xml;
 using Microsoft.Win32;
 using nfec;
-using nfec.XsdNfe;
-using nfetz;
 
 namespace nfcec
 {

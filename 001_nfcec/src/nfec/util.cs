@@ -22,6 +22,14 @@ namespace nfec
 		private static extern bool ValidaLicenca(int cProd, string xProd, string dtHoje, string chvprm, string cnpj);
 		#endregion
 
+		/// <summary>
+		/// Tipos de emissão (tpEmis) comparados com Dados.TipoEmissao.
+		/// </summary>
+		public static class liTipoEmissao
+		{
+			public const int teContingSVCAN = 6;
+		}
+
 
 		#region Metodos públicos protegidos
 		public static bool Autentica()

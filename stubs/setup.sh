@@ -1,0 +1,70 @@
+#!/usr/bin/env bash
+# Local setup for the SEFAZ stand-in (stubs/sefaz) and the tests. Idempotent.
+# - installs the Debian packages the run needs when missing;
+# - makes a test CA and one server certificate naming every https host of the sources and
+#   settings (plus localhost), maps those hosts to 127.0.0.1 and trusts the CA for Mono;
+# - puts the test A1 certificate (fixed serial, see SERIE below and 001_nfcec/nfce.reg) with its
+#   private key into X509Store("MY", CurrentUser).
+# Keys and certificates are made here, in stubs/.work, never committed.
+set -e
+cd "$(dirname "$0")/.."
+W=stubs/.work
+SERIE=5EFA20261213
+mkdir -p $W
+
+falta=""
+command -v mono >/dev/null || falta="$falta mono-complete"
+command -v xvfb-run >/dev/null || falta="$falta xvfb"
+command -v xauth >/dev/null || falta="$falta xauth"
+command -v openssl >/dev/null || falta="$falta openssl"
+command -v gcc >/dev/null || falta="$falta gcc"
+if [ -n "$falta" ]; then
+    apt-get update -qq
+    DEBIAN_FRONTEND=noninteractive apt-get install -y -qq $falta >/dev/null
+fi
+
+# hosts named in the sources and settings
+grep -rhoE 'https://[A-Za-z0-9.-]+' 001_nfcec 002_spedapi 003_X509 | sed 's#https://##' | sort -u > $W/hosts.new
+echo localhost >> $W/hosts.new
+
+if [ ! -f $W/ca.key ]; then
+    openssl req -x509 -newkey rsa:2048 -nodes -keyout $W/ca.key -out $W/ca.crt -days 3650 \
+        -subj "/CN=AC Teste Local" -addext "basicConstraints=critical,CA:TRUE" \
+        -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
+    rm -f $W/hosts
+fi
+
+if ! cmp -s $W/hosts.new $W/hosts || [ ! -f $W/server.pfx ]; then
+    san=$(sed 's/^/DNS:/' $W/hosts.new | paste -sd, -)
+    openssl req -newkey rsa:2048 -nodes -keyout $W/server.key -out $W/server.csr -subj "/CN=localhost" 2>/dev/null
+    printf "subjectAltName=%s\nextendedKeyUsage=serverAuth\n" "$san" > $W/server.ext
+    openssl x509 -req -in $W/server.csr -CA $W/ca.crt -CAkey $W/ca.key -set_serial 0x$RANDOM$RANDOM \
+        -days 825 -extfile $W/server.ext -out $W/server.crt 2>/dev/null
+    openssl pkcs12 -export -legacy -in $W/server.crt -inkey $W/server.key -certfile $W/ca.crt \
+        -passout pass:sefaz -out $W/server.pfx
+    mv $W/hosts.new $W/hosts
+fi
+rm -f $W/hosts.new
+
+for h in $(cat $W/hosts); do
+    grep -qE "^127\.0\.0\.1[[:space:]]+$h\$" /etc/hosts || echo "127.0.0.1 $h" >> /etc/hosts
+done
+
+cert-sync --quiet --user $W/ca.crt >/dev/null
+
+# test A1 certificate: RSA 2048, digitalSignature, fixed serial, CN with a CNPJ
+if [ ! -f $W/a1.pfx ]; then
+    openssl req -newkey rsa:2048 -nodes -keyout $W/a1.key -out $W/a1.csr \
+        -subj "/C=BR/O=ICP-Brasil/CN=EMPRESA TESTE LTDA:11222333000181" 2>/dev/null
+    printf "keyUsage=critical,digitalSignature,nonRepudiation,keyEncipherment\nextendedKeyUsage=clientAuth,emailProtection\n" > $W/a1.ext
+    openssl x509 -req -in $W/a1.csr -CA $W/ca.key -CAkey $W/ca.key -CA $W/ca.crt -set_serial 0x$SERIE \
+        -days 730 -extfile $W/a1.ext -out $W/a1.crt 2>/dev/null
+    openssl pkcs12 -export -legacy -in $W/a1.crt -inkey $W/a1.key -passout pass:teste -out $W/a1.pfx
+fi
+LOJA=$HOME/.config/.mono/certs
+# certmgr lists the serial with its bytes reversed
+if ! certmgr -list -c My 2>/dev/null | grep -qi "$(echo $SERIE | fold -w2 | tac | tr -d '\n')"; then
+    certmgr -add -c -p teste My $W/a1.pfx >/dev/null
+fi
+[ -e $LOJA/MY ] || ln -s My $LOJA/MY
+echo "setup ok: serie $SERIE"
