@@ -121,7 +121,7 @@ namespace nfcec
                 // non-numeric seqEvento throws here.
                 sb.Append("<infEvento Id=\"ID110750" + chnfe + string.Format("{0:D2}", Convert.ToInt32(seqEvento)) + "\">");
                 sb.Append("<cOrgao>91</cOrgao>");
-                sb.Append("<tpAmb>" + nfec.util.ParametroConfig("ambiente", "") + "</tpAmb>");
+                sb.Append("<tpAmb>" + nfec.util.ParametroConfig("Ambiente", "") + "</tpAmb>");
                 string cgc = (nfec.util.LimpaTexto(nfec.util.ParametroConfig("CNPJ", string.Empty)));
                 // An 11-digit document is written as CPF. Any other length is written as CNPJ.
                 if (cgc.Length == 11)

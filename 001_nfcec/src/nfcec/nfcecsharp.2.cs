@@ -357,9 +357,9 @@ namespace nfcec
                 Texto.Append("<distDFeInt xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"1.01\">");
 
 
-                // This reads the "ambiente" parameter in lower case with an empty default, while
-                // the event methods read "Ambiente" with default "2".
-                Texto.Append("<tpAmb>" + util.ParametroConfig("ambiente", "") + "</tpAmb>");
+                // This reads the "Ambiente" parameter with an empty default, while the event
+                // methods read it with default "2".
+                Texto.Append("<tpAmb>" + util.ParametroConfig("Ambiente", "") + "</tpAmb>");
                 if (!string.IsNullOrEmpty(cUFAutor))
                     Texto.Append("<cUFAutor>" + cUFAutor + "</cUFAutor>");
 
@@ -435,7 +435,7 @@ namespace nfcec
                 Texto.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
 
                 Texto.Append("<consNFeDest versao=\"1.01\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
-                Texto.Append("<tpAmb>" + util.ParametroConfig("ambiente", "") + "</tpAmb>");
+                Texto.Append("<tpAmb>" + util.ParametroConfig("Ambiente", "") + "</tpAmb>");
                 Texto.Append("<xServ>CONSULTAR NFE DEST</xServ>");
                 Texto.Append("<CNPJ>" + util.ParametroConfig("CNPJ", "") + "</CNPJ>");
                 Texto.Append("<indNFe>" + indNFe + "</indNFe>");
@@ -489,7 +489,7 @@ namespace nfcec
                 Texto.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                 Texto.Append("<downloadNFe versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
 
-                Texto.Append("<tpAmb>" + util.ParametroConfig("ambiente", "") + "</tpAmb>");
+                Texto.Append("<tpAmb>" + util.ParametroConfig("Ambiente", "") + "</tpAmb>");
                 Texto.Append("<xServ>DOWNLOAD NFE</xServ>");
                 Texto.Append("<CNPJ>" + util.ParametroConfig("CNPJ", "") + "</CNPJ>");
                 Texto.Append("<chNFe>" + chNFe + "</chNFe>");

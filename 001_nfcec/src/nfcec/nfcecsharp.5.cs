@@ -230,8 +230,8 @@ namespace nfcec
                     x.Append("<infEPEC Id=\"EPEC" + util.ParametroConfig("CNPJ", "") + "\">");
                     x.Append("<ideDec>");
                     x.Append("<cUF>" + util.CodUFIBGE(util.ParametroConfig("UnidadeFederada", "")).ToString() + "</cUF>");
-                    x.Append("<tpAmb>" + util.ParametroConfig("ambiente", "2") + "</tpAmb>");
-                    x.Append("<verProc>" + util.ParametroConfig("verProc", "2") + "</verProc>");
+                    x.Append("<tpAmb>" + util.ParametroConfig("Ambiente", "2") + "</tpAmb>");
+                    x.Append("<verProc>" + util.ParametroConfig("VerProc", "2") + "</verProc>");
                     x.Append("<CNPJ>" + util.ParametroConfig("CNPJ", "") + "</CNPJ>");
                     x.Append("<IE>" + util.ParametroConfig("IE", "") + "</IE>");
                     x.Append("</ideDec>");
@@ -305,7 +305,7 @@ namespace nfcec
                 {
                     StringBuilder cabEnvio = new StringBuilder();
                     cabEnvio.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-                    cabEnvio.Append("<enviNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + key.GetValue("verProc")?.ToString() + "\">");
+                    cabEnvio.Append("<enviNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + key.GetValue("VerProc")?.ToString() + "\">");
                     cabEnvio.Append("<idLote>" + string.Format("{0:D12}", idLote) + "</idLote>");
                     cabEnvio.Append("<indSinc>" + key.GetValue("indSinc")?.ToString() + "</indSinc>");
 
@@ -511,7 +511,7 @@ namespace nfcec
                                         util.CortaTextoEsquerda(ano, 2) +
                                         util.LimpaTexto(key.GetValue("CNPJ").ToString()) +
                                         string.Format("{0:D2}", Convert.ToInt32(key.GetValue("modelo").ToString())) +
-                                        string.Format("{0:D3}", Convert.ToInt32(key.GetValue("serie").ToString())) +
+                                        string.Format("{0:D3}", Convert.ToInt32(key.GetValue("Serie").ToString())) +
                                         string.Format("{0:D9}", Convert.ToInt32(nNFIni)) +
                                         string.Format("{0:D9}", Convert.ToInt32(nNFFin));
 
@@ -529,7 +529,7 @@ namespace nfcec
                             sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                             // A registry version of "1.10" is sent as layout 1.07 for this
                             // request; any other version is used unchanged.
-                            sw.WriteLine("<inutNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + (key.GetValue("verProc").ToString() == "1.10" ? "1.07" : key.GetValue("verProc").ToString()) + "\">");
+                            sw.WriteLine("<inutNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + (key.GetValue("VerProc").ToString() == "1.10" ? "1.07" : key.GetValue("VerProc").ToString()) + "\">");
                             sw.WriteLine("<infInut Id=\"" + nome + "\">");
                             sw.WriteLine("<tpAmb>" + key.GetValue("Ambiente").ToString() + "</tpAmb>");
                             sw.WriteLine("<xServ>INUTILIZAR</xServ>");
@@ -537,7 +537,7 @@ namespace nfcec
                             sw.WriteLine("<ano>" + util.CortaTextoEsquerda(ano, 2) + "</ano>");
                             sw.WriteLine("<CNPJ>" + util.LimpaTexto(key.GetValue("CNPJ").ToString()) + "</CNPJ>");
                             sw.WriteLine("<mod>" + string.Format("{0:D2}", Convert.ToInt32(key.GetValue("modelo").ToString())) + "</mod>");
-                            sw.WriteLine("<serie>" + key.GetValue("serie").ToString() + "</serie>");
+                            sw.WriteLine("<serie>" + key.GetValue("Serie").ToString() + "</serie>");
                             // The Id above contains the zero-padded numbers, but these elements
                             // are written exactly as passed in.
                             sw.WriteLine("<nNFIni>" + nNFIni + "</nNFIni>");

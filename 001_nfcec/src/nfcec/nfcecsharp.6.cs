@@ -16,7 +16,7 @@ namespace nfcec
             {
                 string pathServico = nfec.util.ParametroConfig("NfeConsultaDPEC", "");
                 string trc = nfec.util.ParametroConfig("AtivaTrace", "");
-                string amb = nfec.util.ParametroConfig("ambiente", "2");
+                string amb = nfec.util.ParametroConfig("Ambiente", "2");
                 string serie = nfec.util.ParametroConfig("NoSerieCertificado", "");
                 bool ativaTrace = false; if (trc == "1") ativaTrace = true;
                 Microsoft.Win32.RegistryKey chave = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvprm, true);
@@ -123,7 +123,7 @@ namespace nfcec
                     sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                     // Version 1.10 in the registry is mapped to 1.07 for the cancel layout. Any
                     // other value is used directly.
-                    sw.WriteLine("<cancNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + (chave.GetValue("verProc").ToString() == "1.10" ? "1.07" : chave.GetValue("verProc").ToString()) + "\">");
+                    sw.WriteLine("<cancNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + (chave.GetValue("VerProc").ToString() == "1.10" ? "1.07" : chave.GetValue("VerProc").ToString()) + "\">");
                     sw.WriteLine("<infCanc Id=\"ID" + chNFe + "\">");
                     sw.WriteLine("<tpAmb>" + chave.GetValue("Ambiente").ToString() + "</tpAmb>");
                     sw.WriteLine("<xServ>CANCELAR</xServ>");
@@ -177,7 +177,7 @@ namespace nfcec
                 // Convert.ToInt32 throws.
                 arqEnvio.Append("<infEvento Id=\"ID" + tpEvento + chnfe + string.Format("{0:D2}", Convert.ToInt32(seqEvento)) + "\">");
                 arqEnvio.Append("<cOrgao>" + nfec.util.CodUFIBGE(nfec.util.ParametroConfig("UnidadeFederada", "XX")).ToString() + "</cOrgao>");
-                arqEnvio.Append("<tpAmb>" + nfec.util.ParametroConfig("ambiente", "") + "</tpAmb>");
+                arqEnvio.Append("<tpAmb>" + nfec.util.ParametroConfig("Ambiente", "") + "</tpAmb>");
                 arqEnvio.Append("<CNPJ>" + nfec.util.ParametroConfig("CNPJ", "") + "</CNPJ>");
                 arqEnvio.Append("<chNFe>" + chnfe + "</chNFe>");
                 TimeZone fusoHorario = TimeZone.CurrentTimeZone;
@@ -493,12 +493,12 @@ namespace nfcec
 
                                StringBuilder retorno = new StringBuilder();
                                retorno.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-                               retorno.Append("<nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + chave.GetValue("verProc")?.ToString() + "\">");
+                               retorno.Append("<nfeProc xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + chave.GetValue("VerProc")?.ToString() + "\">");
 
                                System.IO.StreamReader sr = new System.IO.StreamReader(path_NfeAssinada);
                                while (!sr.EndOfStream) retorno.Append(sr.ReadLine().Remove(0, 38));
                                sr.Close();
-                               retorno.Append("<protNFe versao=\"" + chave.GetValue("verProc")?.ToString() + "\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
+                               retorno.Append("<protNFe versao=\"" + chave.GetValue("VerProc")?.ToString() + "\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
                                retorno.Append(node.InnerXml);
                                retorno.Append("</protNFe>");
                                retorno.Append("</nfeProc>");

@@ -854,7 +854,7 @@ namespace nfec
 				var nfeRetAutorizacao = new NFeRetAutorizacao3.NfeRetAutorizacao3();
 				var nfeCabecMsg = new NFeRetAutorizacao3.nfeCabecMsg();
 				nfeCabecMsg.cUF = CodUFIBGE(key.GetValue("UnidadeFederada").ToString()).ToString();
-				nfeCabecMsg.versaoDados = key.GetValue("verProc").ToString();
+				nfeCabecMsg.versaoDados = key.GetValue("VerProc").ToString();
 				nfeRetAutorizacao.nfeCabecMsgValue = nfeCabecMsg;
 				nfeRetAutorizacao.Url = hostWS;
 
@@ -981,7 +981,7 @@ namespace nfec
 				var nfeRetAutorizacao = new NFeRetAutorizacao.NfeRetAutorizacao();
 				var nfeCabecMsg = new NFeRetAutorizacao.nfeCabecMsg();
 				nfeCabecMsg.cUF = CodUFIBGE(key.GetValue("UnidadeFederada").ToString()).ToString();
-				nfeCabecMsg.versaoDados = key.GetValue("verProc").ToString();
+				nfeCabecMsg.versaoDados = key.GetValue("VerProc").ToString();
 				if (hostWS.IndexOf("#") > 0)
 				{
 					nfeCabecMsg.versaoDados = key.GetValue("NFeRetAutorizacao").ToString().Substring(hostWS.IndexOf("#") + 1, 4);
@@ -1038,7 +1038,7 @@ namespace nfec
 
 			var pathXmlFile = key.GetValue("PathPrincipal").ToString();
 			var sw = new System.IO.StreamWriter((pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(resp, "nRec").Replace("<nRec xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty)) + "-pro-rec.xml" + "");
-			sw.WriteLine("<retConsReciNFe versao=\"" + key.GetValue("verProc").ToString() + "\">" + resp + "</retConsReciNFe>");
+			sw.WriteLine("<retConsReciNFe versao=\"" + key.GetValue("VerProc").ToString() + "\">" + resp + "</retConsReciNFe>");
 			sw.Close();
 
 #pragma warning disable IDE0090 // Use 'new(...)'
@@ -1071,7 +1071,7 @@ namespace nfec
 				var nfeRetRecepcao2 = new NFeRetRecepcao2.NfeRetRecepcao2();
 				var nfeCabecMsg = new NFeRetRecepcao2.nfeCabecMsg();
 				nfeCabecMsg.cUF = CodUFIBGE(key.GetValue("UnidadeFederada").ToString()).ToString();
-				nfeCabecMsg.versaoDados = key.GetValue("verProc").ToString();
+				nfeCabecMsg.versaoDados = key.GetValue("VerProc").ToString();
 				if (hostWS.IndexOf("#") > 0)
 				{
 					nfeCabecMsg.versaoDados = key.GetValue("NfeConsultaProtocolo").ToString().Substring(hostWS.IndexOf("#") + 1, 4);
@@ -1476,7 +1476,7 @@ namespace nfec
 					{
 						var procCan = new StringBuilder();
 						procCan.Append("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-						procCan.Append("<procCancNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + key.GetValue("verProc")?.ToString() + "\">");
+						procCan.Append("<procCancNFe xmlns=\"http://www.portalfiscal.inf.br/nfe\" versao=\"" + key.GetValue("VerProc")?.ToString() + "\">");
 
 						using (var sr = new System.IO.StreamReader(pathXML))
 						{
@@ -2709,6 +2709,19 @@ namespace nfec
 			}
 		}
 
+		public static string CompressGzipToBase64(string texto)
+		{
+			using (var ms = new System.IO.MemoryStream())
+			{
+				using (var zip = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Compress))
+				{
+					byte[] buffer = Encoding.UTF8.GetBytes(texto);
+					zip.Write(buffer, 0, buffer.Length);
+				}
+				return Convert.ToBase64String(ms.ToArray());
+			}
+		}
+
 		private static string NomeArquivo(string valor)
 		{
 			foreach (char c in System.IO.Path.GetInvalidFileNameChars())
@@ -3050,7 +3063,7 @@ namespace nfec
 		public bool ValidarXML(string pathXML, string pathSchema)
 		{
 			ret = true;
-			var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("nfe", true);
+			var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvPrm, true);
 			var settings = new XmlReaderSettings();
 			settings.ValidationType = ValidationType.Schema;
 			settings.ValidationFlags |= System.Xml.Schema.XmlSchemaValidationFlags.ReportValidationWarnings;

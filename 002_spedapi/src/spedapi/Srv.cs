@@ -658,7 +658,7 @@ namespace spedapi
                             // The header carries the numeric state code derived from the UF, with
                             // a fixed data version "3.00". It is passed by ref, so the service may
                             // replace it.
-                            objMDCm.cUF = Util.CodigoUf(dados.UF).ToString();
+                            objMDCm.cUF = nfec.util.CodUFIBGE(dados.UF).ToString();
                             objMDCm.versaoDados = "3.00";
                             svMDFeStatusServico.ClientCredentials.ClientCertificate.Certificate = cert;
 
@@ -702,7 +702,7 @@ namespace spedapi
                                     // The synchronous MDFe reception receives the message
                                     // gzip-compressed and Base64-encoded, not as raw XML. The
                                     // compression is redone on every retry.
-                                    string xmlCompactado = Util.CompressGzipToBase64(xmlMsg);
+                                    string xmlCompactado = nfec.util.CompressGzipToBase64(xmlMsg);
                                     System.Xml.XmlNode retorno = svMDFeAutorizacaoSinc.mdfeRecepcao(xmlCompactado);
                                     nRet = retorno.OuterXml;
                                 }
