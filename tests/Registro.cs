@@ -1,0 +1,51 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Microsoft.Win32;
+
+namespace tests
+{
+    /// <summary>
+    /// Carrega 001_nfcec/nfce.reg no registro (o Mono não tem regedit) e aponta PathPrincipal para
+    /// uma árvore de pastas própria, com as pastas que ValidaRegistro confere.
+    /// </summary>
+    public static class Registro
+    {
+        static readonly string[] pastas = { @"nfce\arquivos\CCe", @"nfce\arquivos\PDF", @"nfce\arquivos\assinado\cancelamento",
+            @"nfce\arquivos\assinado\inutilizacao", @"nfce\arquivos\gerados", @"nfce\arquivos\procNFe", @"nfce\lotes\transmitidos",
+            @"nfce\retornos", @"nfce\schemas" };
+
+        public static string Raiz()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!File.Exists(Path.Combine(dir.FullName, "001_nfcec", "nfce.reg")))
+                dir = dir.Parent;
+            return dir.FullName;
+        }
+
+        public static string Carregar(string pathPrincipal)
+        {
+            RegistryKey chave = null;
+            foreach (var linha in File.ReadAllLines(Path.Combine(Raiz(), "001_nfcec", "nfce.reg")))
+            {
+                var m = Regex.Match(linha, @"^\[HKEY_CURRENT_USER\\(.+)\]$");
+                if (m.Success)
+                {
+                    chave?.Close();
+                    chave = Registry.CurrentUser.CreateSubKey(m.Groups[1].Value);
+                    continue;
+                }
+                m = Regex.Match(linha, "^\"(.+)\"=\"(.*)\"$");
+                if (m.Success)
+                    chave.SetValue(m.Groups[1].Value, m.Groups[2].Value.Replace(@"\\", @"\"));
+            }
+            chave?.Close();
+            Directory.CreateDirectory(pathPrincipal);
+            foreach (var p in pastas)
+                Directory.CreateDirectory(Path.Combine(pathPrincipal, p.Replace('\\', Path.DirectorySeparatorChar)));
+            using (var k = Registry.CurrentUser.OpenSubKey("nfce", true))
+                k.SetValue("PathPrincipal", pathPrincipal);
+            return pathPrincipal;
+        }
+    }
+}
