@@ -1,0 +1,153 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Security.Cryptography.X509Certificates;
+using System.Threading;
+using Microsoft.Win32;
+using Xunit;
+
+namespace tests
+{
+    /// <summary>
+    /// Trabalhos locais de nfcec (sem web service): assinatura e conferência, validação por
+    /// schema, data do certificado, e a resposta de licença recusada dos geradores. Assinatura e
+    /// validação ficam atrás da licença em nfcecsharp, então os testes chamam nfec.util como
+    /// AssinarArquivoXML e ValidarArquivoXML o fazem depois dela, com os mesmos parâmetros.
+    /// </summary>
+    public class LocaisTests : IDisposable
+    {
+        const string Ns = "http://www.portalfiscal.inf.br/nfe";
+        readonly string raiz = Registro.Carregar(Path.Combine(Path.GetTempPath(), "locais-" + Guid.NewGuid().ToString("N")));
+
+        public void Dispose()
+        {
+            Directory.Delete(raiz, true);
+        }
+
+        static string Chave(int modelo)
+        {
+            return new nfcec.nfcecsharp().ChaveAcessoNFe("SP", "2026-12-13", "11222333000181", modelo, 1, 123, 1, 12345678);
+        }
+
+        static string Xml(string chave, int modelo)
+        {
+            return "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
+                "<NFe xmlns=\"" + Ns + "\"><infNFe Id=\"NFe" + chave + "\" versao=\"4.00\">" +
+                "<ide><cUF>35</cUF><cNF>12345678</cNF><mod>" + modelo + "</mod><serie>1</serie><nNF>123</nNF>" +
+                "<dhEmi>2026-12-13T10:00:00-03:00</dhEmi><tpEmis>1</tpEmis><tpAmb>2</tpAmb></ide>" +
+                "<emit><CNPJ>11222333000181</CNPJ></emit>" +
+                "<dest><CPF>12345678909</CPF><enderDest><UF>SP</UF></enderDest></dest>" +
+                "<total><ICMSTot><vICMS>1.80</vICMS><vST>0.00</vST><vNF>10.00</vNF></ICMSTot></total>" +
+                "</infNFe></NFe>";
+        }
+
+        /// <summary>
+        /// Grava a nota em PathPrincipal\nfce\arquivos, como GeraNFe e GeraNFCe400, e assina como
+        /// AssinarArquivoXML; devolve o caminho do arquivo assinado.
+        /// </summary>
+        string Assinar(int modelo, out string resultado)
+        {
+            string chave = Chave(modelo);
+            string arquivo = raiz + @"\nfce\arquivos\NFe" + chave + ".xml";
+            File.WriteAllText(Path.Combine(raiz, "nfce", "arquivos", "NFe" + chave + ".xml"), Xml(chave, modelo));
+            string noSerie;
+            using (var chv = Registry.CurrentUser.OpenSubKey("nfce"))
+                noSerie = chv.GetValue("NoSerieCertificado").ToString().Replace(" ", "").ToUpper();
+            string r = null;
+            Assert.Empty(Caixas.Dispensar(() => r = new nfec.util().AssinarXML(arquivo, noSerie, "infNFe")));
+            resultado = r;
+            return raiz + @"\nfce\arquivos\assinado\NFe" + chave + "-assinado.xml";
+        }
+
+        static string Real(string caminho)
+        {
+            return caminho.Replace('\\', Path.DirectorySeparatorChar);
+        }
+
+        [Fact]
+        public void NFeAssinadaConfereAssinatura()
+        {
+            string resultado;
+            string assinado = Assinar(55, out resultado);
+            Assert.Equal("Assinatura realizada com sucesso", resultado);
+            Assert.True(new nfcec.nfcecsharp().ValidaAssinaturaDigital(assinado));
+        }
+
+        [Fact]
+        public void NFCeAssinadaConfereAssinaturaETemQrCode()
+        {
+            string resultado;
+            string assinado = Assinar(65, out resultado);
+            Assert.Equal("Assinatura realizada com sucesso", resultado);
+            Assert.True(new nfcec.nfcecsharp().ValidaAssinaturaDigital(assinado));
+            string xml = File.ReadAllText(Real(assinado));
+            Assert.Contains("<qrCode>https://www.homologacao.nfce.fazenda.sp.gov.br/qrcode?p=" + Chave(65) + "|2|2|1|", xml);
+            Assert.Contains("<urlChave>https://www.homologacao.nfce.fazenda.sp.gov.br/consulta</urlChave>", xml);
+        }
+
+        [Fact]
+        public void ArquivoAssinadoAlteradoFalhaNaConferencia()
+        {
+            string resultado;
+            string assinado = Assinar(65, out resultado);
+            File.WriteAllText(Real(assinado), File.ReadAllText(Real(assinado)).Replace("<vNF>10.00</vNF>", "<vNF>99.00</vNF>"));
+            Assert.False(new nfcec.nfcecsharp().ValidaAssinaturaDigital(assinado));
+        }
+
+        [Fact]
+        public void ValidarXMLAceitaValidoERecusaInvalido()
+        {
+            File.WriteAllText(Path.Combine(raiz, "nfce", "schemas", "teste_v4.00.xsd"),
+                "<xs:schema xmlns:xs=\"http://www.w3.org/2001/XMLSchema\" targetNamespace=\"" + Ns + "\" elementFormDefault=\"qualified\">" +
+                "<xs:element name=\"NFe\"><xs:complexType><xs:sequence>" +
+                "<xs:element name=\"infNFe\"><xs:complexType><xs:sequence><xs:any processContents=\"skip\" maxOccurs=\"unbounded\"/></xs:sequence>" +
+                "<xs:attribute name=\"Id\" type=\"xs:ID\" use=\"required\"/><xs:attribute name=\"versao\" type=\"xs:string\" use=\"required\"/></xs:complexType></xs:element>" +
+                "<xs:element name=\"infNFeSupl\"><xs:complexType><xs:sequence><xs:element name=\"qrCode\" type=\"xs:string\"/><xs:element name=\"urlChave\" type=\"xs:string\"/></xs:sequence></xs:complexType></xs:element>" +
+                "<xs:any namespace=\"http://www.w3.org/2000/09/xmldsig#\" processContents=\"skip\"/>" +
+                "</xs:sequence></xs:complexType></xs:element></xs:schema>");
+            string schema = raiz + @"\nfce\schemas\teste_v4.00.xsd";
+            string resultado;
+            string assinado = Assinar(65, out resultado);
+            bool valido = false, invalido = true;
+            Assert.Empty(Caixas.Dispensar(() => valido = new nfec.util().ValidarXML(assinado, schema)));
+            Assert.True(valido);
+            // infNFeSupl fica fora do que a assinatura cobre: a assinatura continua válida.
+            File.WriteAllText(Real(assinado), File.ReadAllText(Real(assinado)).Replace("urlChave>", "urlConsulta>"));
+            Assert.True(new nfcec.nfcecsharp().ValidaAssinaturaDigital(assinado));
+            Assert.Empty(Caixas.Dispensar(() => invalido = new nfec.util().ValidarXML(assinado, schema)));
+            Assert.False(invalido);
+            Assert.Contains("urlConsulta", File.ReadAllText(Path.Combine(raiz, "nfce", "retornos", "retValidacao.txt")));
+        }
+
+        [Fact]
+        public void DataCertificadoDaValidadeDoCertificadoDoSetup()
+        {
+            X509Certificate2 cert;
+            var store = new X509Store("MY", StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadOnly);
+            cert = store.Certificates.Find(X509FindType.FindBySerialNumber, Caixas.SerieTeste, false)[0];
+            store.Close();
+            var cultura = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
+            try
+            {
+                string data = null;
+                Assert.Empty(Caixas.Dispensar(() => data = new nfcec.nfcecsharp().DataCertificado()));
+                Assert.Equal(cert.NotAfter.ToString("dd/MM/yyyy"), data);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = cultura;
+            }
+        }
+
+        [Fact]
+        public void GeradorSemLicencaDevolveTextoDeFalha()
+        {
+            var n = new nfcec.nfcecsharp();
+            string lote = null;
+            Assert.Empty(Caixas.Dispensar(() => lote = n.GerarLote(raiz + @"\nfce\arquivos\assinado\NFe" + Chave(65) + "-assinado.xml", 1)));
+            Assert.Equal("Falha na geração do lote.", lote);
+        }
+    }
+}
