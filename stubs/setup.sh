@@ -24,7 +24,7 @@ if [ -n "$falta" ]; then
 fi
 
 # hosts named in the sources and settings
-grep -rhoE 'https://[A-Za-z0-9.-]+' 001_nfcec 002_spedapi 003_X509 | sed 's#https://##' | sort -u > $W/hosts.new
+grep -rhoE --include=*.cs --include=*.reg 'https://[A-Za-z0-9.-]+' 001_nfcec 002_spedapi 003_X509 | sed 's#https://##' | sort -u > $W/hosts.new
 echo localhost >> $W/hosts.new
 
 if [ ! -f $W/ca.key ]; then
