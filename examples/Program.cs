@@ -19,7 +19,7 @@ namespace exemplo
 
             var dados = new spedapi.Dados { UF = "SP", TipoAmbiente = "2", SerieCertificado = Serie };
             Console.WriteLine("spedapi.Srv.WsMetodo (CT-e, status, SP): " + new spedapi.Srv().WsMetodo(dados, spedapi.Projeto.CTe, spedapi.Servico.StatusServico,
-                "<consStatServCte xmlns=\"http://www.portalfiscal.inf.br/cte\" versao=\"4.00\"><tpAmb>2</tpAmb><xServ>STATUS</xServ></consStatServCte>", cert));
+                "<consStatServCTe xmlns=\"http://www.portalfiscal.inf.br/cte\" versao=\"4.00\"><tpAmb>2</tpAmb><xServ>STATUS</xServ></consStatServCTe>", cert));
 
             var nfce = new nfcec.nfcecsharp();
             Console.WriteLine("ChaveAcessoNFe: " + nfce.ChaveAcessoNFe("SP", DateTime.Today.ToString("yyyy-MM-dd"), "11222333000181", 65, 1, 123, 1, 12345678));

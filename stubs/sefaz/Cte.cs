@@ -100,7 +100,7 @@ namespace sefaz
             { 631, "Rejeicao: Duplicidade de evento" },
         });
 
-        public static string Status(XmlElement p) => A.Status(p, "retConsStatServCte");
+        public static string Status(XmlElement p) => A.Status(p, "retC" + p.LocalName.Substring(1));
         public static string Recebe(XmlElement p) => A.Recebe(p, "ret" + p.LocalName);
         public static string Situacao(XmlElement p) => A.Situacao(p, "retConsSitCTe");
         public static string Evento(XmlElement p) => A.Evento(p, "retEventoCTe");

@@ -34,7 +34,7 @@ namespace sefaz
             { "envEvento", Nfe.Evento }, { "ConsCad", Nfe.Cadastro }, { "distDFeInt", Nfe.Distribuicao },
             { "consNFeDest", Nfe.Destinadas }, { "downloadNFe", Nfe.Download },
             { "envDPEC", Nfe.Dpec }, { "envEPEC", Nfe.Dpec }, { "consDPEC", Nfe.ConsultaDpec },
-            { "consStatServCte", Cte.Status }, { "CTe", Cte.Recebe }, { "CTeOS", Cte.Recebe }, { "GTVe", Cte.Recebe },
+            { "consStatServCte", Cte.Status }, { "consStatServCTe", Cte.Status }, { "CTe", Cte.Recebe }, { "CTeOS", Cte.Recebe }, { "GTVe", Cte.Recebe },
             { "consSitCTe", Cte.Situacao }, { "eventoCTe", Cte.Evento },
             { "consStatServMDFe", Mdfe.Status }, { "MDFe", Mdfe.Recebe },
             { "EnviarLoteRpsSincronoEnvio", Nfse.Recepciona }, { "ConsultarLoteRpsEnvio", Nfse.ConsultaLote }, { "CancelarNfseEnvio", Nfse.Cancela },
