@@ -156,7 +156,7 @@ namespace nfcec
                 sb.Append("</evento>");
 
                 // Any earlier file for the same key is overwritten.
-                string arqxml = path +  @"\nfe\arquivos\" + chnfe + @"-envEvento.xml"; 
+                string arqxml = path +  @"\nfce\arquivos\" + chnfe + @"-envEvento.xml"; 
 
                 StreamWriter SW_2 = new StreamWriter(arqxml);
                 try
@@ -174,13 +174,13 @@ namespace nfcec
                 // character.
                 if (retEnvEvento.IndexOf("sucesso") > 0)
                 {
-                    string arqAssinado =  path +  @"\nfe\arquivos\assinado\" + chnfe + @"-envEvento-assinado.xml";
+                    string arqAssinado =  path +  @"\nfce\arquivos\assinado\" + chnfe + @"-envEvento-assinado.xml";
 
                     // The signer is expected to leave its output at this path. Its absence is
                     // reported separately from a signing failure.
                     if (File.Exists(arqAssinado))
                     {
-                        string arqLoteEvento =  path +   @"\nfe\lotes\" + chnfe + @"-envEvento.xml";
+                        string arqLoteEvento =  path +   @"\nfce\lotes\" + chnfe + @"-envEvento.xml";
 
                         // The batch file is rebuilt from scratch on every call.
                         if (File.Exists(arqLoteEvento))
@@ -229,7 +229,7 @@ namespace nfcec
                             // The sent batch's response replaces the signing message in
                             // retEnvEvento.
                             retEnvEvento = Util.RecepcaoEvento(nfec.util.ParametroConfig("NoSerieCertificado", "xxx"),
-                                                       string.Empty, arqLoteEvento, trace);
+                                                       nfec.util.ParametroConfig("NFeRecepcaoEvento", ""), arqLoteEvento, trace);
 
                             // The check is case-insensitive, and the word must appear after the
                             // first character of the response.

@@ -2695,18 +2695,8 @@ namespace nfec
 		public string Descompacta(string compressedText)
 		{
 			byte[] gzBuffer = Convert.FromBase64String(compressedText);
-			using (var ms = new System.IO.MemoryStream())
-			{
-				int msgLength = BitConverter.ToInt32(gzBuffer, 0);
-				ms.Write(gzBuffer, 4, gzBuffer.Length - 4);
-				byte[] buffer = new byte[msgLength];
-				ms.Position = 0;
-				using (var zip = new System.IO.Compression.GZipStream(ms, System.IO.Compression.CompressionMode.Decompress))
-				{
-					zip.Read(buffer, 0, buffer.Length);
-				}
-				return Encoding.UTF8.GetString(buffer);
-			}
+			using (var zip = new System.IO.StreamReader(new System.IO.Compression.GZipStream(new System.IO.MemoryStream(gzBuffer), System.IO.Compression.CompressionMode.Decompress), Encoding.UTF8))
+				return zip.ReadToEnd();
 		}
 
 		public static string CompressGzipToBase64(string texto)
