@@ -27,9 +27,11 @@ fi
 grep -rhoE --include=*.cs --include=*.reg 'https://[A-Za-z0-9.-]+' 001_nfcec 002_spedapi 003_X509 | sed 's#https://##' | sort -u > $W/hosts.new
 echo localhost >> $W/hosts.new
 
+# the CA's name is unique per checkout: cert-sync files a CA under the hash of its name, so two
+# checkouts with the same name would drop each other's CA
 if [ ! -f $W/ca.key ]; then
     openssl req -x509 -newkey rsa:2048 -nodes -keyout $W/ca.key -out $W/ca.crt -days 3650 \
-        -subj "/CN=AC Teste Local" -addext "basicConstraints=critical,CA:TRUE" \
+        -subj "/CN=AC Teste Local $(date +%s%N)" -addext "basicConstraints=critical,CA:TRUE" \
         -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
     rm -f $W/hosts
 fi
