@@ -32,5 +32,13 @@ namespace tests
             }
             return titulos;
         }
+
+        /// <summary>Executa o trabalho, confere que nenhuma caixa apareceu e devolve o resultado.</summary>
+        public static T Sem<T>(Func<T> trabalho)
+        {
+            T r = default(T);
+            Xunit.Assert.Empty(Dispensar(() => r = trabalho()));
+            return r;
+        }
     }
 }

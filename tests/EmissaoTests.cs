@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using Microsoft.Win32;
+using static tests.Registro;
 using Xunit;
 
 namespace tests
@@ -26,23 +26,6 @@ namespace tests
             Directory.Delete(raiz, true);
         }
 
-        static string Real(string caminho)
-        {
-            return caminho.Replace('\\', Path.DirectorySeparatorChar);
-        }
-
-        static string Param(string nome)
-        {
-            using (var k = Registry.CurrentUser.OpenSubKey("nfce"))
-                return k.GetValue(nome).ToString();
-        }
-
-        static void Define(string nome, string valor)
-        {
-            using (var k = Registry.CurrentUser.OpenSubKey("nfce", true))
-                k.SetValue(nome, valor);
-        }
-
         static bool Trace => Param("AtivaTrace") == "1";
 
         static int Numero()
@@ -54,14 +37,7 @@ namespace tests
         /// <summary>Assina como AssinarArquivoXML depois da licença.</summary>
         void Assinar(string arquivo, string tag)
         {
-            Assert.Equal("Assinatura realizada com sucesso", Chamar(() => util.AssinarXML(arquivo, Param("NoSerieCertificado").Replace(" ", "").ToUpper(), tag)));
-        }
-
-        static string Chamar(Func<string> trabalho)
-        {
-            string r = null;
-            Assert.Empty(Caixas.Dispensar(() => r = trabalho()));
-            return r;
+            Assert.Equal("Assinatura realizada com sucesso", Caixas.Sem(() => util.AssinarXML(arquivo, Param("NoSerieCertificado").Replace(" ", "").ToUpper(), tag)));
         }
 
         /// <summary>
@@ -85,21 +61,27 @@ namespace tests
         }
 
         /// <summary>
-        /// O lote como GerarLote o grava depois da licença (enviNFe com idLote e indSinc dos
-        /// parâmetros, cada linha da nota sem a declaração XML), enviado como NfeAutorizacao.
+        /// Grava o lote como GerarLote depois da licença: enviNFe com idLote e indSinc, cada linha
+        /// da nota sem a declaração XML.
         /// </summary>
+        internal static void GravarLote(string lote, string assinado, string versao, string idLote, string indSinc)
+        {
+            File.WriteAllText(Real(lote), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><enviNFe xmlns=\"" + Ns + "\" versao=\"" + versao + "\">" +
+                "<idLote>" + idLote + "</idLote><indSinc>" + indSinc + "</indSinc>" +
+                string.Concat(File.ReadAllLines(Real(assinado)).Select(l => l.Remove(0, 38))) + "</enviNFe>" + Environment.NewLine);
+        }
+
+        /// <summary>O lote com idLote e indSinc dos parâmetros, enviado como NfeAutorizacao.</summary>
         string Autorizar(string assinado)
         {
             string lote = raiz + @"\nfce\lotes\000000000001-env-lot.xml";
-            File.WriteAllText(Real(lote), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><enviNFe xmlns=\"" + Ns + "\" versao=\"" + Param("VerProc") + "\">" +
-                "<idLote>000000000001</idLote><indSinc>" + Param("indSinc") + "</indSinc>" +
-                string.Concat(File.ReadAllLines(Real(assinado)).Select(l => l.Remove(0, 38))) + "</enviNFe>" + Environment.NewLine);
-            return Chamar(() => util.NfeAutorizacao(Param("NoSerieCertificado"), Param("NFeAutorizacao"), lote, Trace));
+            GravarLote(lote, assinado, Param("VerProc"), "000000000001", Param("indSinc"));
+            return Caixas.Sem(() => util.NfeAutorizacao(Param("NoSerieCertificado"), Param("NFeAutorizacao"), lote, Trace));
         }
 
         string Recibo(string nRec)
         {
-            return Chamar(() => util.NfeRetAutorizacao(Param("Ambiente"), Param("NoSerieCertificado"), Param("NFeRetAutorizacao").Trim(), nRec, Trace));
+            return Caixas.Sem(() => util.NfeRetAutorizacao(Param("Ambiente"), Param("NoSerieCertificado"), Param("NFeRetAutorizacao").Trim(), nRec, Trace));
         }
 
         /// <summary>
@@ -117,7 +99,7 @@ namespace tests
                 "<nNFIni>" + ini + "</nNFIni>", "<nNFFin>" + fin + "</nNFFin>", "<xJust>Numeracao pulada por falha no sistema</xJust>",
                 "</infInut></inutNFe>", ""));
             Assinar(raiz + @"\nfce\arquivos\" + nome + "-ped-inu.xml", "infInut");
-            return Chamar(() => util.NfeInutilizacao(Param("NoSerieCertificado"), Param("NfeInutilizacao").Trim(),
+            return Caixas.Sem(() => util.NfeInutilizacao(Param("NoSerieCertificado"), Param("NfeInutilizacao").Trim(),
                 raiz + @"\nfce\arquivos\assinado\" + nome + "-ped-inu-assinado.xml", Trace));
         }
 
@@ -126,8 +108,8 @@ namespace tests
         [InlineData("1.1")]
         public void StatusServicoEmOperacao(string tls)
         {
-            Define("TLS", tls);
-            Assert.Equal("107-Servico em Operacao", Chamar(() =>
+            Param("TLS", tls);
+            Assert.Equal("107-Servico em Operacao", Caixas.Sem(() =>
                 util.NfeStatusServico(nfec.util.CodUFIBGE(Param("UnidadeFederada")).ToString(), Param("Ambiente"), Param("NoSerieCertificado"), Param("NfeStatusServico"), Trace)));
         }
 
@@ -136,7 +118,7 @@ namespace tests
         [InlineData("1.1")]
         public void AutorizacaoSincronaDaProtocolo(string tls)
         {
-            Define("TLS", tls);
+            Param("TLS", tls);
             string assinado, chave = Assinada(Numero(), out assinado);
             Assert.Equal("104-Lote processado\r\n#" + chave + "\r\n100-Autorizado o uso da NF-e\r\n#\r\n", Autorizar(assinado));
             string ret = File.ReadAllText(Path.Combine(raiz, "nfce", "retornos", "-rec.xml"));
@@ -148,8 +130,8 @@ namespace tests
         [InlineData("1.1")]
         public void AutorizacaoPorReciboEConsultaDoRecibo(string tls)
         {
-            Define("TLS", tls);
-            Define("indSinc", "0");
+            Param("TLS", tls);
+            Param("indSinc", "0");
             string assinado, chave = Assinada(Numero(), out assinado);
             var m = Regex.Match(Autorizar(assinado), "^103-Lote recebido com sucesso\r\n#(\\d{15})\r\n$");
             Assert.True(m.Success);
@@ -162,10 +144,10 @@ namespace tests
         [InlineData("1.1")]
         public void ConsultaDaChaveAutorizada(string tls)
         {
-            Define("TLS", tls);
+            Param("TLS", tls);
             string assinado, chave = Assinada(Numero(), out assinado);
             Autorizar(assinado);
-            string r = Chamar(() => util.NfeConsulta(Param("Ambiente"), Param("NoSerieCertificado"), Param("NfeConsultaProtocolo").Trim(), chave, Trace));
+            string r = Caixas.Sem(() => util.NfeConsulta(Param("Ambiente"), Param("NoSerieCertificado"), Param("NfeConsultaProtocolo").Trim(), chave, Trace));
             Assert.Matches("^100-Autorizado o uso da NF-e\r\n\\S+\r\nProtocolo: #\\d{15}$", r);
         }
 
@@ -174,7 +156,7 @@ namespace tests
         [InlineData("1.1")]
         public void InutilizacaoSoDeFaixaSemNumeroAutorizado(string tls)
         {
-            Define("TLS", tls);
+            Param("TLS", tls);
             int n = Numero();
             string assinado;
             Assinada(n, out assinado);

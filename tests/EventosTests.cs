@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Text;
 using System.Xml;
-using Microsoft.Win32;
+using static tests.Registro;
 using Xunit;
 
 namespace tests
@@ -38,34 +37,17 @@ namespace tests
             Param(nome, valor);
         }
 
-        static string Param(string nome, string valor = null)
-        {
-            using (var k = Registry.CurrentUser.OpenSubKey("nfce", true))
-            {
-                if (valor != null) k.SetValue(nome, valor);
-                return k.GetValue(nome).ToString();
-            }
-        }
-
         static string Serie => Param("NoSerieCertificado");
         static string Cnpj => Param("CNPJ");
 
         // caminho como a biblioteca o escreve (PathPrincipal\nfce\...) e o mesmo no disco
         string Arq(string rel) => raiz + @"\nfce\" + rel;
-        static string Real(string caminho) => caminho.Replace('\\', Path.DirectorySeparatorChar);
 
         static string Tag(string arquivo, string tag)
         {
             var doc = new XmlDocument();
             doc.Load(Real(arquivo));
             return doc.GetElementsByTagName(tag)[0].InnerText;
-        }
-
-        T Chama<T>(Func<T> f)
-        {
-            T r = default(T);
-            Assert.Empty(Caixas.Dispensar(() => r = f()));
-            return r;
         }
 
         /// <summary>
@@ -86,13 +68,9 @@ namespace tests
                 "<dest><CNPJ>" + dest + "</CNPJ><enderDest><UF>SP</UF></enderDest></dest>" +
                 "<total><ICMSTot><vICMS>1.80</vICMS><vST>0.00</vST><vNF>10.00</vNF></ICMSTot></total>" +
                 "</infNFe></NFe>");
-            Assert.Contains("sucesso", Chama(() => util.AssinarXML(arquivo, Serie, "infNFe")));
+            Assert.Contains("sucesso", Caixas.Sem(() => util.AssinarXML(arquivo, Serie, "infNFe")));
             string lote = Arq(@"lotes\" + nNF.ToString("D12") + "-env-lot.xml");
-            var sb = new StringBuilder("<?xml version=\"1.0\" encoding=\"UTF-8\"?><enviNFe xmlns=\"" + Ns + "\" versao=\"" + versao + "\">" +
-                "<idLote>" + nNF.ToString("D12") + "</idLote><indSinc>" + indSinc + "</indSinc>");
-            foreach (var linha in File.ReadAllLines(Real(Arq(@"arquivos\assinado\NFe" + chave + "-assinado.xml"))))
-                sb.Append(linha.Remove(0, 38));
-            File.WriteAllText(Real(lote), sb.Append("</enviNFe>").ToString());
+            EmissaoTests.GravarLote(lote, Arq(@"arquivos\assinado\NFe" + chave + "-assinado.xml"), versao, nNF.ToString("D12"), indSinc);
             return lote;
         }
 
@@ -101,7 +79,7 @@ namespace tests
         {
             string chave;
             string lote = Lote(emit, dest, "4.00", "1", out chave);
-            string ret = Chama(() => util.NfeAutorizacao(Serie, Param("NFeAutorizacao"), lote, false));
+            string ret = Caixas.Sem(() => util.NfeAutorizacao(Serie, Param("NFeAutorizacao"), lote, false));
             Assert.StartsWith("104-", ret);
             Assert.Contains("Autorizado o uso da NF-e", ret);
             nProt = Tag(Arq(@"retornos\-rec.xml"), "nProt");
@@ -119,7 +97,7 @@ namespace tests
                 "<dhEvento>" + DateTime.Now.ToString("yyyy-MM-ddTHH:mm:sszzz") + "</dhEvento><tpEvento>" + tpEvento + "</tpEvento>" +
                 "<nSeqEvento>1</nSeqEvento><verEvento>1.00</verEvento><detEvento versao=\"1.00\">" + detEvento + "</detEvento></infEvento></evento>";
             File.WriteAllText(Real(arquivo), evento);
-            Assert.Contains("sucesso", Chama(() => util.AssinarXML(arquivo, Serie, "infEvento")));
+            Assert.Contains("sucesso", Caixas.Sem(() => util.AssinarXML(arquivo, Serie, "infEvento")));
             File.WriteAllText(Real(lote), "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<envEvento versao=\"1.00\" xmlns=\"" + Ns + "\">\r\n<idLote>" + idLote + "</idLote>\r\n" +
                 File.ReadAllText(Real(assinado)) + "\r\n</envEvento>\r\n");
             return lote;
@@ -140,12 +118,12 @@ namespace tests
             string lote = LoteEvento(chave, "110111", "35", "<descEvento>Cancelamento</descEvento><nProt>" + nProt + "</nProt><xJust>Erro na emissao da nota</xJust>",
                 Arq(@"arquivos\" + chave + "-ped-can.xml"), Arq(@"arquivos\assinado\" + chave + "-ped-can-assinado.xml"),
                 Arq(@"arquivos\assinado\cancelamento\" + chave + "-ped-can-assinado.xml"));
-            string ret = Chama(() => util.CCeRecepcao(Serie, Param("NFeRecepcaoEvento"), lote, false));
+            string ret = Caixas.Sem(() => util.CCeRecepcao(Serie, Param("NFeRecepcaoEvento"), lote, false));
             Assert.Contains("registrado", ret.ToLower());
             var retEvento = RetEvento("ret-ped-can.xml");
             Assert.Equal("135", nfec.util.RetornaValorTag(retEvento.InnerXml, "cStat"));
             Assert.NotEmpty(nfec.util.RetornaValorTag(retEvento.InnerXml, "nProt"));
-            string sit = Chama(() => util.NfeConsulta("2", Serie, Param("NfeConsultaProtocolo"), chave, false));
+            string sit = Caixas.Sem(() => util.NfeConsulta("2", Serie, Param("NfeConsultaProtocolo"), chave, false));
             Assert.StartsWith("101-", sit);
         }
 
@@ -156,7 +134,7 @@ namespace tests
             string lote = LoteEvento(chave, "110110", "35", "<descEvento>Carta de Correcao</descEvento><xCorrecao>Endereco do destinatario</xCorrecao>" +
                 "<xCondUso>A Carta de Correcao e disciplinada pelo paragrafo 1o-A do art. 7o do Convenio S/N</xCondUso>",
                 Arq(@"arquivos\CCe" + chave + ".xml"), Arq(@"arquivos\assinado\CCe" + chave + "-assinado.xml"), Arq(@"arquivos\CCe\" + chave + "-CCe.xml"));
-            Chama(() => util.CCeRecepcao(Serie, Param("NFeRecepcaoEvento"), lote, false));
+            Caixas.Sem(() => util.CCeRecepcao(Serie, Param("NFeRecepcaoEvento"), lote, false));
             var ret = RetEvento("ret-CCe.xml");
             Assert.Equal("135", nfec.util.RetornaValorTag(ret.InnerXml, "cStat"));
             Assert.NotEmpty(nfec.util.RetornaValorTag(ret.InnerXml, "nProt"));
@@ -171,13 +149,13 @@ namespace tests
             string lote = LoteEvento(chave, "210210", "91", "<descEvento>Ciencia da Operacao</descEvento>",
                 Arq(@"arquivos\ConfRecebto" + chave + ".xml"), Arq(@"arquivos\assinado\ConfRecebto" + chave + "-assinado.xml"),
                 Arq(@"arquivos\assinado\ConfRecebto\" + chave + "-ConfRecebto.xml"));
-            string ret = Chama(() => util.ManifestacaoRecepcao(Serie, Param("NFeManifestacao"), lote, false));
+            string ret = Caixas.Sem(() => util.ManifestacaoRecepcao(Serie, Param("NFeManifestacao"), lote, false));
             Assert.Contains("135Evento registrado e vinculado a NF-e", ret);
 
             string pedido = Arq(@"arquivos\DownloadNFe" + chave + ".xml");
             File.WriteAllText(Real(pedido), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><downloadNFe versao=\"1.00\" xmlns=\"" + Ns + "\">" +
                 "<tpAmb>2</tpAmb><xServ>DOWNLOAD NFE</xServ><CNPJ>" + Cnpj + "</CNPJ><chNFe>" + chave + "</chNFe></downloadNFe>");
-            string baixado = Chama(() => util.NFeDownloadNF(Serie, Param("NfeDownloadNF"), pedido, false));
+            string baixado = Caixas.Sem(() => util.NFeDownloadNF(Serie, Param("NfeDownloadNF"), pedido, false));
             var doc = new XmlDocument();
             doc.Load(Real(baixado));
             Assert.Contains("processado", doc.InnerXml);
@@ -190,7 +168,7 @@ namespace tests
         {
             string nProt, chave = Autorizada(Cnpj, Outro, out nProt);
             string desconhecida = new nfcec.nfcecsharp().ChaveAcessoNFe("SP", DateTime.Now.ToString("yyyy-MM-dd"), Cnpj, 55, 1, sorteio.Next(1, 999999999), 1, 1);
-            Func<string, string> econf = ch => nfec.util.RetornaValorTag(Chama(() => util.RecepcaoEvento(Serie, Param("NFeRecepcaoEvento"),
+            Func<string, string> econf = ch => nfec.util.RetornaValorTag(Caixas.Sem(() => util.RecepcaoEvento(Serie, Param("NFeRecepcaoEvento"),
                 LoteEvento(ch, "110750", "91", "<descEvento>ECONF</descEvento><CNPJ>" + Outro + "</CNPJ><UF>SP</UF><vPag>10.00</vPag><tPag>03</tPag>" +
                     "<dPag>" + DateTime.Now.ToString("yyyy-MM-dd") + "</dPag><CNPJIF>" + Outro + "</CNPJIF><cAut>123456</cAut>",
                     Arq(@"arquivos\" + ch + "-envEvento.xml"), Arq(@"arquivos\assinado\" + ch + "-envEvento-assinado.xml"), Arq(@"lotes\" + ch + "-envEvento.xml"), "1"),
@@ -204,10 +182,10 @@ namespace tests
         [Fact]
         public void ConsultaCadastroAchaCnpjListadoENaoAchaOutro()
         {
-            string achado = Chama(() => util.NfeCadastro("SP", Cnpj, Serie, false));
+            string achado = Caixas.Sem(() => util.NfeCadastro("SP", Cnpj, Serie, false));
             Assert.Equal("111", nfec.util.RetornaValorTag(achado, "cStat"));
             Assert.Contains("<xNome>EMPRESA TESTE LTDA</xNome>", achado.Replace(" xmlns=\"" + Ns + "\"", ""));
-            string ausente = Chama(() => util.NfeCadastro("SP", "11222333000262", Serie, false));
+            string ausente = Caixas.Sem(() => util.NfeCadastro("SP", "11222333000262", Serie, false));
             Assert.Equal("259", nfec.util.RetornaValorTag(ausente, "cStat"));
         }
 
@@ -218,7 +196,7 @@ namespace tests
             string pedido = Arq(@"arquivos\DistribuicaoDFe.xml");
             File.WriteAllText(Real(pedido), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><distDFeInt xmlns=\"" + Ns + "\" versao=\"1.01\">" +
                 "<tpAmb>2</tpAmb><cUFAutor>35</cUFAutor><CNPJ>" + Cnpj + "</CNPJ><consChNFe><chNFe>" + chave + "</chNFe></consChNFe></distDFeInt>");
-            string ret = Chama(() => util.NFEDistribuicaoDFe(Serie, Param("NFeDistribuicaoDFe"), pedido, false));
+            string ret = Caixas.Sem(() => util.NFEDistribuicaoDFe(Serie, Param("NFeDistribuicaoDFe"), pedido, false));
             Assert.StartsWith("138#Documento localizado#", ret);
             string gravado = File.ReadAllText(Real(Arq(@"retornos\" + chave + "-DFe-Rec.xml")));
             Assert.Contains("<nfeProc", gravado);
@@ -240,7 +218,7 @@ namespace tests
             string pedido = Arq(@"arquivos\ConsultaDest.xml");
             File.WriteAllText(Real(pedido), "<?xml version=\"1.0\" encoding=\"UTF-8\"?><consNFeDest versao=\"1.01\" xmlns=\"" + Ns + "\">" +
                 "<tpAmb>2</tpAmb><xServ>CONSULTAR NFE DEST</xServ><CNPJ>" + Cnpj + "</CNPJ><indNFe>0</indNFe><indEmi>0</indEmi><ultNSU>0</ultNSU></consNFeDest>");
-            string ret = Chama(() => util.NFeConsultaDest(Serie, Param("NfeConsultaDest"), pedido, false));
+            string ret = Caixas.Sem(() => util.NFeConsultaDest(Serie, Param("NfeConsultaDest"), pedido, false));
             Assert.StartsWith("138Documento localizado#", ret);
             Assert.Contains("<chNFe>" + chave + "</chNFe>", File.ReadAllText(Real(Arq(@"retornos\ConsultaDest-rec.xml"))).Replace(" xmlns=\"" + Ns + "\"", ""));
         }
@@ -253,11 +231,11 @@ namespace tests
             Mudar("VerProc", versao);
             Mudar("NfeRetRecepcao", "https://homologacao.nfce.fazenda.sp.gov.br/ws/" + retRecepcao);
             string chave, lote = Lote(Cnpj, Outro, versao, "0", out chave);
-            string rec = Chama(() => util.NfeRecepcao(Serie, Param("NfeRecepcao"), lote, false));
+            string rec = Caixas.Sem(() => util.NfeRecepcao(Serie, Param("NfeRecepcao"), lote, false));
             Assert.Contains("Lote recebido com sucesso#", rec);
             string nRec = rec.Substring(rec.IndexOf('#') + 1);
 
-            Assert.Contains("Autorizado o uso da NF-e", Chama(() => util.NfeRetRecepcao("2", Serie, Param("NfeRetRecepcao"), nRec, false)));
+            Assert.Contains("Autorizado o uso da NF-e", Caixas.Sem(() => util.NfeRetRecepcao("2", Serie, Param("NfeRetRecepcao"), nRec, false)));
             string nProt = Tag(Arq(@"retornos\" + nRec + "-pro-rec.xml"), "nProt");
 
             // NfeCancelamento: cancNFe na versão de VerProc (1.10 vira 1.07), assinado em infCanc
@@ -265,8 +243,8 @@ namespace tests
             File.WriteAllText(Real(pedido), "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n<cancNFe xmlns=\"" + Ns + "\" versao=\"" + (versao == "1.10" ? "1.07" : versao) + "\">\r\n" +
                 "<infCanc Id=\"ID" + chave + "\">\r\n<tpAmb>2</tpAmb>\r\n<xServ>CANCELAR</xServ>\r\n<chNFe>" + chave + "</chNFe>\r\n<nProt>" + nProt + "</nProt>\r\n" +
                 "<xJust>Erro na emissao da nota</xJust>\r\n</infCanc></cancNFe>\r\n");
-            Assert.Contains("sucesso", Chama(() => util.AssinarXML(pedido, Serie, "infCanc")));
-            Assert.Contains("Cancelamento de NF-e homologado#", Chama(() => util.NfeCancelamento("2", Serie, Param("NfeCancelamento"), Arq(@"arquivos\assinado\" + chave + "-ped-can-assinado.xml"), false)));
+            Assert.Contains("sucesso", Caixas.Sem(() => util.AssinarXML(pedido, Serie, "infCanc")));
+            Assert.Contains("Cancelamento de NF-e homologado#", Caixas.Sem(() => util.NfeCancelamento("2", Serie, Param("NfeCancelamento"), Arq(@"arquivos\assinado\" + chave + "-ped-can-assinado.xml"), false)));
         }
 
         [Fact]
@@ -281,7 +259,7 @@ namespace tests
                 "<ideDec><cUF>35</cUF><tpAmb>2</tpAmb><verProc>4.00</verProc><CNPJ>" + Cnpj + "</CNPJ><IE>" + Param("IE") + "</IE></ideDec>" +
                 "<resNFe><chNFe>" + chave + "</chNFe><CNPJ>" + Outro + "</CNPJ><UF>SP</UF><vNF>10.00</vNF><vICMS>1.80</vICMS><vST>0.00</vST></resNFe></infEPEC></envEPEC>\r\n");
             // AssinarArquivoXML(epec, "infEPEC"), depois RecepcaoDPEC com o arquivo assinado
-            Assert.Contains("sucesso", Chama(() => util.AssinarXML(epec, Serie, "infEPEC")));
+            Assert.Contains("sucesso", Caixas.Sem(() => util.AssinarXML(epec, Serie, "infEPEC")));
             var envio = new XmlDocument();
             envio.LoadXml(string.Concat(File.ReadAllLines(Real(Arq(@"arquivos\assinado\" + idLote + "-env-epec-assinado.xml")))));
             var rec = new nfec.servicoDPEC.SCERecepcaoRFB { sceCabecMsgValue = new nfec.servicoDPEC.sceCabecMsg { versaoDados = "1.01" }, Url = Param("NfeRecepcaoDPEC") };

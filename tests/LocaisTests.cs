@@ -3,7 +3,6 @@ using System.Globalization;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
-using Microsoft.Win32;
 using Xunit;
 
 namespace tests
@@ -50,18 +49,9 @@ namespace tests
             string chave = Chave(modelo);
             string arquivo = raiz + @"\nfce\arquivos\NFe" + chave + ".xml";
             File.WriteAllText(Path.Combine(raiz, "nfce", "arquivos", "NFe" + chave + ".xml"), Xml(chave, modelo));
-            string noSerie;
-            using (var chv = Registry.CurrentUser.OpenSubKey("nfce"))
-                noSerie = chv.GetValue("NoSerieCertificado").ToString().Replace(" ", "").ToUpper();
-            string r = null;
-            Assert.Empty(Caixas.Dispensar(() => r = new nfec.util().AssinarXML(arquivo, noSerie, "infNFe")));
-            resultado = r;
+            string noSerie = Registro.Param("NoSerieCertificado").Replace(" ", "").ToUpper();
+            resultado = Caixas.Sem(() => new nfec.util().AssinarXML(arquivo, noSerie, "infNFe"));
             return raiz + @"\nfce\arquivos\assinado\NFe" + chave + "-assinado.xml";
-        }
-
-        static string Real(string caminho)
-        {
-            return caminho.Replace('\\', Path.DirectorySeparatorChar);
         }
 
         [Fact]
@@ -80,7 +70,7 @@ namespace tests
             string assinado = Assinar(65, out resultado);
             Assert.Equal("Assinatura realizada com sucesso", resultado);
             Assert.True(new nfcec.nfcecsharp().ValidaAssinaturaDigital(assinado));
-            string xml = File.ReadAllText(Real(assinado));
+            string xml = File.ReadAllText(Registro.Real(assinado));
             Assert.Contains("<qrCode>https://www.homologacao.nfce.fazenda.sp.gov.br/qrcode?p=" + Chave(65) + "|2|2|1|", xml);
             Assert.Contains("<urlChave>https://www.homologacao.nfce.fazenda.sp.gov.br/consulta</urlChave>", xml);
         }
@@ -90,7 +80,7 @@ namespace tests
         {
             string resultado;
             string assinado = Assinar(65, out resultado);
-            File.WriteAllText(Real(assinado), File.ReadAllText(Real(assinado)).Replace("<vNF>10.00</vNF>", "<vNF>99.00</vNF>"));
+            File.WriteAllText(Registro.Real(assinado), File.ReadAllText(Registro.Real(assinado)).Replace("<vNF>10.00</vNF>", "<vNF>99.00</vNF>"));
             Assert.False(new nfcec.nfcecsharp().ValidaAssinaturaDigital(assinado));
         }
 
@@ -108,14 +98,11 @@ namespace tests
             string schema = raiz + @"\nfce\schemas\teste_v4.00.xsd";
             string resultado;
             string assinado = Assinar(65, out resultado);
-            bool valido = false, invalido = true;
-            Assert.Empty(Caixas.Dispensar(() => valido = new nfec.util().ValidarXML(assinado, schema)));
-            Assert.True(valido);
+            Assert.True(Caixas.Sem(() => new nfec.util().ValidarXML(assinado, schema)));
             // infNFeSupl fica fora do que a assinatura cobre: a assinatura continua válida.
-            File.WriteAllText(Real(assinado), File.ReadAllText(Real(assinado)).Replace("urlChave>", "urlConsulta>"));
+            File.WriteAllText(Registro.Real(assinado), File.ReadAllText(Registro.Real(assinado)).Replace("urlChave>", "urlConsulta>"));
             Assert.True(new nfcec.nfcecsharp().ValidaAssinaturaDigital(assinado));
-            Assert.Empty(Caixas.Dispensar(() => invalido = new nfec.util().ValidarXML(assinado, schema)));
-            Assert.False(invalido);
+            Assert.False(Caixas.Sem(() => new nfec.util().ValidarXML(assinado, schema)));
             Assert.Contains("urlConsulta", File.ReadAllText(Path.Combine(raiz, "nfce", "retornos", "retValidacao.txt")));
         }
 
@@ -131,9 +118,7 @@ namespace tests
             Thread.CurrentThread.CurrentCulture = new CultureInfo("pt-BR");
             try
             {
-                string data = null;
-                Assert.Empty(Caixas.Dispensar(() => data = new nfcec.nfcecsharp().DataCertificado()));
-                Assert.Equal(cert.NotAfter.ToString("dd/MM/yyyy"), data);
+                Assert.Equal(cert.NotAfter.ToString("dd/MM/yyyy"), Caixas.Sem(() => new nfcec.nfcecsharp().DataCertificado()));
             }
             finally
             {
@@ -145,9 +130,7 @@ namespace tests
         public void GeradorSemLicencaDevolveTextoDeFalha()
         {
             var n = new nfcec.nfcecsharp();
-            string lote = null;
-            Assert.Empty(Caixas.Dispensar(() => lote = n.GerarLote(raiz + @"\nfce\arquivos\assinado\NFe" + Chave(65) + "-assinado.xml", 1)));
-            Assert.Equal("Falha na geração do lote.", lote);
+            Assert.Equal("Falha na geração do lote.", Caixas.Sem(() => n.GerarLote(raiz + @"\nfce\arquivos\assinado\NFe" + Chave(65) + "-assinado.xml", 1)));
         }
     }
 }

@@ -23,6 +23,22 @@ namespace tests
             return dir.FullName;
         }
 
+        /// <summary>Lê (e, com valor, antes grava) um parâmetro de HKEY_CURRENT_USER\nfce.</summary>
+        public static string Param(string nome, string valor = null)
+        {
+            using (var k = Registry.CurrentUser.OpenSubKey("nfce", true))
+            {
+                if (valor != null) k.SetValue(nome, valor);
+                return k.GetValue(nome).ToString();
+            }
+        }
+
+        /// <summary>O caminho que a biblioteca escreve com barras invertidas, como está no disco.</summary>
+        public static string Real(string caminho)
+        {
+            return caminho.Replace('\\', Path.DirectorySeparatorChar);
+        }
+
         public static string Carregar(string pathPrincipal)
         {
             RegistryKey chave = null;
@@ -42,9 +58,8 @@ namespace tests
             chave?.Close();
             Directory.CreateDirectory(pathPrincipal);
             foreach (var p in pastas)
-                Directory.CreateDirectory(Path.Combine(pathPrincipal, p.Replace('\\', Path.DirectorySeparatorChar)));
-            using (var k = Registry.CurrentUser.OpenSubKey("nfce", true))
-                k.SetValue("PathPrincipal", pathPrincipal);
+                Directory.CreateDirectory(Path.Combine(pathPrincipal, Real(p)));
+            Param("PathPrincipal", pathPrincipal);
             return pathPrincipal;
         }
     }

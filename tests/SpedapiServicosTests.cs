@@ -34,9 +34,7 @@ namespace tests
 
         static string Chamar(Dados dados, Projeto projeto, Servico servico, string xml)
         {
-            string r = null;
-            Assert.Empty(Caixas.Dispensar(() => r = new Srv().WsMetodo(dados, projeto, servico, xml, Cert)));
-            return r;
+            return Caixas.Sem(() => new Srv().WsMetodo(dados, projeto, servico, xml, Cert));
         }
 
         static string Campo(string xml, string nome)
@@ -204,9 +202,7 @@ namespace tests
         [Fact]
         public void SemCertificadoBuscaPelaSerieDeDados()
         {
-            string r = null;
-            Assert.Empty(Caixas.Dispensar(() => r = new Srv().WsMetodo(Dados("SP"), Projeto.CTe, Servico.StatusServico, StatusCte)));
-            Assert.Equal("107", Campo(r, "cStat"));
+            Assert.Equal("107", Campo(Caixas.Sem(() => new Srv().WsMetodo(Dados("SP"), Projeto.CTe, Servico.StatusServico, StatusCte)), "cStat"));
         }
 
         [Fact]
