@@ -2,7 +2,6 @@
 // answered from gtin.xml; a GTIN with a wrong length or check digit, or not in the file, is rejected.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Xml;
 using static sefaz.Util;
@@ -11,12 +10,7 @@ namespace sefaz
 {
     static class Gtin
     {
-        static readonly Lazy<List<XmlElement>> Itens = new Lazy<List<XmlElement>>(() =>
-        {
-            var d = new XmlDocument();
-            d.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "gtin.xml"));
-            return Filhos(d.DocumentElement, "item");
-        });
+        static readonly Lazy<List<XmlElement>> Itens = Dados("gtin.xml", "item");
 
         // GS1 check digit: weights 3 and 1 from the right, excluding the digit itself
         static bool Valido(string g) =>

@@ -5,7 +5,6 @@
 // NF-e manual (without accents).
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Xml;
 using static sefaz.Util;
@@ -37,12 +36,7 @@ namespace sefaz
         static readonly List<Faixa> Inutilizadas = new List<Faixa>();
         static readonly List<Dfe> Dfes = new List<Dfe>();
         static readonly Dictionary<string, RegDpec> Dpecs = new Dictionary<string, RegDpec>();
-        static readonly Lazy<List<XmlElement>> Cadastros = new Lazy<List<XmlElement>>(() =>
-        {
-            var d = new XmlDocument();
-            d.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cadastro.xml"));
-            return Filhos(d.DocumentElement, "infCad");
-        });
+        static readonly Lazy<List<XmlElement>> Cadastros = Dados("cadastro.xml", "infCad");
 
         static readonly Dictionary<int, string> Motivos = new Dictionary<int, string>
         {

@@ -259,6 +259,14 @@ namespace sefaz
 
         public static List<XmlElement> Filhos(XmlNode e, string nome) => e.ChildNodes.OfType<XmlElement>().Where(x => x.LocalName == nome).ToList();
 
+        // the 'nome' children of the root of a data file beside the program, read once
+        public static Lazy<List<XmlElement>> Dados(string arquivo, string nome) => new Lazy<List<XmlElement>>(() =>
+        {
+            var d = new XmlDocument();
+            d.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, arquivo));
+            return Filhos(d.DocumentElement, nome);
+        });
+
         // <nome>valor</nome>, nothing when valor is null
         public static string T(string nome, string valor) => valor == null ? "" : "<" + nome + ">" + Esc(valor) + "</" + nome + ">";
 
