@@ -55,8 +55,18 @@ done
 cert-sync --quiet --user $W/ca.crt >/dev/null
 
 # test A1 certificate: RSA 2048, digitalSignature, fixed serial, CN with a CNPJ
+# Mono hands a stored key to btls with each part padded to its full length: a part shorter than
+# that becomes a non-minimal DER integer that btls refuses, and the certificate then has no
+# private key. So keys are drawn until every part has its full length.
+chave_inteira() {
+    openssl rsa -in $W/a1.key -noout -text | awk '/^[A-Za-z]/ { t[n] = h; n = $1; h = ""; next }
+        { gsub(/[ :]/, ""); h = h $0 } END { t[n] = h; for (k in t) { v = t[k]; sub(/^00/, "", v)
+        if (k ~ /^(prime1|prime2|exponent1|exponent2|coefficient):$/ && length(v) != 256 ||
+            k == "privateExponent:" && length(v) != 512) exit 1 } }'
+}
 if [ ! -f $W/a1.pfx ]; then
-    openssl req -newkey rsa:2048 -nodes -keyout $W/a1.key -out $W/a1.csr \
+    until [ -f $W/a1.key ] && chave_inteira; do openssl genrsa -out $W/a1.key 2048 2>/dev/null; done
+    openssl req -new -key $W/a1.key -out $W/a1.csr \
         -subj "/C=BR/O=ICP-Brasil/CN=EMPRESA TESTE LTDA:11222333000181" 2>/dev/null
     printf "keyUsage=critical,digitalSignature,nonRepudiation,keyEncipherment\nextendedKeyUsage=clientAuth,emailProtection\n" > $W/a1.ext
     openssl x509 -req -in $W/a1.csr -CA $W/ca.key -CAkey $W/ca.key -CA $W/ca.crt -set_serial 0x$SERIE \
@@ -64,8 +74,14 @@ if [ ! -f $W/a1.pfx ]; then
     openssl pkcs12 -export -legacy -in $W/a1.crt -inkey $W/a1.key -passout pass:teste -out $W/a1.pfx
 fi
 LOJA=$HOME/.config/.mono/certs
-# certmgr lists the serial with its bytes reversed
-if ! certmgr -list -c My 2>/dev/null | grep -qi "$(echo $SERIE | fold -w2 | tac | tr -d '\n')"; then
+# the store must hold this checkout's certificate: certmgr names each by the SHA-256 of its
+# tbsCertificate, and lists the serial with its bytes reversed
+openssl asn1parse -in $W/a1.crt -strparse 4 -noout -out $W/a1.tbs >/dev/null
+if ! certmgr -list -c My 2>/dev/null | grep -qi "Unique Hash: *$(sha256sum $W/a1.tbs | cut -c1-64)"; then
+    for h in $(certmgr -list -c My 2>/dev/null | awk -v s=$(echo $SERIE | fold -w2 | tac | tr -d '\n') \
+        '/Serial Number:/ { m = toupper($3) == s } /Unique Hash:/ && m { print $3 }'); do
+        certmgr -del -c My $h >/dev/null
+    done
     certmgr -add -c -p teste My $W/a1.pfx >/dev/null
 fi
 [ -e $LOJA/MY ] || ln -s My $LOJA/MY
