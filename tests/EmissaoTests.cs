@@ -41,17 +41,17 @@ namespace tests
         }
 
         /// <summary>
-        /// NFC-e número nNF gravada e assinada como GeraNFCe400 e AssinarArquivoXML; devolve a
-        /// chave e o caminho do arquivo assinado.
+        /// NFC-e número nNF, do tipo de emissão tpEmis, gravada e assinada como GeraNFCe400 e
+        /// AssinarArquivoXML; devolve a chave e o caminho do arquivo assinado.
         /// </summary>
-        string Assinada(int nNF, out string assinado)
+        string Assinada(int nNF, out string assinado, int tpEmis = 1)
         {
-            string chave = new nfcec.nfcecsharp().ChaveAcessoNFe("SP", "2026-12-13", Param("CNPJ"), 65, 1, nNF, 1, 12345678);
+            string chave = new nfcec.nfcecsharp().ChaveAcessoNFe("SP", "2026-12-13", Param("CNPJ"), 65, 1, nNF, tpEmis, 12345678);
             File.WriteAllText(Path.Combine(raiz, "nfce", "arquivos", "NFe" + chave + ".xml"),
                 "<?xml version=\"1.0\" encoding=\"UTF-8\"?>" +
                 "<NFe xmlns=\"" + Ns + "\"><infNFe Id=\"NFe" + chave + "\" versao=\"4.00\">" +
                 "<ide><cUF>35</cUF><cNF>12345678</cNF><mod>65</mod><serie>1</serie><nNF>" + nNF + "</nNF>" +
-                "<dhEmi>2026-12-13T10:00:00-03:00</dhEmi><tpEmis>1</tpEmis><cDV>" + chave.Substring(43) + "</cDV><tpAmb>2</tpAmb></ide>" +
+                "<dhEmi>2026-12-13T10:00:00-03:00</dhEmi><tpEmis>" + tpEmis + "</tpEmis><cDV>" + chave.Substring(43) + "</cDV><tpAmb>2</tpAmb></ide>" +
                 "<emit><CNPJ>" + Param("CNPJ") + "</CNPJ></emit>" +
                 "<total><ICMSTot><vICMS>1.80</vICMS><vST>0.00</vST><vNF>10.00</vNF></ICMSTot></total>" +
                 "</infNFe></NFe>");
@@ -123,6 +123,18 @@ namespace tests
             Assert.Equal("104-Lote processado\r\n#" + chave + "\r\n100-Autorizado o uso da NF-e\r\n#\r\n", Autorizar(assinado));
             string ret = File.ReadAllText(Path.Combine(raiz, "nfce", "retornos", "-rec.xml"));
             Assert.Matches("<nProt[^>]*>\\d{15}</nProt>", ret);
+        }
+
+        /// <summary>
+        /// TipoEmissao 6 leva a nota de contingência ao SVC-AN, que só aceita tpEmis 6 (a SEFAZ de
+        /// SP a recusaria); a nota normal, ao autorizador de SP, está em AutorizacaoSincronaDaProtocolo.
+        /// </summary>
+        [Fact]
+        public void ContingenciaSVCANAutorizaNotaDeTipoEmissao6()
+        {
+            Param("TipoEmissao", "6");
+            string assinado, chave = Assinada(Numero(), out assinado, 6);
+            Assert.Equal("104-Lote processado\r\n#" + chave + "\r\n100-Autorizado o uso da NF-e\r\n#\r\n", Autorizar(assinado));
         }
 
         [Theory]

@@ -63,9 +63,11 @@ namespace sefaz
             { 502, "Rejeicao: Erro na Chave de Acesso - Campo Id nao corresponde a concatenacao dos campos correspondentes" },
             { 539, "Rejeicao: Duplicidade de NF-e com diferenca na Chave de Acesso" },
             { 563, "Rejeicao: Ja existe pedido de Inutilizacao com a mesma faixa de inutilizacao" },
+            { 570, "Rejeicao: Tipo de Emissao 3, 6 ou 7 so e valido nas contingencias SCAN/SVC" },
             { 573, "Rejeicao: Duplicidade de Evento" },
             { 633, "Rejeicao: NF-e indisponivel para download devido a ausencia de Manifestacao do Destinatario" },
             { 640, "Rejeicao: CNPJ/CPF do interessado nao possui permissao para consultar esta NF-e" },
+            { 713, "Rejeicao: Tipo de Emissao diferente de 6 ou 7 para contingencia da SVC acessada" },
         };
 
         static string Stat(int c, string extra = "") => T("cStat", c.ToString()) + T("xMotivo", Motivos[c] + extra);
@@ -103,6 +105,7 @@ namespace sefaz
             if (c == -1) c = 297;
             else if (c != 0) { }
             else if (ch != ChaveDe(inf, "nNF", "cNF")) c = 502;
+            else if ((c = Contingencia(Txt(inf, "tpEmis"))) != 0) { }
             else if (Notas.TryGetValue(ch, out outra)) { c = 204; extra = " [nProt:" + outra.NProt + "][dhAut:" + outra.DhRecbto + "]"; }
             else if ((outra = Notas.Values.FirstOrDefault(n => n.Chave.Substring(6, 28) == ch.Substring(6, 28))) != null) { c = 539; extra = " [chNFe:" + outra.Chave + "]"; }
             else if (Inutilizadas.Any(f => f.Emit == ch.Substring(6, 19) && f.Ini <= long.Parse(ch.Substring(25, 9)) && long.Parse(ch.Substring(25, 9)) <= f.Fin)) c = 206;
@@ -124,6 +127,14 @@ namespace sefaz
                 Dfes.Add(new Dfe { Nota = n, Schema = "procNFe_v" + versao + ".xsd", Xml = n.Proc, DhReg = dh, Interessados = n.Interessados });
             }
             return prot;
+        }
+
+        // SVC-AN (sefazvirtual) takes only tpEmis 6; SVC-RS shares the SVRS host, which takes tpEmis 7 and
+        // SVRS's own notes; every other authorizer refuses the SVC types
+        static int Contingencia(string tpEmis)
+        {
+            if (Host.Contains("sefazvirtual.")) return tpEmis == "6" ? 0 : 713;
+            return tpEmis == "6" || tpEmis == "7" && !Host.Contains(".svrs.") ? 570 : 0;
         }
 
         public static string Recibo(XmlElement p)

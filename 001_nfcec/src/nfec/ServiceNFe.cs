@@ -56,10 +56,10 @@ namespace nfec
                 case servico.StatusServico:
                     try
                     {
-                        // Despite the comments placed near them, the first block runs for every
-                        // emission type except teContingSVCAN. The second block runs only in
-                        // teContingSVCAN mode. Every case below has this same split.
-                        if (dados.TipoEmissao != util.liTipoEmissao.teContingSVCAN)
+                        // The first block runs only in teContingSVCAN mode and sends each state
+                        // to its contingency server. The second block runs for every other
+                        // emission type. Every case below has this same split.
+                        if (dados.TipoEmissao == util.liTipoEmissao.teContingSVCAN)
                         {
                             // States in this list go to the sefazvirtual endpoints. States in the
                             // next list go to the svrs endpoints. MG, RS, SP, GO, MS, MT, PR and
@@ -374,7 +374,7 @@ namespace nfec
                             }
 
                         }
-                        // This point is reached only when the non-contingency branch matched no
+                        // This point is reached only when the contingency branch matched no
                         // state. The message box has already been shown and url is still empty, so
                         // the returned element has empty text.
                         auxNode = tmpDoc.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
@@ -400,7 +400,7 @@ namespace nfec
                     // however, is false in every branch.
                     try
                     {
-                        if (dados.TipoEmissao != util.liTipoEmissao.teContingSVCAN)
+                        if (dados.TipoEmissao == util.liTipoEmissao.teContingSVCAN)
                         {
                             if (dados.UF == "AC" || dados.UF == "AL" || dados.UF == "DF" || dados.UF == "MG" || dados.UF == "PB" || dados.UF == "RJ" || dados.UF == "RN" || dados.UF == "RO" || dados.UF == "RR" || dados.UF == "RS" || dados.UF == "SC" || dados.UF == "SP" || dados.UF == "TO" || dados.UF == "ES" || dados.UF == "AP" || dados.UF == "SE")
                             {
@@ -648,7 +648,7 @@ namespace nfec
                             }
 
                         }
-                        // After the non-contingency warning, this returns "Problemas ao executar a
+                        // After the contingency warning, this returns "Problemas ao executar a
                         // operação. " followed by an empty url.
                         auxNode = tmpDoc.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
                         auxNode.InnerText = "Problemas ao executar a operação. " + url;
@@ -668,7 +668,7 @@ namespace nfec
                 case servico.NFeRetAutorizacao:
                     try
                     {
-                        if (dados.TipoEmissao != util.liTipoEmissao.teContingSVCAN)
+                        if (dados.TipoEmissao == util.liTipoEmissao.teContingSVCAN)
                         {
                             if (dados.UF == "AC" || dados.UF == "AL" || dados.UF == "DF" || dados.UF == "MG" || dados.UF == "PB" || dados.UF == "RJ" || dados.UF == "RN" || dados.UF == "RO" || dados.UF == "RR" || dados.UF == "RS" || dados.UF == "SC" || dados.UF == "SP" || dados.UF == "TO" || dados.UF == "ES" || dados.UF == "AP" || dados.UF == "SE")
                             {
@@ -939,7 +939,7 @@ namespace nfec
                         // Event reception is routed the same way as authorization. Within this
                         // case, PR, SP and AM call nfeRecepcaoEventoNF while all other states call
                         // nfeRecepcaoEvento. Which name to use is decided by each proxy.
-                        if (dados.TipoEmissao != util.liTipoEmissao.teContingSVCAN)
+                        if (dados.TipoEmissao == util.liTipoEmissao.teContingSVCAN)
                         {
                                       if (dados.UF == "AC" || dados.UF == "AL" || dados.UF == "DF" || dados.UF == "MG" || dados.UF == "PB" ||
                                                 dados.UF == "RJ" || dados.UF == "RN" || dados.UF == "RO" || dados.UF == "RR" || dados.UF == "RS" ||
@@ -1214,7 +1214,7 @@ namespace nfec
                     {
                         // Lookup routing is the same as in the other cases, but AM's lookup host
                         // is an nfe host, not an nfce one.
-                        if (dados.TipoEmissao != util.liTipoEmissao.teContingSVCAN)
+                        if (dados.TipoEmissao == util.liTipoEmissao.teContingSVCAN)
                         {
                             if (dados.UF == "AC" || dados.UF == "AL" || dados.UF == "DF" || dados.UF == "MG" || dados.UF == "PB" || dados.UF == "RJ" || dados.UF == "RN" || dados.UF == "RO" || dados.UF == "RR" || dados.UF == "RS" || dados.UF == "SC" || dados.UF == "SP" || dados.UF == "TO" || dados.UF == "ES" || dados.UF == "AP" || dados.UF == "SE")
                             {
@@ -1759,7 +1759,7 @@ namespace nfec
                 case servico.Inutilizacao:
                     try
                     {
-                        if (dados.TipoEmissao != util.liTipoEmissao.teContingSVCAN)
+                        if (dados.TipoEmissao == util.liTipoEmissao.teContingSVCAN)
                             {
                                 // This state list is not the one the other cases use. CE, PA and
                                 // PI go to sefazvirtual here, and any state outside the list gets
