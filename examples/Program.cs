@@ -12,7 +12,7 @@ namespace exemplo
 
         static void Main()
         {
-            tests.Registro.Carregar(Path.Combine(Path.GetTempPath(), "nfce-exemplo"));
+            stubs.Registro.Carregar(Path.Combine(Path.GetTempPath(), "nfce-exemplo"));
 
             var cert = new X509.Certificado().BuscaNroSerie(Serie, "0", false);
             Console.WriteLine("X509.Certificado.BuscaNroSerie: " + cert.Subject + " (série " + cert.SerialNumber + ")");

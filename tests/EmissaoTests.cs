@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using static tests.Registro;
+using static stubs.Registro;
 using Xunit;
 
 namespace tests
@@ -18,7 +18,7 @@ namespace tests
     {
         const string Ns = "http://www.portalfiscal.inf.br/nfe";
         static readonly Random Sorteio = new Random();
-        readonly string raiz = Registro.Carregar(Path.Combine(Path.GetTempPath(), "emissao-" + Guid.NewGuid().ToString("N")));
+        readonly string raiz = Carregar(Path.Combine(Path.GetTempPath(), "emissao-" + Guid.NewGuid().ToString("N")));
         readonly nfec.util util = new nfec.util();
 
         public void Dispose()

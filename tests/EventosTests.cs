@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
-using static tests.Registro;
+using static stubs.Registro;
 using Xunit;
 
 namespace tests
@@ -18,7 +18,7 @@ namespace tests
         const string Ns = "http://www.portalfiscal.inf.br/nfe";
         const string Outro = "11444777000161"; // emitente de notas destinadas a nós (cadastro.xml)
         static readonly Random sorteio = new Random();
-        readonly string raiz = Registro.Carregar(Path.Combine(Path.GetTempPath(), "eventos-" + Guid.NewGuid().ToString("N")));
+        readonly string raiz = Carregar(Path.Combine(Path.GetTempPath(), "eventos-" + Guid.NewGuid().ToString("N")));
         readonly nfec.util util = new nfec.util();
 
         readonly Dictionary<string, string> mudados = new Dictionary<string, string>();
@@ -144,8 +144,6 @@ namespace tests
         public void ManifestacaoRegistradaLiberaDownload()
         {
             string nProt, chave = Autorizada(Outro, Cnpj, out nProt);
-            // a pasta do lote de GeraManifestacao, que ValidaRegistro não confere e ninguém cria
-            Directory.CreateDirectory(Real(Arq(@"arquivos\assinado\ConfRecebto")));
             string lote = LoteEvento(chave, "210210", "91", "<descEvento>Ciencia da Operacao</descEvento>",
                 Arq(@"arquivos\ConfRecebto" + chave + ".xml"), Arq(@"arquivos\assinado\ConfRecebto" + chave + "-assinado.xml"),
                 Arq(@"arquivos\assinado\ConfRecebto\" + chave + "-ConfRecebto.xml"));
@@ -161,6 +159,8 @@ namespace tests
             Assert.Contains("processado", doc.InnerXml);
             Assert.Contains("disponibilizado", doc.InnerXml);
             Assert.Contains("<infNFe Id=\"NFe" + chave + "\"", doc.InnerXml);
+            // DonwloadNFe sem pathNFe põe a nota na pasta DownloadNFe
+            File.Move(Real(baixado), Real(Arq(@"arquivos\DownloadNFe\" + chave + ".xml")));
         }
 
         [Fact]

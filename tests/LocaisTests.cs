@@ -3,6 +3,7 @@ using System.Globalization;
 using System.IO;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using stubs;
 using Xunit;
 
 namespace tests
@@ -104,6 +105,10 @@ namespace tests
             Assert.True(new nfcec.nfcecsharp().ValidaAssinaturaDigital(assinado));
             Assert.False(Caixas.Sem(() => new nfec.util().ValidarXML(assinado, schema)));
             Assert.Contains("urlConsulta", File.ReadAllText(Path.Combine(raiz, "nfce", "retornos", "retValidacao.txt")));
+            // fora do schema e com a assinatura alterada: o relatório diz as duas coisas
+            File.WriteAllText(Registro.Real(assinado), File.ReadAllText(Registro.Real(assinado)).Replace("<vNF>10.00</vNF>", "<vNF>99.00</vNF>"));
+            Assert.False(Caixas.Sem(() => new nfec.util().ValidarXML(assinado, schema)));
+            Assert.Contains("INVÁLIDA", File.ReadAllText(Path.Combine(raiz, "nfce", "retornos", "retValidacao.txt")));
         }
 
         [Fact]

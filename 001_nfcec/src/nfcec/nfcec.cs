@@ -256,8 +256,11 @@ namespace nfcec
                                 if (File.Exists(path + @"\nfe\retornos\evento110750.xml"))
                                     File.Move(path + @"\nfe\retornos\evento110750.xml", newPath + chnfe + @"-envEvento.xml");
 
-                                string rMotivo = "\r\n#Motivo: " + RetornaValorTag(retEnvEvento, "cStat") + " - " +
-                                                                 RetornaValorTag(retEnvEvento, "xMotivo");
+                                // The event's own cStat and xMotivo, inside infEvento, are reported
+                                // instead of the batch-level ones, which carry namespace attributes.
+                                string infEvento = retEnvEvento.Substring(Math.Max(retEnvEvento.IndexOf("<infEvento>"), 0));
+                                string rMotivo = "\r\n#Motivo: " + RetornaValorTag(infEvento, "cStat") + " - " +
+                                                                 RetornaValorTag(infEvento, "xMotivo");
 
                                 return " ## Evento registrado e vinculado a NFe: " + RetornaValorTag(retEnvEvento, "chNFe") +
                                    "\r\n#Nº do Protocolo: " + nProt + rMotivo;

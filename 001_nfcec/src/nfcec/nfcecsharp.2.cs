@@ -536,8 +536,8 @@ namespace nfcec
                         xmlRetorno.Load(Nfe);
 
                         // The file is moved only when the response contains "processado" and
-                        // "disponibilizado" after its first character; otherwise the returned path
-                        // may not exist.
+                        // "disponibilizado" after its first character. Without "disponibilizado"
+                        // a message is returned; without "processado" the path may not exist.
                         if (xmlRetorno.InnerXml.IndexOf("processado") > 0)
                         {
                             if (xmlRetorno.InnerXml.IndexOf("disponibilizado") > 0)
@@ -552,9 +552,7 @@ namespace nfcec
                             }
                             else
                             {
-                                // This message replaces Nfe but is not returned; callers still get
-                                // the target path.
-                                Nfe = "Nota não disponível para Download.";
+                                return "Nota não disponível para Download.";
                             }
                         }
                     }

@@ -789,7 +789,7 @@ namespace nfcec
             {
 
                 util ut = new util();
-                RegistryKey chave = Registry.CurrentUser.OpenSubKey(chvprm, true);
+                RegistryKey chave = Registry.CurrentUser.OpenSubKey(chvprm);
                 string Xass = string.Empty;
                 string noSerie = "xxx";
                 // "xxx" is passed through unchanged, and according to the parameter message it

@@ -3053,7 +3053,6 @@ namespace nfec
 		public bool ValidarXML(string pathXML, string pathSchema)
 		{
 			ret = true;
-			var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvPrm, true);
 			var settings = new XmlReaderSettings();
 			settings.ValidationType = ValidationType.Schema;
 			settings.ValidationFlags |= System.Xml.Schema.XmlSchemaValidationFlags.ReportValidationWarnings;
@@ -3066,6 +3065,7 @@ namespace nfec
 			{
 				while (reader.Read()) { }
 			}
+			var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvPrm);
 
 			if (!ValidaAssinatura(pathXML, (pathSchema.ToLower().IndexOf("cce") > 0 ? 2 : 1)))
 			{
@@ -3126,7 +3126,7 @@ namespace nfec
 
 		private static void reader_ValidationEventHandler(object sender, System.Xml.Schema.ValidationEventArgs e)
 		{
-			var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvPrm, true);
+			var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvPrm);
 #pragma warning disable IDE0090 // Use 'new(...)'
 			var fileName = (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfce\retornos\retValidacao.txt";
 #pragma warning restore IDE0090 // Use 'new(...)'

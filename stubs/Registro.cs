@@ -3,17 +3,19 @@ using System.IO;
 using System.Text.RegularExpressions;
 using Microsoft.Win32;
 
-namespace tests
+// Substituto do regedit e do instalador no Windows: carrega 001_nfcec/nfce.reg no registro (o Mono
+// não tem regedit) e cria a árvore de pastas de PathPrincipal. Usado pelos testes e pelo exemplo.
+namespace stubs
 {
     /// <summary>
-    /// Carrega 001_nfcec/nfce.reg no registro (o Mono não tem regedit) e aponta PathPrincipal para
-    /// uma árvore de pastas própria, com as pastas que ValidaRegistro confere.
+    /// Carrega 001_nfcec/nfce.reg no registro e aponta PathPrincipal para uma árvore de pastas
+    /// própria, com as pastas que ValidaRegistro confere e as que os trabalhos gravam sem criar.
     /// </summary>
     public static class Registro
     {
         static readonly string[] pastas = { @"nfce\arquivos\CCe", @"nfce\arquivos\PDF", @"nfce\arquivos\assinado\cancelamento",
-            @"nfce\arquivos\assinado\inutilizacao", @"nfce\arquivos\gerados", @"nfce\arquivos\procNFe", @"nfce\lotes\transmitidos",
-            @"nfce\retornos", @"nfce\schemas" };
+            @"nfce\arquivos\assinado\inutilizacao", @"nfce\arquivos\assinado\ConfRecebto", @"nfce\arquivos\DownloadNFe",
+            @"nfce\arquivos\gerados", @"nfce\arquivos\procNFe", @"nfce\lotes\transmitidos", @"nfce\retornos", @"nfce\schemas" };
 
         public static string Raiz()
         {
