@@ -64,7 +64,7 @@ chave_inteira() {
         if (k ~ /^(prime1|prime2|exponent1|exponent2|coefficient):$/ && length(v) != 256 ||
             k == "privateExponent:" && length(v) != 512) exit 1 } }'
 }
-if [ ! -f $W/a1.pfx ]; then
+if [ ! -f $W/a1.pfx ] || ! chave_inteira; then
     until [ -f $W/a1.key ] && chave_inteira; do openssl genrsa -out $W/a1.key 2048 2>/dev/null; done
     openssl req -new -key $W/a1.key -out $W/a1.csr \
         -subj "/C=BR/O=ICP-Brasil/CN=EMPRESA TESTE LTDA:11222333000181" 2>/dev/null
