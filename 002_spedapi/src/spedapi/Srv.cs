@@ -245,14 +245,12 @@ namespace spedapi
                             }
                             catch (System.Exception erro)
                             {
-                                // Calling ToString on an XmlNode returns its type name, not its
-                                // markup, so only that name, the exception text and r.InnerText
-                                // are appended. At this point r is the empty root element of the
-                                // diagnostic document. Because the result is appended to nRet, a
-                                // partly assigned value can come before it.
-                                nRet += ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null).ToString();
-                                nRet += erro.Message + " " + erro.InnerException;
-                                nRet += r.InnerText;
+                                // Like the GTIN failure, an element named after the service type
+                                // carries the exception text. Because the result is appended to
+                                // nRet, a partly assigned value can come before it.
+                                r = ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
+                                r.InnerText = erro.Message + " " + erro.InnerException;
+                                nRet += r.OuterXml;
                                 break;
                             }
                             break;
@@ -387,9 +385,9 @@ namespace spedapi
                             }
                             catch (System.Exception erro)
                             {
-                                nRet += ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null).ToString();
-                                nRet += erro.Message + " " + erro.InnerException;
-                                nRet += r.InnerText;
+                                r = ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
+                                r.InnerText = erro.Message + " " + erro.InnerException;
+                                nRet += r.OuterXml;
                                 break;
                             }
                             break;
@@ -461,9 +459,9 @@ namespace spedapi
                             }
                             catch (System.Exception erro)
                             {
-                                nRet += ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null).ToString();
-                                nRet += erro.Message + " " + erro.InnerException;
-                                nRet += r.InnerText;
+                                r = ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
+                                r.InnerText = erro.Message + " " + erro.InnerException;
+                                nRet += r.OuterXml;
                                 break;
                             }
                             break;
@@ -532,9 +530,9 @@ namespace spedapi
                             }
                             catch (System.Exception erro)
                             {
-                                nRet += ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null).ToString();
-                                nRet += erro.Message + " " + erro.InnerException;
-                                nRet += r.InnerText;
+                                r = ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
+                                r.InnerText = erro.Message + " " + erro.InnerException;
+                                nRet += r.OuterXml;
                                 break;
                             }
                             break;
@@ -577,7 +575,7 @@ namespace spedapi
                     
                     // só abrirá o mensageiro quando o trace estiver true
                     if (dados.Trace == true)
-                        System.Windows.Forms.MessageBox.Show(nRetorno, "webservice - Ambiente 1");
+                        System.Windows.Forms.MessageBox.Show(xml, "webservice - Ambiente 1");
                     // NFSe service types other than Cancelamento, Autorizacao and
                     // ConsultaProtocolo fall through to the generic error element at the end.
                     switch (tipo)
