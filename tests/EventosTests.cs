@@ -125,6 +125,8 @@ namespace tests
             Assert.NotEmpty(nfec.util.RetornaValorTag(retEvento.InnerXml, "nProt"));
             string sit = Caixas.Sem(() => util.NfeConsulta("2", Serie, Param("NfeConsultaProtocolo"), chave, false));
             Assert.StartsWith("101-", sit);
+            // o protocolo informado é o do cancelamento, tomado da parte do evento na resposta
+            Assert.EndsWith("Protocolo: #" + nfec.util.RetornaValorTag(retEvento.InnerXml, "nProt"), sit);
         }
 
         [Fact]
@@ -187,6 +189,8 @@ namespace tests
             Assert.Contains("<xNome>EMPRESA TESTE LTDA</xNome>", achado.Replace(" xmlns=\"" + Ns + "\"", ""));
             string ausente = Caixas.Sem(() => util.NfeCadastro("SP", "11222333000262", Serie, false));
             Assert.Equal("259", nfec.util.RetornaValorTag(ausente, "cStat"));
+            // MT em homologação vai ao web service de MT, que responde pela UF consultada
+            Assert.Equal("259", nfec.util.RetornaValorTag(Caixas.Sem(() => util.NfeCadastro("MT", Cnpj, Serie, false)), "cStat"));
         }
 
         [Fact]
@@ -224,7 +228,7 @@ namespace tests
         }
 
         [Theory]
-        [InlineData("2.00", "NfeRetRecepcao2.asmx")] // proxies NfeRecepcao2, NfeRetRecepcao2 e NfeCancelamento2
+        [InlineData("2.00", "NfeRetRecepcao2.asmx#2.00")] // proxies NfeRecepcao2, NfeRetRecepcao2 e NfeCancelamento2; versão após "#"
         [InlineData("1.10", "NfeRetRecepcao.asmx")]  // serviços de texto com cabecMsg
         public void ServicosAnterioresA400RecebemConsultamECancelam(string versao, string retRecepcao)
         {
@@ -237,6 +241,7 @@ namespace tests
 
             Assert.Contains("Autorizado o uso da NF-e", Caixas.Sem(() => util.NfeRetRecepcao("2", Serie, Param("NfeRetRecepcao"), nRec, false)));
             string nProt = Tag(Arq(@"retornos\" + nRec + "-pro-rec.xml"), "nProt");
+            Assert.Contains("versao=\"" + versao + "\"", File.ReadAllText(Real(Arq(@"retornos\" + nRec + "-pro-rec.xml"))).Split('>')[0]);
 
             // NfeCancelamento: cancNFe na versão de VerProc (1.10 vira 1.07), assinado em infCanc
             string pedido = Arq(@"arquivos\" + chave + "-ped-can.xml");

@@ -1,8 +1,10 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
+using Microsoft.Win32;
 using stubs;
 using Xunit;
 
@@ -62,6 +64,15 @@ namespace tests
             string assinado = Assinar(55, out resultado);
             Assert.Equal("Assinatura realizada com sucesso", resultado);
             Assert.True(new nfcec.nfcecsharp().ValidaAssinaturaDigital(assinado));
+
+            // outro certificado do mesmo titular (como uma renovação), fora do repositório: a
+            // assinatura não é feita com a chave do certificado do repositório
+            var a1 = new nfec.Certificado().BuscaNroSerie(Caixas.SerieTeste, false, false);
+            byte[] der = a1.RawData, serie = { 0x5E, 0xFA, 0x20, 0x26, 0x12, 0x13 };
+            der[Enumerable.Range(0, der.Length).First(i => der.Skip(i).Take(serie.Length).SequenceEqual(serie)) + 5] ^= 1;
+            var outro = new X509Certificate2(der);
+            Assert.Equal(a1.Subject, outro.Subject);
+            Assert.Equal(2, new nfec.AssinaturaDigital().Assinar(Xml(Chave(55), 55), "infNFe", outro));
         }
 
         [Fact]
@@ -124,10 +135,14 @@ namespace tests
             try
             {
                 Assert.Equal(cert.NotAfter.ToString("dd/MM/yyyy"), Caixas.Sem(() => new nfcec.nfcecsharp().DataCertificado()));
+                // sem a chave de parâmetros não há data
+                Registry.CurrentUser.DeleteSubKeyTree("nfce");
+                Assert.Equal("", Caixas.Sem(() => new nfcec.nfcecsharp().DataCertificado()));
             }
             finally
             {
                 Thread.CurrentThread.CurrentCulture = cultura;
+                Registro.Carregar(raiz);
             }
         }
 

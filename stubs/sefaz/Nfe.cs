@@ -57,6 +57,7 @@ namespace sefaz
             { 259, "Rejeicao: CNPJ da consulta nao cadastrado como contribuinte na UF" },
             { 261, "Rejeicao: IE da consulta nao cadastrada como contribuinte na UF" },
             { 264, "Rejeicao: CPF da consulta nao cadastrado como contribuinte na UF" },
+            { 265, "Rejeicao: Sigla da UF da consulta difere da UF do Web Service" },
             { 290, "Rejeicao: Certificado Assinatura invalido" }, { 297, "Rejeicao: Assinatura difere do calculado" },
             { 452, "Rejeicao: Solicitada resposta sincrona para Lote com mais de uma NF-e (indSinc=1)" },
             { 494, "Rejeicao: Chave de Acesso inexistente" },
@@ -238,13 +239,15 @@ namespace sefaz
             return ret;
         }
 
-        // ConsCad: the taxpayers of cadastro.xml with that UF and CNPJ, CPF or IE
+        // ConsCad: the taxpayers of cadastro.xml with that UF and CNPJ, CPF or IE; a state's own host
+        // (not SVRS) answers only for its UF
         public static string Cadastro(XmlElement p)
         {
             var inf = Filho(p, "infCons");
             string uf = Txt(inf, "UF"), campo = new[] { "CNPJ", "CPF", "IE" }.FirstOrDefault(f => Txt(inf, f) != null) ?? "CNPJ", doc = Txt(inf, campo);
-            var achados = Cadastros.Value.Where(e => Txt(e, "UF") == uf && Txt(e, campo) == doc).ToList();
-            int c = achados.Count == 1 ? 111 : achados.Count > 1 ? 112 : campo == "CNPJ" ? 259 : campo == "CPF" ? 264 : 261;
+            bool outraUF = CodUFHost() != null && !Host.Contains(".svrs.") && CodUFHost() != CodUF(uf);
+            var achados = Cadastros.Value.Where(e => !outraUF && Txt(e, "UF") == uf && Txt(e, campo) == doc).ToList();
+            int c = outraUF ? 265 : achados.Count == 1 ? 111 : achados.Count > 1 ? 112 : campo == "CNPJ" ? 259 : campo == "CPF" ? 264 : 261;
             return Ret("retConsCad", p, "<infCons>" + T("verAplic", VerAplic) + Stat(c) + T("UF", uf) + T(campo, doc) + T("dhCons", Agora())
                 + T("cUF", CodUF(uf))
                 + string.Concat(achados.Select(e => e.OuterXml)) + "</infCons>");

@@ -55,15 +55,15 @@ namespace nfec
             try
             {
 
-                // With a null certificate the subject stays empty, the store lookup matches
+                // With a null certificate the thumbprint stays empty, the store lookup matches
                 // nothing and the method returns 2 before touching the XML.
                 string X509Serie = "";
 
                 if (X509Cert != null)
                 {
-                    // The passed certificate is only used for its subject; the key that signs
-                    // comes from the store copy found by that subject name.
-                    X509Serie = X509Cert.Subject.ToString();
+                    // The passed certificate is only used for its thumbprint; the key that signs
+                    // comes from the store copy of that very certificate.
+                    X509Serie = X509Cert.Thumbprint;
                 }
 
                 //Busca o certificado
@@ -71,10 +71,9 @@ namespace nfec
                 var store = new X509Store("MY", StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
                 var certCollection = store.Certificates;
-                // The search is by subject distinguished name, so two store certificates with the
-                // same subject (for example an expired one and its renewal) both match and the
-                // first one wins.
-                var findCert = certCollection.Find(X509FindType.FindBySubjectDistinguishedName, X509Serie, false);
+                // The search is by thumbprint, so another certificate with the same subject (for
+                // example an expired one and its renewal) is never taken in its place.
+                var findCert = certCollection.Find(X509FindType.FindByThumbprint, X509Serie, false);
 
                 // Code 2 returns at once; nothing has been parsed and XMLDocAssinado keeps
                 // whatever an earlier call left in it.
@@ -85,8 +84,6 @@ namespace nfec
                     return retorno;
                 }
 
-                // Only the first match is used, so the order the store returns matching
-                // certificates decides which key signs.
                 X509Cert2 = findCert[0];
 
                 string AlgorithmoCert = X509Cert2.GetKeyAlgorithm().ToString();

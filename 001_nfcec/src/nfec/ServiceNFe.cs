@@ -1578,12 +1578,10 @@ namespace nfec
                             tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
                             tmpBinding.MaxReceivedMessageSize = 2147483647;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                            // The non-production URL for MT points to an ms host. The MT proxy
-                            // sends the request to whatever is written here.
                             if (dados.TipoAmbiente == "1")
                                 url = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/CadConsultaCadastro4?WSDL";
                             else
-                                url = "https://hom.nfe.sefaz.ms.gov.br/ws/CadConsultaCadastro4?WSDL";
+                                url = "https://homologacao.sefaz.mt.gov.br/nfews/v2/services/CadConsultaCadastro4?WSDL";
                             if (dados.Trace)
                                 MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
                             EndpointAddress tmpAdd = new EndpointAddress(url.Trim());
@@ -2018,10 +2016,8 @@ namespace nfec
         // -------------------------------------------------------
         public static XmlNode SerializeObjectToXmlNode(object obj)
         {
-            // The message string is passed as the paramName of ArgumentNullException, not as its
-            // message.
             if (obj == null)
-                throw new ArgumentNullException("Argument cannot be null");
+                throw new ArgumentNullException("obj", "Argument cannot be null");
 
             // use XmlSerializer instead of... XmlDocument()
             XmlNode xmlNode = null;
@@ -2071,7 +2067,7 @@ namespace nfec
             XmlDocument doc = new XmlDocument();
 
             doc.LoadXml(sb.ToString());
-            return doc.InnerText;
+            return doc.DocumentElement.OuterXml;
         }
         #endregion
 

@@ -305,7 +305,7 @@ namespace nfec
 		public static string CortaTexto(string texto, int digitos)
 		{
 			if (texto.Length > digitos)
-				return texto.Substring(0, digitos - 1);
+				return texto.Substring(0, digitos);
 			else
 				return texto;
 		}
@@ -534,6 +534,7 @@ namespace nfec
 			var certificado = new Certificado();
 			cert = certificado.BuscaNroSerie(noSerieCert, false, true);
 			string data = cert.GetExpirationDateString().Substring(0, 10);
+			key.Close();
 			return data;
 		}
 
@@ -1074,7 +1075,7 @@ namespace nfec
 				nfeCabecMsg.versaoDados = key.GetValue("VerProc").ToString();
 				if (hostWS.IndexOf("#") > 0)
 				{
-					nfeCabecMsg.versaoDados = key.GetValue("NfeConsultaProtocolo").ToString().Substring(hostWS.IndexOf("#") + 1, 4);
+					nfeCabecMsg.versaoDados = hostWS.Substring(hostWS.IndexOf("#") + 1, 4);
 				}
 				else {
 					nfeCabecMsg.versaoDados = key.GetValue("VerProc").ToString();
@@ -1489,7 +1490,7 @@ namespace nfec
 						procCan.Append("</procCancNFe>");
 						try
 						{
-							var pathLote = key.GetValue("PathPrincipal").ToString() + @"\nfce\arquivos\procNFe\" + DateTime.Now.Year.ToString() + string.Format("{0:D2}", DateTime.Now.Month) + @"\";
+							var pathLote = (pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) + @"\nfce\arquivos\procNFe\" + DateTime.Now.Year.ToString() + string.Format("{0:D2}", DateTime.Now.Month) + @"\";
 							if (!System.IO.Directory.Exists(pathLote))
 								System.IO.Directory.CreateDirectory(pathLote);
 							using (sw = new System.IO.StreamWriter(pathLote + NomeArquivo(RetornaValorTag(resp, "chNFe")) + "-procCancNFe.xml"))
@@ -1813,8 +1814,8 @@ namespace nfec
 			key.Close();
 			var resp = (retorno.InnerXml == string.Empty) ? retorno.InnerText : retorno.InnerXml;
 			resp = resp.Replace("ns4:", string.Empty).Replace(":ns4", string.Empty);
-			var posicao = (retorno.OuterXml.IndexOf("<cStat>101</cStat>") > 0 ? retorno.OuterXml.IndexOf("<cStat>101</cStat>") : 
-				retorno.OuterXml.IndexOf("<cStat>135</cStat>"));
+			var posicao = (resp.IndexOf("<cStat>101</cStat>") > 0 ? resp.IndexOf("<cStat>101</cStat>") : 
+				resp.IndexOf("<cStat>135</cStat>"));
 			if (posicao > 0)
 				resp = resp.Substring(posicao);
 			var nProt = RetornaValorTag(resp, "nProt").Trim();
@@ -1989,6 +1990,7 @@ namespace nfec
 				if (trace)
 					MessageBox.Show(retorno.InnerXml, "Retorno de Msg - NfeCadastro");
 				resp = retorno.InnerXml;
+				key.Close();
 			}
 			else
 			{
@@ -2051,7 +2053,10 @@ namespace nfec
 						hst = @"https://cad.svrs.rs.gov.br/ws/cadconsultacadastro/cadconsultacadastro2.asmx";
 				}
 				if (hst == string.Empty)
+				{
+					key.Close();
 					return "Este serviço não está disponível para a UF " + UF;
+				}
 
 				if (versao == "4.00")
 				{
@@ -2774,6 +2779,7 @@ namespace nfec
 					sw.Close();
 				}
 			}
+			key.Close();
 			return  RetornaValorTag(retorno.OuterXml, "cStat") + "#" +
 					RetornaValorTag(retorno.OuterXml, "xMotivo") + "#" +
 					RetornaValorTag(retorno.OuterXml, "ultNSU") ;
