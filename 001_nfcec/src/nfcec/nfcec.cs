@@ -189,13 +189,13 @@ namespace nfcec
                         StringBuilder sb2 = new StringBuilder();
 
                         StreamReader SR_2 = new StreamReader(arqAssinado);
-                        SW_2 = new StreamWriter(arqLoteEvento);
 
                         // This flag stays true only when the batch file was written completely.
                         // Only then is it sent.
                         bool error = true;
                         try
                         {
+                            SW_2 = new StreamWriter(arqLoteEvento);
                             SW_2.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                             SW_2.WriteLine("<envEvento versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
                             SW_2.WriteLine("<idLote>" + idLote + "</idLote>");
@@ -251,10 +251,14 @@ namespace nfcec
                                 if (!Directory.Exists(newPath))
                                     Directory.CreateDirectory(newPath);
 
-                                // If the return file exists, it is moved under this key's name.
-                                // File.Move throws if a file with that name is already there.
+                                // If the return file exists, it is moved under this key's name,
+                                // replacing the file of an earlier event for the same key.
                                 if (File.Exists(path + @"\nfe\retornos\evento110750.xml"))
+                                {
+                                    if (File.Exists(newPath + chnfe + @"-envEvento.xml"))
+                                        File.Delete(newPath + chnfe + @"-envEvento.xml");
                                     File.Move(path + @"\nfe\retornos\evento110750.xml", newPath + chnfe + @"-envEvento.xml");
+                                }
 
                                 // The event's own cStat and xMotivo, inside infEvento, are reported
                                 // instead of the batch-level ones, which carry namespace attributes.

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security;
 using System.Text;
 using System.Windows.Forms;
 using System.Xml;
@@ -42,7 +43,7 @@ namespace nfcec
                 Texto.Append("<verEvento>1.00</verEvento>");
                 Texto.Append("<detEvento versao=\"1.00\">");
                 Texto.Append("  <descEvento>Carta de Correcao</descEvento>");
-                Texto.Append("  <xCorrecao>" + xCorrecao.Trim() + "</xCorrecao>");
+                Texto.Append("  <xCorrecao>" + SecurityElement.Escape(xCorrecao.Trim()) + "</xCorrecao>");
                 // This fixed legal text goes into xCondUso unchanged and sits inside the signed
                 // infEvento element, so altering a single character changes the signed content.
                 Texto.Append("  <xCondUso>A Carta de Correcao e disciplinada pelo paragrafo 1o-A do art. 7o do Convenio S/N, de 15 de dezembro de 1970 e pode ser utilizada para regularizacao de erro ocorrido na emissao de documento fiscal, desde que o erro nao esteja relacionado com: I - as variaveis que determinam o valor do imposto tais como: base de calculo, aliquota, diferenca de preco, quantidade, valor da operacao ou da prestacao; II - a correcao de dados cadastrais que implique mudanca do remetente ou do destinatario; III - a data de emissao ou de saida.</xCondUso>");
@@ -71,10 +72,10 @@ namespace nfcec
                         var auxText = new StringBuilder();
                         string arqCCeLote = patchPrincipal + @"\nfce\arquivos\CCe\" + chnfe + "-CCe.xml";
                         var sr = new StreamReader(arq);
-                        sw = new StreamWriter(arqCCeLote);
                         bool auxOk = true;
                         try
                         {
+                            sw = new StreamWriter(arqCCeLote);
                             sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                             sw.WriteLine("<envEvento versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
                             // The batch id is always 999; every batch sent from here carries that
@@ -184,9 +185,11 @@ namespace nfcec
                             }
                             // --- ENVIA ARQUIVO PARA SEFAZ -> FIM
                         }
+                        else
+                            auxRetorno = "Evento não processado.";
                     }
                     else
-                        auxRetorno += util.MostrarMensagem("Arquivo XML Assinado não localizado." + "\r\n" + arq,
+                        auxRetorno = "Arquivo XML Assinado não localizado." + util.MostrarMensagem("Arquivo XML Assinado não localizado." + "\r\n" + arq,
                                                            "CC-e", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
                 else
@@ -255,7 +258,7 @@ namespace nfcec
 
                 // xJust is written only when not blank; null would throw on Trim.
                 if (xJust.Trim() != string.Empty)
-                    Texto.Append("  <xJust>" + xJust.Trim() + "</xJust>");
+                    Texto.Append("  <xJust>" + SecurityElement.Escape(xJust.Trim()) + "</xJust>");
 
                 Texto.Append("</detEvento>");
                 Texto.Append("</infEvento>");
@@ -279,10 +282,10 @@ namespace nfcec
                         // assinado folder.
                         string arqCCeLote = patchPrincipal + @"\nfce\arquivos\assinado\ConfRecebto\" + chnfe + "-ConfRecebto.xml";
                         var sr = new StreamReader(arq);
-                        sw = new StreamWriter(arqCCeLote);
                         bool auxOk = true;
                         try
                         {
+                            sw = new StreamWriter(arqCCeLote);
                             sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                             sw.WriteLine("<envEvento versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
                             sw.WriteLine("<idLote>999</idLote>");
@@ -315,13 +318,18 @@ namespace nfcec
                                                                   util.ParametroConfig("NFeManifestacao", ""), arqCCeLote,
                                                                   util.ParametroConfig("AtivaTrace", "0") == "1" ? true : false);
                         }
+                        else
+                            auxRetorno = "Evento não processado.";
                     }
                     else
-                        auxRetorno += MessageBox.Show("Arquivo XML Assinado não localizado." + "\r\n" + arq,
+                    {
+                        auxRetorno = "Arquivo XML Assinado não localizado.";
+                        MessageBox.Show("Arquivo XML Assinado não localizado." + "\r\n" + arq,
                                       "Manifestação do Destinatário", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    }
                 }
                 else
-                    auxRetorno += MessageBox.Show("Falha ao assinar XML." + "\r\n" + "Tente novamente." + "\r\n" + auxRetorno,
+                    MessageBox.Show("Falha ao assinar XML." + "\r\n" + "Tente novamente." + "\r\n" + auxRetorno,
                                                   "Manifestação do Destinatário", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                 return auxRetorno;

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Win32;
 using System.IO;
+using System.Security;
 using System.Windows.Forms;
 
 namespace nfcec
@@ -47,14 +48,13 @@ namespace nfcec
                 string texto_nota = (myKey.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : myKey.GetValue("PathPrincipal").ToString()) +
                     "\\nfce\\arquivos\\" + _chave + ".xml";
                 // Passing false overwrites any earlier file with the same key. The writer is
-                // created outside the try, so a failure to open it skips the finally block and
-                // leaves myKey open.
-                StreamWriter xml = new StreamWriter(texto_nota, false);
-                // Any exception inside the try is shown in a message box and then swallowed. A
-                // partly written file can remain on disk, and the method still continues to
-                // signing and returns the key.
+                // created inside the try, so a failure to open it still closes myKey.
+                StreamWriter xml = null;
+                // Any exception inside the try is shown in a message box and returned in place of
+                // the key. A partly written file can remain on disk, and it is not signed.
                 try
                 {                    
+                    xml = new StreamWriter(texto_nota, false);
                     xml.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                     xml.WriteLine("<NFe xmlns =\"http://www.portalfiscal.inf.br/nfe\" >");
                     // The versao attribute reads VerProc, the same registry value that is written
@@ -62,9 +62,8 @@ namespace nfcec
                     xml.WriteLine("<infNFe Id=\"" + _chave + "\" versao=\"" + myKey.GetValue("VerProc")?.ToString() + "\">");
                     xml.WriteLine("\t\t<ide>");                   
                     xml.WriteLine("\t\t    <cUF>" + nfec.util.CodUFIBGE(myKey.GetValue("UnidadeFederada").ToString()).ToString() + "</cUF>");
-                    // ide[1] is a string, so the D9 format does not pad it. The value is written
-                    // exactly as given.
-                    xml.WriteLine("\t\t\t<cNF>" + string.Format("{0:D9}", ide[1]) + "</cNF>");
+                    // cNF is the code of the access key, padded to its 8 digits.
+                    xml.WriteLine("\t\t\t<cNF>" + string.Format("{0:D8}", System.Convert.ToInt32(ide[1])) + "</cNF>");
                     xml.WriteLine("\t\t\t<natOp>" + nfec.util.LimpaTexto(ide[2]) + "</natOp>");
                     xml.WriteLine("\t\t\t<indPag>" + ide[3] + "</indPag>");
                     xml.WriteLine("\t\t\t<mod>" + ide[4] + "</mod>");
@@ -126,12 +125,12 @@ namespace nfcec
                     //Dados do Emitente
                     xml.WriteLine("\t\t\t<CNPJ>" + nfec.util.LimpaTexto(myKey.GetValue("CNPJ").ToString()) + "</CNPJ>");
                     xml.WriteLine("\t\t\t<xNome>" + nfec.util.CortaTexto(nfec.util.LimpaTextoSemHifen(emit[0]), 60) + "</xNome>");
-                    xml.WriteLine("\t\t\t<xFant>" + nfec.util.CortaTexto(emit[1], 60) + "</xFant>");
+                    xml.WriteLine("\t\t\t<xFant>" + SecurityElement.Escape(nfec.util.CortaTexto(emit[1], 60)) + "</xFant>");
 					xml.WriteLine("\t\t\t\t<enderEmit>");
                     xml.WriteLine("\t\t\t\t\t<xLgr>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(emit[2]), 60) + "</xLgr>");
                     // An empty street number is written as "0" instead of leaving the element out.
                     if (emit[3] == string.Empty) xml.WriteLine("\t\t\t\t\t<nro>0</nro>"); else xml.WriteLine("\t\t\t\t\t<nro>" + emit[3] + "</nro>");
-                    if (emit[4] != string.Empty) xml.WriteLine("\t\t\t\t\t<xCpl>" + emit[4] + "</xCpl>");
+                    if (emit[4] != string.Empty) xml.WriteLine("\t\t\t\t\t<xCpl>" + SecurityElement.Escape(emit[4]) + "</xCpl>");
                     xml.WriteLine("\t\t\t\t\t<xBairro>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(emit[5]), 60) + "</xBairro>");
                     xml.WriteLine("\t\t\t\t\t<cMun>" + emit[6] + "</cMun>");
                     xml.WriteLine("\t\t\t\t\t<xMun>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(emit[7]), 60) + "</xMun>");
@@ -202,7 +201,7 @@ namespace nfcec
                         xml.WriteLine("\t\t</dest>");
                     }
                     //Local de retirada
-                    if (dest[23] != string.Empty)
+                    if (dest[22] != string.Empty)
                     {
                         xml.WriteLine("\t\t<retirada>");
                         if (nfec.util.LimpaTexto(dest[21]).Length > 11) xml.WriteLine("\t\t\t<CNPJ>" + nfec.util.LimpaTexto(dest[21]) + "</CNPJ>"); else xml.WriteLine("\t\t\t<CPF>" + nfec.util.LimpaTexto(dest[21]) + "</CPF>");
@@ -258,7 +257,7 @@ namespace nfcec
                             xml.WriteLine("\t\t\t\t<cEAN></cEAN>");
                         }
 						if (detProd[ia, 206] != string.Empty) xml.WriteLine("\t\t\t\t<cBarra>" + detProd[ia, 206] + "</cBarra>");
-						xml.WriteLine("\t\t\t\t<xProd>" + nfec.util.CortaTexto(detProd[ia, 2], 120).Trim()  + "</xProd>");
+						xml.WriteLine("\t\t\t\t<xProd>" + SecurityElement.Escape(nfec.util.CortaTexto(detProd[ia, 2], 120).Trim())  + "</xProd>");
 						xml.WriteLine("\t\t\t\t<NCM>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(detProd[ia, 3]),8) + "</NCM>"); 
                         if (!string.IsNullOrEmpty(detProd[ia, 146])) xml.WriteLine("\t\t\t\t<CEST>" + detProd[ia, 146] + "</CEST>");
                         if (detProd[ia, 109] != string.Empty)
@@ -746,9 +745,9 @@ namespace nfcec
 								xml.WriteLine("      <COFINSQtde>");
 								xml.WriteLine("       <CST>" + detProd[ia, 35] + "</CST>");
                                 xml.WriteLine("       <qBCProd>"+ nfec.util.FormataValor(detProd[ia,7],4) + "</qBCProd>");
-                                // COFINS reads its per-unit rate from column 44 with 2 decimals,
-                                // while PIS uses column 45 with 4 decimals.
-                                xml.WriteLine("       <vAliqProd>"+ nfec.util.FormataValor(detProd[ia,44],2) + "</vAliqProd>");
+                                // COFINS reads its per-unit rate from column 44, PIS from column 45,
+                                // both with 4 decimals.
+                                xml.WriteLine("       <vAliqProd>"+ nfec.util.FormataValor(detProd[ia,44],4) + "</vAliqProd>");
                                 xml.WriteLine("       <vCOFINS>" + nfec.util.FormataValor(detProd[ia, 38], 2) + "</vCOFINS>");
 								xml.WriteLine("      </COFINSQtde>");
 							}
@@ -792,7 +791,7 @@ namespace nfcec
 									xml.WriteLine("     </impostoDevol>");
 								}
 							}
-							if (detProd[ia, 53] != string.Empty) xml.WriteLine("<infAdProd>" + detProd[ia, 53] + "</infAdProd>");
+							if (detProd[ia, 53] != string.Empty) xml.WriteLine("<infAdProd>" + SecurityElement.Escape(detProd[ia, 53]) + "</infAdProd>");
 							xml.WriteLine("\t\t</det>");
 						}
 						//Implementando a TAg de totais.                        
@@ -825,16 +824,13 @@ namespace nfcec
 													if (total[17] != string.Empty) xml.WriteLine("\t\t\t\t<vPIS>" + nfec.util.FormataValor(total[17],2) + "</vPIS>");
 													if (total[18] != string.Empty) xml.WriteLine("\t\t\t\t<vCOFINS>" + nfec.util.FormataValor(total[18],2) + "</vCOFINS>");
                                                     xml.WriteLine("<dCompet>"+ total[28] + "</dCompet>");
-                                                    // Each condition in this block tests a different
-                                                    // slot from the one it writes, for example total[27]
-                                                    // guards total[39]. Keep the pairs as they are
-                                                    // unless the caller's layout changes as well.
-                                                    if (total[27]!=string.Empty)xml.WriteLine("<vDeducao>"+nfec.util.FormataValor(total[39],2)+"</vDeducao>");
-                                                    if (total[28]!=string.Empty)xml.WriteLine("<vOutro>"+nfec.util.FormataValor(total[30],2)+"</vOutro>");
-                                                    if (total[29]!=string.Empty)xml.WriteLine("<vDescIncond>"+nfec.util.FormataValor(total[31],2)+"</vDescIncond>");
-                                                    if (total[30]!=string.Empty)xml.WriteLine("<vDescCond>"+nfec.util.FormataValor(total[32],2)+"</vDescCond>");
-                                                    if (total[31] != string.Empty) xml.WriteLine("<vISSRet>"+nfec.util.FormataValor(total[33],2)+"</vISSRet>");
-                                                    if (total[32] != string.Empty) xml.WriteLine("<cRegTrib>" + total[34] + "</cRegTrib>");
+                                                    // Each value is written only when its own slot is filled.
+                                                    if (total[29]!=string.Empty)xml.WriteLine("<vDeducao>"+nfec.util.FormataValor(total[29],2)+"</vDeducao>");
+                                                    if (total[30]!=string.Empty)xml.WriteLine("<vOutro>"+nfec.util.FormataValor(total[30],2)+"</vOutro>");
+                                                    if (total[31]!=string.Empty)xml.WriteLine("<vDescIncond>"+nfec.util.FormataValor(total[31],2)+"</vDescIncond>");
+                                                    if (total[32]!=string.Empty)xml.WriteLine("<vDescCond>"+nfec.util.FormataValor(total[32],2)+"</vDescCond>");
+                                                    if (total[33] != string.Empty) xml.WriteLine("<vISSRet>"+nfec.util.FormataValor(total[33],2)+"</vISSRet>");
+                                                    if (total[34] != string.Empty) xml.WriteLine("<cRegTrib>" + total[34] + "</cRegTrib>");
 													xml.WriteLine("\t\t\t</ISSQNtot>");
                         }
 						//Implementando a TAg de total de Retenção.						
@@ -901,25 +897,25 @@ namespace nfcec
                         xml.WriteLine("\t\t<infAdic>");
                         
 						// CortaTexto limits infAdFisco to 250 characters and infCpl to 5000.
-						if (infAdic[0].Trim() != string.Empty) xml.WriteLine("\t\t\t<infAdFisco>" + nfec.util.CortaTexto(infAdic[0].Trim(),250) + "</infAdFisco>");
-						if (infAdic[1].Trim() != string.Empty) xml.WriteLine("\t\t\t<infCpl>" + nfec.util.CortaTexto(infAdic[1].Trim(),5000) + "</infCpl>");
+						if (infAdic[0].Trim() != string.Empty) xml.WriteLine("\t\t\t<infAdFisco>" + SecurityElement.Escape(nfec.util.CortaTexto(infAdic[0].Trim(),250)) + "</infAdFisco>");
+						if (infAdic[1].Trim() != string.Empty) xml.WriteLine("\t\t\t<infCpl>" + SecurityElement.Escape(nfec.util.CortaTexto(infAdic[1].Trim(),5000)) + "</infCpl>");
 						//Implementar a Template da versao 1.10
 						if (infAdic[2].Trim() != string.Empty)
 						{
 							xml.WriteLine("<obsCont xCampo=\"Vendedor\">");
-							xml.WriteLine("  <xTexto>" + infAdic[2].Trim() + "</xTexto>");
+							xml.WriteLine("  <xTexto>" + SecurityElement.Escape(infAdic[2].Trim()) + "</xTexto>");
 							xml.WriteLine("</obsCont>");
 						}
 						if (infAdic[3].Trim() != string.Empty)
 						{
 							xml.WriteLine("<obsCont xCampo=\"Pedido\">");
-							xml.WriteLine("  <xTexto>" + infAdic[3].Trim() + "</xTexto>");
+							xml.WriteLine("  <xTexto>" + SecurityElement.Escape(infAdic[3].Trim()) + "</xTexto>");
 							xml.WriteLine("</obsCont>");
 						}
 						if (infAdic[4].Trim() != string.Empty)
 						{
 							xml.WriteLine("<obsCont xCampo=\"Outros\">");
-							xml.WriteLine("  <xTexto>" + infAdic[4].Trim() + "</xTexto>");
+							xml.WriteLine("  <xTexto>" + SecurityElement.Escape(infAdic[4].Trim()) + "</xTexto>");
 							xml.WriteLine("</obsCont>");
 						}
 						xml.WriteLine("\t\t</infAdic>");
@@ -939,13 +935,17 @@ namespace nfcec
 					catch (Exception e)
 					{
 						MessageBox.Show("Erro inesperado ao gerar NF-e\r\n" + e.Message, "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+						return "Erro inesperado ao gerar NF-e\r\n" + e.Message;
 					}
 					finally
 					{
 						// Closing the writer flushes the file before signing reads it. This also
 						// runs when generation failed, so the partial file is kept.
-						xml.Close();
-						xml.Dispose();
+						if (xml != null)
+						{
+							xml.Close();
+							xml.Dispose();
+						}
 						myKey.Close();
 					}
 

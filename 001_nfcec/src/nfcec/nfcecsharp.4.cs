@@ -1,5 +1,6 @@
 using Microsoft.Win32;
 using System;
+using System.Security;
 using System.Text;
 using System.Windows.Forms;
 namespace nfcec
@@ -28,6 +29,7 @@ namespace nfcec
             // The method returns the access key with its "NFe" prefix on success. It returns a
             // message text when authentication fails or an exception escapes. Callers have to tell
             // these apart by content.
+            RegistryKey key = null;
             try
             {
                 // Nothing is written and no registry key is opened unless authentication succeeds.
@@ -77,7 +79,6 @@ namespace nfcec
                     // "1".
                     bool TraceAtivo = false;
                     String sRetorno = "";
-                    RegistryKey key;
                     // The key is opened writable under the current user's hive. It stays open
                     // until the finally block, because registry values are read throughout the
                     // writing.
@@ -122,8 +123,8 @@ namespace nfcec
 
                         arqXML.WriteLine("\t\t<ide>");
                         arqXML.WriteLine("\t\t    <cUF>" + nfec.util.CodUFIBGE(key.GetValue("UnidadeFederada").ToString()) + "</cUF>");
-                        // cNF is written from ide[1] as given.
-                        arqXML.WriteLine("\t\t\t<cNF>" + String.Format("{0:D9}", ide[1]) + "</cNF>");
+                        // cNF is the code of the access key, padded to its 8 digits.
+                        arqXML.WriteLine("\t\t\t<cNF>" + String.Format("{0:D8}", Convert.ToInt32(ide[1])) + "</cNF>");
                         arqXML.WriteLine("\t\t\t<natOp>" + nfec.util.LimpaTexto(ide[2]) + "</natOp>");
 
                         //Indica Pagamento
@@ -304,12 +305,12 @@ namespace nfcec
                         // Names and address parts are cut to 60 characters, the limit used for
                         // these text tags.
                         arqXML.WriteLine("\t\t\t<xNome>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(emit[0]), 60) + "</xNome>");
-                        arqXML.WriteLine("\t\t\t<xFant>" + nfec.util.CortaTexto((emit[1]), 60) + "</xFant>");
+                        arqXML.WriteLine("\t\t\t<xFant>" + SecurityElement.Escape(nfec.util.CortaTexto((emit[1]), 60)) + "</xFant>");
                         arqXML.WriteLine("\t\t\t\t<enderEmit>");
                         arqXML.WriteLine("\t\t\t\t\t<xLgr>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(emit[2]), 60) + "</xLgr>");
                         // nro is required, so a blank street number is written as "0".
                         if (emit[3] == "") arqXML.WriteLine("\t\t\t\t\t<nro>0</nro>"); else arqXML.WriteLine("\t\t\t\t\t<nro>" + emit[3] + "</nro>");
-                        if (emit[4] != "") arqXML.WriteLine("\t\t\t\t\t<xCpl>" + emit[4] + "</xCpl>");
+                        if (emit[4] != "") arqXML.WriteLine("\t\t\t\t\t<xCpl>" + SecurityElement.Escape(emit[4]) + "</xCpl>");
                         arqXML.WriteLine("\t\t\t\t\t<xBairro>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(emit[5]), 60) + "</xBairro>");
                         arqXML.WriteLine("\t\t\t\t\t<cMun>" + emit[6] + "</cMun>");
                         arqXML.WriteLine("\t\t\t\t\t<xMun>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(emit[7]), 60) + "</xMun>");
@@ -399,7 +400,7 @@ namespace nfcec
                         }
 
                         //RETIRADA
-                        if (!string.IsNullOrEmpty(dest[23]))
+                        if (!string.IsNullOrEmpty(dest[22]))
                         {
                             arqXML.WriteLine("\t\t<retirada>");
                             // Pickup document type uses the same more-than-11-characters rule.
@@ -413,8 +414,7 @@ namespace nfcec
                             if (!string.IsNullOrEmpty(dest[42])) arqXML.WriteLine("\t\t\t\t\t<xNome>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(dest[42]), 60) + "</xNome>");
                             arqXML.WriteLine("\t\t\t\t\t<xLgr>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(dest[22]), 60) + "</xLgr>");
 
-                            // Inside this block dest[23] is known to be non-empty, so the "0"
-                            // branch is not taken here.
+                            // A pickup address without a street number gets "0".
                             if (string.IsNullOrEmpty(dest[23])) arqXML.WriteLine("\t\t\t\t\t<nro>0</nro>"); else arqXML.WriteLine("\t\t\t\t\t<nro>" + dest[23] + "</nro>");
                             if (!string.IsNullOrEmpty(dest[24])) arqXML.WriteLine("\t\t\t\t\t<xCpl>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(dest[24]), 60) + "</xCpl>");
                             arqXML.WriteLine("\t\t\t\t\t<xBairro>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(dest[25]), 60) + "</xBairro>");
@@ -491,7 +491,7 @@ namespace nfcec
                             else
                                 arqXML.WriteLine("\t\t\t\t<cEAN></cEAN>");
                             // The description is cut to 120 characters, then trimmed.
-                            arqXML.WriteLine("\t\t\t\t<xProd>" + nfec.util.CortaTexto(detProd[iItem, 2], 120).Trim() + "</xProd>");
+                            arqXML.WriteLine("\t\t\t\t<xProd>" + SecurityElement.Escape(nfec.util.CortaTexto(detProd[iItem, 2], 120).Trim()) + "</xProd>");
                             // NCM is cleaned and then cut to 8 characters.
                             arqXML.WriteLine("\t\t\t\t<NCM>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(detProd[iItem, 3]), 8) + "</NCM>");
                             if (!string.IsNullOrEmpty(detProd[iItem, 109])) arqXML.WriteLine("\t\t\t\t<NVE>" + nfec.util.LimpaTexto(detProd[iItem, 109]) + "</NVE>");
@@ -635,7 +635,7 @@ namespace nfcec
                             }
                             
                             //Medicamento vPMC
-                            if (!string.IsNullOrEmpty(detProd[iItem, 74]))
+                            if (!string.IsNullOrEmpty(detProd[iItem, 75]))
                             {
                                 string[] nLote = detProd[iItem, 71].Split(';');
                                 string[] qLote = detProd[iItem, 72].Split(';');
@@ -688,10 +688,10 @@ namespace nfcec
                                     arqXML.WriteLine("            <pMixGN>" + detProd[iItem, 132] + "</pMixGN>");
                                 }
                                 if (!string.IsNullOrEmpty(detProd[iItem, 180])) arqXML.WriteLine("            <descANP>" + detProd[iItem, 180] + "</descANP>");
-                                if (!string.IsNullOrEmpty(detProd[iItem, 181])) arqXML.WriteLine("            <pGLP>" + detProd[iItem, 178] + "</pGLP>"); //pGLP
-                                if (!string.IsNullOrEmpty(detProd[iItem, 182])) arqXML.WriteLine("            <pGNn>" + detProd[iItem, 179] + "</pGNn>"); //pGNn
-                                if (!string.IsNullOrEmpty(detProd[iItem, 183])) arqXML.WriteLine("            <pGNi>" + detProd[iItem, 180] + "</pGNi>"); //pGNi
-                                if (!string.IsNullOrEmpty(detProd[iItem, 184])) arqXML.WriteLine("            <vPart>" + detProd[iItem, 181] + "</vPart>"); //vPart
+                                if (!string.IsNullOrEmpty(detProd[iItem, 181])) arqXML.WriteLine("            <pGLP>" + detProd[iItem, 181] + "</pGLP>"); //pGLP
+                                if (!string.IsNullOrEmpty(detProd[iItem, 182])) arqXML.WriteLine("            <pGNn>" + detProd[iItem, 182] + "</pGNn>"); //pGNn
+                                if (!string.IsNullOrEmpty(detProd[iItem, 183])) arqXML.WriteLine("            <pGNi>" + detProd[iItem, 183] + "</pGNi>"); //pGNi
+                                if (!string.IsNullOrEmpty(detProd[iItem, 184])) arqXML.WriteLine("            <vPart>" + detProd[iItem, 184] + "</vPart>"); //vPart
                                 // CODIF and temperature quantity are optional.
                                 if (detProd[iItem, 93] != "") arqXML.WriteLine("            <CODIF>" + detProd[iItem, 93] + "</CODIF>");
                                 if (detProd[iItem, 94] != "") arqXML.WriteLine("            <qTemp>" + detProd[iItem, 94] + "</qTemp>");
@@ -1076,7 +1076,7 @@ namespace nfcec
                                         if (!string.IsNullOrEmpty(detProd[iItem, 198])) arqXML.WriteLine("        <pST>" + nfec.util.FormataValor(detProd[iItem, 198], 2) + "</pST>");
                                         if (!string.IsNullOrEmpty(detProd[iItem, 204])) arqXML.WriteLine("       <vICMSSubstituto>" + nfec.util.FormataValor(detProd[iItem, 204], 2) + "</vICMSSubstituto>");
                                         if (!string.IsNullOrEmpty(detProd[iItem, 51])) arqXML.WriteLine("        <vICMSSTRet>" + nfec.util.FormataValor(detProd[iItem, 51], 2) + "</vICMSSTRet>");
-                                        if (!string.IsNullOrEmpty(detProd[iItem, 176]))
+                                        if (!string.IsNullOrEmpty(detProd[iItem, 199]))
                                         {
                                             arqXML.WriteLine("       <vBCFCPSTRet>" + nfec.util.FormataValor(detProd[iItem, 199], 2) + "</vBCFCPSTRet>");
                                             arqXML.WriteLine("       <pFCPSTRet>" + nfec.util.FormataValor(detProd[iItem, 196], 2) + "</pFCPSTRet>");
@@ -1377,7 +1377,7 @@ namespace nfcec
 
                                     if (!string.IsNullOrEmpty(detProd[iItem, 219]) && !string.IsNullOrEmpty(detProd[iItem, 220])  && !string.IsNullOrEmpty(detProd[iItem, 221]) )
                                     {
-                                        arqXML.WriteLine("                    <uTrib>" + nfec.util.FormataValor(detProd[iItem, 219], 2) + "</uTrib>");
+                                        arqXML.WriteLine("                    <uTrib>" + detProd[iItem, 219] + "</uTrib>");
                                         arqXML.WriteLine("                    <qTrib>" + nfec.util.FormataValor(detProd[iItem, 220], 2) + "</qTrib>");
                                         arqXML.WriteLine("                    <vIS>" + nfec.util.FormataValor(detProd[iItem, 221], 2) + "</vIS>");
                                     }
@@ -1567,7 +1567,7 @@ namespace nfcec
                                     arqXML.WriteLine("     </impostoDevol>");
                                 }
                             }
-                            if (detProd[iItem, 53] != "") arqXML.WriteLine("<infAdProd>" + detProd[iItem, 53] + "</infAdProd>");
+                            if (detProd[iItem, 53] != "") arqXML.WriteLine("<infAdProd>" + SecurityElement.Escape(detProd[iItem, 53]) + "</infAdProd>");
 
                             // Item total, and a referenced document with an optional item number,
                             // are written after the additional item information.
@@ -1898,7 +1898,7 @@ namespace nfcec
                                     arqXML.WriteLine("\t\t    <detPag>");
                                     // A per-payment indPag wins. Otherwise the invoice-level
                                     // ide[3] is used, but only for layout 4.00.
-                                    if (pagcard_indPag[i] != "") arqXML.WriteLine("\t\t\t<indPag>" + pagcard_indPag[i] + "</indPag>");
+                                    if (i <= pagcard_indPag.Length - 1 && pagcard_indPag[i] != "") arqXML.WriteLine("\t\t\t<indPag>" + pagcard_indPag[i] + "</indPag>");
                                     else if (!string.IsNullOrEmpty(ide[3]) && key.GetValue("VerProc").ToString() == "4.00") arqXML.WriteLine("\t\t\t<indPag>" + ide[3] + "</indPag>");
                                     if (i <= pagTipo.Length - 1)
                                         arqXML.WriteLine("\t\t\t\t<tPag>" + pagTipo[i] + "</tPag>");
@@ -1908,7 +1908,7 @@ namespace nfcec
                                     if (pag[8] != "")
                                         if (i <= descPag.Length - 1)
                                             if (descPag[i] != "")
-                                                arqXML.WriteLine("\t\t\t\t<xPag>" + descPag[i] + "</xPag>");
+                                                arqXML.WriteLine("\t\t\t\t<xPag>" + SecurityElement.Escape(descPag[i]) + "</xPag>");
 
                                     switch (pagTipo[i])
                                     {
@@ -1973,7 +1973,7 @@ namespace nfcec
                         //ADICIONAIS
                         arqXML.WriteLine("\t\t<infAdic>");
                         if (!string.IsNullOrEmpty(infAdic[0]))
-                            arqXML.WriteLine("\t\t\t<infAdFisco>" + nfec.util.CortaTexto(infAdic[0].Trim(), 250) + "</infAdFisco>");
+                            arqXML.WriteLine("\t\t\t<infAdFisco>" + SecurityElement.Escape(nfec.util.CortaTexto(infAdic[0].Trim(), 250)) + "</infAdFisco>");
                         if (!string.IsNullOrEmpty(infAdic[1]))
                         {
                             // A "|" in the complementary text splits it into several infCpl
@@ -1982,10 +1982,10 @@ namespace nfcec
                             {
                                 string[] infcompl = infAdic[1].Split('|');
                                 for (int i = 0; i < infcompl.Length; i++)
-                                    arqXML.WriteLine("\t\t\t<infCpl>" + nfec.util.CortaTexto(infcompl[i].Trim(), 5000) + "</infCpl>");
+                                    arqXML.WriteLine("\t\t\t<infCpl>" + SecurityElement.Escape(nfec.util.CortaTexto(infcompl[i].Trim(), 5000)) + "</infCpl>");
                             }
                             else
-                                arqXML.WriteLine("\t\t\t<infCpl>" + nfec.util.CortaTexto(infAdic[1].Trim(), 5000) + "</infCpl>");
+                                arqXML.WriteLine("\t\t\t<infCpl>" + SecurityElement.Escape(nfec.util.CortaTexto(infAdic[1].Trim(), 5000)) + "</infCpl>");
                         }
 
                         if (infAdic[2].Trim() != "")
@@ -1993,21 +1993,21 @@ namespace nfcec
                             // Salesperson, order and other notes each become an obsCont with a
                             // fixed field name, and only when non-blank after trimming.
                             arqXML.WriteLine("<obsCont xCampo=\"Vendedor\">");
-                            arqXML.WriteLine("  <xTexto>" + infAdic[2].Trim() + "</xTexto>");
+                            arqXML.WriteLine("  <xTexto>" + SecurityElement.Escape(infAdic[2].Trim()) + "</xTexto>");
                             arqXML.WriteLine("</obsCont>");
                         }
 
                         if (infAdic[3].Trim() != "")
                         {
                             arqXML.WriteLine("<obsCont xCampo=\"Pedido\">");
-                            arqXML.WriteLine("  <xTexto>" + infAdic[3].Trim() + "</xTexto>");
+                            arqXML.WriteLine("  <xTexto>" + SecurityElement.Escape(infAdic[3].Trim()) + "</xTexto>");
                             arqXML.WriteLine("</obsCont>");
                         }
 
                         if (infAdic[4].Trim() != "")
                         {
                             arqXML.WriteLine("<obsCont xCampo=\"Outros\">");
-                            arqXML.WriteLine("  <xTexto>" + infAdic[4].Trim() + "</xTexto>");
+                            arqXML.WriteLine("  <xTexto>" + SecurityElement.Escape(infAdic[4].Trim()) + "</xTexto>");
                             arqXML.WriteLine("</obsCont>");
                         }
 
@@ -2127,8 +2127,10 @@ namespace nfcec
             catch (Exception ex)
             {
                 // Anything thrown outside the writing block, such as a missing registry value read
-                // before the file opens or an absent output folder, ends here. The message shown
-                // becomes the return value.
+                // before the file opens or an absent output folder, ends here. The registry key is
+                // closed, and the message shown becomes the return value.
+                if (key != null)
+                    key.Close();
                 return nfec.util.MostrarMensagem("Erro inesperado ao gerar NFC-e\r\n" + ex.Message,
                         "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }

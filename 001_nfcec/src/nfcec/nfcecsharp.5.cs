@@ -100,9 +100,9 @@ namespace nfcec
                             else
                                 MessageBox.Show("Falha ao identificar xsd de documentação (chave VerProc).", "NFCeDLL - ValidarArquivoXML", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
-                            // Unlike the paths above, this one has no fallback to the application
-                            // folder when PathPrincipal is empty.
-                            string pathXsd = key.GetValue("PathPrincipal")?.ToString() + @"\nfce\schemas\" + xsdVer;
+                            // Like the paths above, an empty PathPrincipal falls back to the
+                            // application folder.
+                            string pathXsd = (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfce\schemas\" + xsdVer;
                             if (!File.Exists(pathXsd))
                                 MessageBox.Show("Problemas ao localizar path de xsd/documentação." + "\r\n" + pathXsd, "NFCeDLL - ValidarArquivoXML", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
@@ -265,7 +265,6 @@ namespace nfcec
                     x.Append("</envEPEC>");
 
                     sw.WriteLine(x);
-                    sw.Close();
 
                     ret = "EPEC gerado com sucesso.";
                 }
@@ -275,6 +274,10 @@ namespace nfcec
                     // This replaces whatever MostrarMensagem returned, so the caller only ever
                     // gets this fixed text on failure.
                     ret = "Falha na geração da EPEC.";
+                }
+                finally
+                {
+                    sw.Close();
                 }
                 return ret;
             }
@@ -321,19 +324,27 @@ namespace nfcec
                             {
                                 StreamReader sr = new StreamReader(ArqNFe[i]);
                                 //grava apenas a NFe
-                                while (!sr.EndOfStream)
-                                    cabEnvio.Append(sr.ReadLine().Remove(0, 38));
-                                sr.Close();
+                                try
+                                {
+                                    while (!sr.EndOfStream)
+                                        cabEnvio.Append(sr.ReadLine().Remove(0, 38));
+                                }
+                                finally
+                                {
+                                    sr.Close();
+                                }
 
                                 // File.Move fails when the target already exists, so any leftover
-                                // file with the new name is deleted first.
-                                if (File.Exists(ArqNFe[i].Replace("assinado.xml", string.Format("{0:D12}", idLote) + "-env-lot.xml")))
+                                // file with the new name is deleted first. A name without
+                                // "assinado.xml" is neither deleted nor renamed.
+                                if (ArqNFe[i].Contains("assinado.xml") && File.Exists(ArqNFe[i].Replace("assinado.xml", string.Format("{0:D12}", idLote) + "-env-lot.xml")))
                                     File.Delete(ArqNFe[i].Replace("assinado.xml", string.Format("{0:D12}", idLote) + "-env-lot.xml"));
 
                                 // Each signed file is renamed with the lot number, which means it
                                 // is no longer found as "...assinado.xml" and is not batched
                                 // twice.
-                                File.Move(ArqNFe[i], ArqNFe[i].Replace("assinado.xml", string.Format("{0:D12}", idLote) + "-env-lot.xml"));
+                                if (ArqNFe[i].Contains("assinado.xml"))
+                                    File.Move(ArqNFe[i], ArqNFe[i].Replace("assinado.xml", string.Format("{0:D12}", idLote) + "-env-lot.xml"));
                             }
 
                     cabEnvio.Append("</enviNFe>");
@@ -343,14 +354,14 @@ namespace nfcec
                 catch (Exception ex)
                 {
                     MessageBox.Show("Erro inesperado ao tentar gerar arquivo de Lote. \r\n" + ex.Message, "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    // The error is returned in place of the lot path, so a partial lot is not sent.
+                    return "Erro inesperado ao tentar gerar arquivo de Lote. \r\n" + ex.Message;
                 }
                 finally
                 {
                     sw.Close();
                     key.Close();
                 }
-                // The lot path is returned even when building failed and a message was shown, so
-                // the caller may receive a partial or empty file.
                 return pathFile;
             }
             else
@@ -505,21 +516,21 @@ namespace nfcec
                 else
                 {
                     RegistryKey key = Registry.CurrentUser.OpenSubKey(chvprm, true);
-
-                    //Nome do arquivo: ID + UF + ano + cnpj + modelo + série + número inicial + no. final
-                    string nome = "ID" + util.CodUFIBGE(key.GetValue("UnidadeFederada").ToString()).ToString() +
-                                        util.CortaTextoEsquerda(ano, 2) +
-                                        util.LimpaTexto(key.GetValue("CNPJ").ToString()) +
-                                        string.Format("{0:D2}", Convert.ToInt32(key.GetValue("modelo").ToString())) +
-                                        string.Format("{0:D3}", Convert.ToInt32(key.GetValue("Serie").ToString())) +
-                                        string.Format("{0:D9}", Convert.ToInt32(nNFIni)) +
-                                        string.Format("{0:D9}", Convert.ToInt32(nNFFin));
-
-                    // The request file is named after the same Id, so the signed file's name below
-                    // can be derived from it.
-                    string pathArq = (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfce\arquivos\" + nome + "-ped-inu.xml";
+                    string nome = string.Empty;
                     try
                     {
+                        //Nome do arquivo: ID + UF + ano + cnpj + modelo + série + número inicial + no. final
+                        nome = "ID" + util.CodUFIBGE(key.GetValue("UnidadeFederada").ToString()).ToString() +
+                                            util.CortaTextoEsquerda(ano, 2) +
+                                            util.LimpaTexto(key.GetValue("CNPJ").ToString()) +
+                                            string.Format("{0:D2}", Convert.ToInt32(key.GetValue("modelo").ToString())) +
+                                            string.Format("{0:D3}", Convert.ToInt32(key.GetValue("Serie").ToString())) +
+                                            string.Format("{0:D9}", Convert.ToInt32(nNFIni)) +
+                                            string.Format("{0:D9}", Convert.ToInt32(nNFFin));
+
+                        // The request file is named after the same Id, so the signed file's name below
+                        // can be derived from it.
+                        string pathArq = (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfce\arquivos\" + nome + "-ped-inu.xml";
                         if (File.Exists(pathArq))
                             File.Delete(pathArq);
 
@@ -852,8 +863,8 @@ namespace nfcec
                     // The first 20 characters of the file name, after the last backslash, are
                     // kept; names shorter than that make Substring throw.
                     string nomearq = pathDPECXml.Substring(pathDPECXml.LastIndexOf("\\") + 1, 20);
-                    File.Move(pathDPECXml, (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + "\\nfce\\lotes\\transmitidos\\" + nomearq + "-nRec" + RetornaValorTag(strRetorno, "nRec") + ".xml");
-                    MessageBox.Show(Application.StartupPath + "\\nfce\\lotes\\transmitidos\\" + nomearq + "-nRegDPEC" + RetornaValorTag(strRetorno, "nRegDPEC") + ".xml");
+                    File.Move(pathDPECXml, (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + "\\nfce\\lotes\\transmitidos\\" + nomearq + "-nRegDPEC" + RetornaValorTag(strRetorno, "nRegDPEC") + ".xml");
+                    MessageBox.Show((key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + "\\nfce\\lotes\\transmitidos\\" + nomearq + "-nRegDPEC" + RetornaValorTag(strRetorno, "nRegDPEC") + ".xml");
                 }
                 key.Close();
 

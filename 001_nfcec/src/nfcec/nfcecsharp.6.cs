@@ -164,6 +164,8 @@ namespace nfcec
 	public string NfeCancelamentoEvento(string idLote, string chnfe, string seqEvento, string nProt, string xJust, string tpEvento = "110111", string chNFeRef = "")
         {
             RegistryKey chave = Registry.CurrentUser.OpenSubKey(chvprm, true);
+            if (chave != null)
+                chave.Close();
             if (nfec.util.Autentica())
             {
                 bool ativaTrace = nfec.util.ParametroConfig("AtivaTrace", "0") == "1";
@@ -237,10 +239,10 @@ namespace nfcec
                         string zpathNfe = pathPrincipal + "\\nfce\\arquivos\\assinado\\cancelamento\\" + chnfe + "-ped-can-assinado.xml";
                         System.Text.StringBuilder arqAssinado = new System.Text.StringBuilder();
                         System.IO.StreamReader sr = new System.IO.StreamReader(pathArqAssinado);
-                        sw = new System.IO.StreamWriter(zpathNfe);
                         bool escreveu = true;
                         try
                         {
+                            sw = new System.IO.StreamWriter(zpathNfe);
                             //cabeçalho idlote 999 padrao para cancelamentos
                             //https://www.nfe.fazenda.gov.br/portal/listaConteudo.aspx?tipoConteudo=l9pbo/lDo94=
                             sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
@@ -564,7 +566,7 @@ namespace nfcec
                     msgM.IsBodyHtml = true;
                     msgM.Priority = System.Net.Mail.MailPriority.Normal;
 
-                    string[] mesanexo = pathFile.Split(Convert.ToChar(";"));
+                    string[] mesanexo = (pathFile ?? "").Split(Convert.ToChar(";"));
                     for (int i = 0; i < mesanexo.Length; i++)
                         if (pathFile != "" && pathFile != null)
                             if (mesanexo[i] != string.Empty)

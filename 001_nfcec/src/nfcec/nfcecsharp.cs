@@ -74,8 +74,9 @@ namespace nfcec
             }
             finally
             {
-                // Runs even when the lookup fails.
-                chave.Close();
+                // Runs even when the lookup fails; a missing nfce key leaves nothing to close.
+                if (chave != null)
+                    chave.Close();
             }                       
             return res;
         }
@@ -222,6 +223,7 @@ namespace nfcec
                     {
                         cont += 1;
                         sb.Append("##" + cont.ToString() + ". CNPJ (" + val + ") informado na chave de parametros é inválido.\r\n\r\n");
+                        ret = false;
                     }
                 }
                 catch
@@ -639,6 +641,7 @@ namespace nfcec
                     string porta = chave2.GetValue("Porta").ToString().Trim();
                     string servidor = chave2.GetValue("ServidorSMTP").ToString().Trim();
                     string ssl = chave2.GetValue("SSL").ToString().Trim();
+                    chave2.Close();
                     // Port and SSL are checked only when an SMTP server is configured. An empty
                     // server means the mail settings are not validated at all.
                     if (servidor != string.Empty)
@@ -771,8 +774,10 @@ namespace nfcec
             }
             finally
             {
-                // The main key is closed here even when a check or the dialog throws.
-                chave.Close();
+                // The main key is closed here even when a check or the dialog throws; a missing
+                // key has nothing to close.
+                if (chave != null)
+                    chave.Close();
             }
             return ret;
         }
@@ -792,21 +797,21 @@ namespace nfcec
                 RegistryKey chave = Registry.CurrentUser.OpenSubKey(chvprm);
                 string Xass = string.Empty;
                 string noSerie = "xxx";
-                // "xxx" is passed through unchanged, and according to the parameter message it
-                // asks for the certificate to be chosen. Any other serial has its spaces removed
-                // and is upper-cased before signing.
-                if (chave.GetValue("NoSerieCertificado").ToString() != "xxx")
-                {
-                    noSerie = chave.GetValue("NoSerieCertificado").ToString().Replace(" ", "").ToUpper();
-                }
-                else
-                {
-                    noSerie = chave.GetValue("NoSerieCertificado").ToString();
-                }
                 try
                 {
-                    // On success, Xass holds the result of the signer. Any exception leaves it
-                    // empty.
+                    // "xxx" is passed through unchanged, and according to the parameter message it
+                    // asks for the certificate to be chosen. Any other serial has its spaces removed
+                    // and is upper-cased before signing.
+                    if (chave.GetValue("NoSerieCertificado").ToString() != "xxx")
+                    {
+                        noSerie = chave.GetValue("NoSerieCertificado").ToString().Replace(" ", "").ToUpper();
+                    }
+                    else
+                    {
+                        noSerie = chave.GetValue("NoSerieCertificado").ToString();
+                    }
+                    // On success, Xass holds the result of the signer. Any exception, including a
+                    // missing key or serial, leaves it empty.
                     Xass = ut.AssinarXML(pathArquivo,noSerie,tagURI);
                 }
                 catch (Exception e)
@@ -818,7 +823,8 @@ namespace nfcec
                 finally
                 {
                     // The key is closed whether the signature succeeded or failed.
-                    chave.Close();
+                    if (chave != null)
+                        chave.Close();
                 }
                 return Xass;
             }
