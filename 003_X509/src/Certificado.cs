@@ -30,12 +30,12 @@ namespace X509
                 // OpenExistingOnly throws if the store does not exist; the outer catch shows the
                 // message and returns the empty certificate.
                 x509.Open(OpenFlags.OpenExistingOnly);                                                  // repositório de certificados
-                var list_1 = x509.Certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false); // separa apenas os certificados válidos
+                var validos = x509.Certificates.Find(X509FindType.FindByTimeValid, DateTime.Now, false); // separa apenas os certificados válidos
                 // Only certificates that are valid now and allow digital signature remain.
-                var list_2 = list_1.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);  // separa os certificados com asssinatura digital
+                var comAssinatura = validos.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);  // separa os certificados com asssinatura digital
                 if (String.IsNullOrEmpty(NroSerie))
                 {
-                    X509Certificate2Collection scollection = X509Certificate2UI.SelectFromCollection(list_2, "Certificados Digitais", "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
+                    X509Certificate2Collection scollection = X509Certificate2UI.SelectFromCollection(comAssinatura, "Certificados Digitais", "Selecione o Certificado Digital para uso no aplicativo", X509SelectionFlag.SingleSelection);
                     if (scollection.Count == 0)
                     {
                         // The caller gets back an empty certificate, never null, when nothing is
@@ -48,14 +48,14 @@ namespace X509
                 }
                 else
                 {
-                    var list_3 = list_2.Find(X509FindType.FindBySerialNumber, NroSerie, false); // separa os certificado pelo número de série
-                    if (list_3.Count == 0)
+                    var porSerie = comAssinatura.Find(X509FindType.FindBySerialNumber, NroSerie, false); // separa os certificado pelo número de série
+                    if (porSerie.Count == 0)
                     {
                         cert.Reset();
                         MessageBox.Show("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie, "Atenção");
                     }
                     else                                                                        // mais de um certificado com o mesmo número de série
-                        cert = list_3[0];
+                        cert = porSerie[0];
                 }
                 x509.Close();
                 // "0" or an empty string skips the expiration check entirely.
@@ -84,7 +84,7 @@ namespace X509
                     }
                     catch (Exception e)
                     {
-                        if (trace) MessageBox.Show(e.Message, "Expiração de Certificado", MessageBoxButtons.OK, MessageBoxIcon.Error); ;
+                        if (trace) MessageBox.Show(e.Message, "Expiração de Certificado", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     }
                 }
                 return cert;
