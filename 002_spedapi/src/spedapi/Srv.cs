@@ -72,23 +72,23 @@ namespace spedapi
             bool LPt = true;
 
             // A timeout of zero or less is replaced with 2 minutes. The change is written back
-            // into the caller's Dados object, so later calls see 2 as well. Only the NFe binding
-            // reads WsTimeOut; the other projects use their own fixed or default timeouts.
+            // into the caller's Dados object, so later calls see 2 as well. No binding reads
+            // WsTimeOut; each project uses its own fixed or default timeout.
             if (dados.WsTimeOut <= 0)
                 dados.WsTimeOut = 2;
 
-            XmlDocument ou = new XmlDocument();
+            XmlDocument docServico = new XmlDocument();
 
             // The diagnostic document is built by string concatenation, so the values are not
             // escaped. If UF, TipoAmbiente or SerieCertificado contains a quote, '<' or '&',
             // LoadXml throws here, before any service is reached. The element name is "Service"
             // followed by the project name, for example "ServiceCTe".
-            ou.LoadXml("<Service" + projeto.ToString() + " UF='" + dados.UF + "'" +
+            docServico.LoadXml("<Service" + projeto.ToString() + " UF='" + dados.UF + "'" +
                 " Ambiente='" + dados.TipoAmbiente + "' TipoEmissao='" +
                 dados.TipoEmissao.ToString() + "'" +
                 " Certificado='" + dados.SerieCertificado + "'></Service" + projeto.ToString() + ">");
 
-            XmlNode r = ou.DocumentElement;
+            XmlNode r = docServico.DocumentElement;
 
             string nRet = string.Empty;
 
@@ -99,13 +99,6 @@ namespace spedapi
 
             if (projeto == Projeto.NFe)
             {
-                // This binding is only read for its MessageVersion. The GTIN call itself goes
-                // through the WSHttpBinding created below.
-                BasicHttpBinding basicHttpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                basicHttpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                basicHttpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                basicHttpBinding.MaxReceivedMessageSize = 2147483647;                
-          
                 switch (tipo)
                 {
                     #region Metodo ConsultaGTIN
@@ -119,7 +112,7 @@ namespace spedapi
 
                             WSHttpBinding wsHttpBinding = new WSHttpBinding(SecurityMode.Transport);
                             wsHttpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                            wsHttpBinding.MaxReceivedMessageSize = 2147483647;                     
+                            wsHttpBinding.MaxReceivedMessageSize = int.MaxValue;                     
                             // Both environments point to the same URL, so TipoAmbiente does not
                             // change the GTIN endpoint.
                             if (dados.TipoAmbiente == "1")
@@ -129,10 +122,6 @@ namespace spedapi
 
                             EndpointAddress endpointAddress = new EndpointAddress(urlEndPoint.Trim());
                             ApiConsGtin.ccgConsGTINSoapClient serviceClient = new ccgConsGTINSoapClient(wsHttpBinding, endpointAddress);
-
-                            // populando o versão do serviço
-
-                            string Avs = basicHttpBinding.MessageVersion.ToString();
 
                             // populando certificado
                             serviceClient.ClientCredentials.ClientCertificate.Certificate = cert;
@@ -144,7 +133,6 @@ namespace spedapi
                             // The request travels to the client as its DocumentElement, so the
                             // whole xmlMsg document, not a wrapper around it, becomes nfeDadosMsg.
                             var requestBody = new ApiConsGtin.ccgConsGTINRequestBody(xmlDocMsg.DocumentElement);
-                            var request = new ccgConsGTINRequest(requestBody);
                             // enviando e captando resposta do serviço
 
                             XmlElement resposta = serviceClient.ccgConsGTIN(requestBody.nfeDadosMsg);
@@ -158,7 +146,7 @@ namespace spedapi
                             // On failure, a new element named after the service type carries the
                             // exception message and inner exception as text. Because InnerText is
                             // used, the message is XML-escaped in the returned OuterXml.
-                            r = ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
+                            r = docServico.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
                             r.InnerText = e.Message + " " + e.InnerException;
                             nRet = r.OuterXml;
                             return nRet;
@@ -202,9 +190,9 @@ namespace spedapi
                                     xmlDoc.LoadXml(xmlMsg);
 
                                     SvSpCTeStatusServicoV4.cteStatusServicoCTRequest requestBody = new SvSpCTeStatusServicoV4.cteStatusServicoCTRequest(xmlDoc.DocumentElement);
-                                    SvSpCTeStatusServicoV4.cteStatusServicoCTResponse cteStatusServicoCTResponse1 = wsCteStatusServico_4.cteStatusServicoCT(requestBody);
+                                    SvSpCTeStatusServicoV4.cteStatusServicoCTResponse cteStatusServicoCTResponse = wsCteStatusServico_4.cteStatusServicoCT(requestBody);
 
-                                    nRet = cteStatusServicoCTResponse1.cteStatusServicoCTResult.InnerXml;
+                                    nRet = cteStatusServicoCTResponse.cteStatusServicoCTResult.InnerXml;
                                 }
                                 else if (dados.UF == "MG")
                                 {
@@ -238,9 +226,9 @@ namespace spedapi
                                     xmlDoc.LoadXml(xmlMsg);
 
                                     SvRsCTeStatusServicoV4.cteStatusServicoCTRequest requestBody = new SvRsCTeStatusServicoV4.cteStatusServicoCTRequest(xmlDoc.DocumentElement);
-                                    SvRsCTeStatusServicoV4.cteStatusServicoCTResponse cteStatusServicoCTResponse1 = svRsCTeStatusServicoV4.cteStatusServicoCT(requestBody);
+                                    SvRsCTeStatusServicoV4.cteStatusServicoCTResponse cteStatusServicoCTResponse = svRsCTeStatusServicoV4.cteStatusServicoCT(requestBody);
 
-                                    nRet = cteStatusServicoCTResponse1.cteStatusServicoCTResult.InnerXml;
+                                    nRet = cteStatusServicoCTResponse.cteStatusServicoCTResult.InnerXml;
                                 }
                             }
                             catch (System.Exception erro)
@@ -248,7 +236,7 @@ namespace spedapi
                                 // Like the GTIN failure, an element named after the service type
                                 // carries the exception text. Because the result is appended to
                                 // nRet, a partly assigned value can come before it.
-                                r = ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
+                                r = docServico.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
                                 r.InnerText = erro.Message + " " + erro.InnerException;
                                 nRet += r.OuterXml;
                                 break;
@@ -281,9 +269,9 @@ namespace spedapi
                                         // therefore only fails inside the proxy call.
                                         SvSpCTeRecepcaoGTVeV4.cteRecepcaoGTVeRequest requestBody = new SvSpCTeRecepcaoGTVeV4.cteRecepcaoGTVeRequest(xmlMsg);
 
-                                        SvSpCTeRecepcaoGTVeV4.cteRecepcaoGTVeResponse cteCabecMsg1 = wsCtRecepcao4.cteRecepcaoGTVe(requestBody);
+                                        SvSpCTeRecepcaoGTVeV4.cteRecepcaoGTVeResponse cteRecepcaoGTVeResponse = wsCtRecepcao4.cteRecepcaoGTVe(requestBody);
 
-                                        nRet = cteCabecMsg1.cteRecepcaoGTVeResult.InnerXml;
+                                        nRet = cteRecepcaoGTVeResponse.cteRecepcaoGTVeResult.InnerXml;
                                     }
                                     else if (dados.ModDoc == "67")
                                     { 
@@ -297,9 +285,9 @@ namespace spedapi
 
                                         SvSpCTeRecepcaoOSV4.cteRecepcaoOSRequest requestBody = new SvSpCTeRecepcaoOSV4.cteRecepcaoOSRequest(xmlMsg);
 
-                                        SvSpCTeRecepcaoOSV4.cteRecepcaoOSResponse cteCabecMsg1 = wsCtRecepcao4.cteRecepcaoOS(requestBody);
+                                        SvSpCTeRecepcaoOSV4.cteRecepcaoOSResponse cteRecepcaoOSResponse = wsCtRecepcao4.cteRecepcaoOS(requestBody);
 
-                                        nRet = cteCabecMsg1.cteRecepcaoOSResult.InnerXml;
+                                        nRet = cteRecepcaoOSResponse.cteRecepcaoOSResult.InnerXml;
                                     }
                                     else
                                     {
@@ -313,9 +301,9 @@ namespace spedapi
 
                                         SvSpCTeRecepcaoSincV4.cteRecepcaoRequest requestBody = new SvSpCTeRecepcaoSincV4.cteRecepcaoRequest(xmlMsg);
 
-                                        SvSpCTeRecepcaoSincV4.cteRecepcaoResponse cteCabecMsg1 = wsCtRecepcao4.cteRecepcao(requestBody);
+                                        SvSpCTeRecepcaoSincV4.cteRecepcaoResponse cteRecepcaoResponse = wsCtRecepcao4.cteRecepcao(requestBody);
 
-                                        nRet = cteCabecMsg1.cteRecepcaoResult.InnerXml;
+                                        nRet = cteRecepcaoResponse.cteRecepcaoResult.InnerXml;
                                     }
                                 }
                                 else if (dados.UF == "MG")
@@ -347,9 +335,9 @@ namespace spedapi
 
                                         SvRsCTeRecepcaoGTVeV4.cteRecepcaoGTVeRequest requestBody = new SvRsCTeRecepcaoGTVeV4.cteRecepcaoGTVeRequest(xmlMsg);
 
-                                        SvRsCTeRecepcaoGTVeV4.cteRecepcaoGTVeResponse cteCabecMsg1 = svRsCTeRecepcaoV4.cteRecepcaoGTVe(requestBody);
+                                        SvRsCTeRecepcaoGTVeV4.cteRecepcaoGTVeResponse cteRecepcaoGTVeResponse = svRsCTeRecepcaoV4.cteRecepcaoGTVe(requestBody);
 
-                                        nRet = cteCabecMsg1.cteRecepcaoGTVeResult.InnerXml;
+                                        nRet = cteRecepcaoGTVeResponse.cteRecepcaoGTVeResult.InnerXml;
                                     }
                                     else if(dados.ModDoc == "67")
                                     { 
@@ -362,9 +350,9 @@ namespace spedapi
 
                                         SvRsCTeRecepcaoOSV4.cteRecepcaoOSRequest requestBody = new SvRsCTeRecepcaoOSV4.cteRecepcaoOSRequest(xmlMsg);
 
-                                        SvRsCTeRecepcaoOSV4.cteRecepcaoOSResponse cteCabecMsg1 = svRsCTeRecepcaoV4.cteRecepcaoOS(requestBody);
+                                        SvRsCTeRecepcaoOSV4.cteRecepcaoOSResponse cteRecepcaoOSResponse = svRsCTeRecepcaoV4.cteRecepcaoOS(requestBody);
 
-                                        nRet = cteCabecMsg1.cteRecepcaoOSResult.InnerXml;
+                                        nRet = cteRecepcaoOSResponse.cteRecepcaoOSResult.InnerXml;
                                     }
                                     else
                                     {
@@ -377,15 +365,15 @@ namespace spedapi
 
                                         SvRsCTeRecepcaoSincV4.cteRecepcaoRequest requestBody = new SvRsCTeRecepcaoSincV4.cteRecepcaoRequest(xmlMsg);
 
-                                        SvRsCTeRecepcaoSincV4.cteRecepcaoResponse cteCabecMsg1 = svRsCTeRecepcaoV4.cteRecepcao(requestBody);
+                                        SvRsCTeRecepcaoSincV4.cteRecepcaoResponse cteRecepcaoResponse = svRsCTeRecepcaoV4.cteRecepcao(requestBody);
 
-                                        nRet = cteCabecMsg1.cteRecepcaoResult.InnerXml;
+                                        nRet = cteRecepcaoResponse.cteRecepcaoResult.InnerXml;
                                     }
                                 }
                             }
                             catch (System.Exception erro)
                             {
-                                r = ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
+                                r = docServico.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
                                 r.InnerText = erro.Message + " " + erro.InnerException;
                                 nRet += r.OuterXml;
                                 break;
@@ -459,7 +447,7 @@ namespace spedapi
                             }
                             catch (System.Exception erro)
                             {
-                                r = ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
+                                r = docServico.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
                                 r.InnerText = erro.Message + " " + erro.InnerException;
                                 nRet += r.OuterXml;
                                 break;
@@ -530,7 +518,7 @@ namespace spedapi
                             }
                             catch (System.Exception erro)
                             {
-                                r = ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
+                                r = docServico.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
                                 r.InnerText = erro.Message + " " + erro.InnerException;
                                 nRet += r.OuterXml;
                                 break;
@@ -549,7 +537,6 @@ namespace spedapi
                 else if (projeto == Projeto.NFSe)
                 {
                     string nRetorno = string.Empty;
-                    string xml = xmlMsg;
 
                     /// <summary>
                     /// Definição do webservice utilizando explicitamente o BasicHttpBinding. Pode-se
@@ -558,7 +545,7 @@ namespace spedapi
                     BasicHttpBinding binding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                     binding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                     binding.ReceiveTimeout = TimeSpan.FromMinutes(5);
-                    binding.MaxReceivedMessageSize = 2147483647;
+                    binding.MaxReceivedMessageSize = int.MaxValue;
 
                     /// <summary>
                     /// URL utilizada para o webservice.
@@ -575,7 +562,7 @@ namespace spedapi
                     
                     // só abrirá o mensageiro quando o trace estiver true
                     if (dados.Trace == true)
-                        System.Windows.Forms.MessageBox.Show(xml, "webservice - Ambiente 1");
+                        System.Windows.Forms.MessageBox.Show(xmlMsg, "webservice - Ambiente 1");
                     // NFSe service types other than Cancelamento, Autorizacao and
                     // ConsultaProtocolo fall through to the generic error element at the end.
                     switch (tipo)
@@ -590,7 +577,7 @@ namespace spedapi
                                 try
                                 {
                                     LPt = false;
-                                    nRetorno = serviceClient.cancelarNfse(xml);
+                                    nRetorno = serviceClient.cancelarNfse(xmlMsg);
                                 }
                                 catch (System.Exception g)
                                 {
@@ -610,7 +597,7 @@ namespace spedapi
                                 try
                                 {
                                     LPt = false;
-                                    nRetorno = serviceClient.recepcionarLoteRpsSincrono(xml);
+                                    nRetorno = serviceClient.recepcionarLoteRpsSincrono(xmlMsg);
                                 }
                                 catch (System.Exception g)
                                 {
@@ -628,7 +615,7 @@ namespace spedapi
                                 try
                                 {
                                     LPt = false;
-                                    nRetorno = serviceClient.consultarLoteRps(xml);
+                                    nRetorno = serviceClient.consultarLoteRps(xmlMsg);
                                 }
                                 catch (System.Exception g)
                                 {
@@ -721,7 +708,7 @@ namespace spedapi
             // Reached for any project and service combination that no branch returns from. The
             // element is named after the service type and includes urlEndPoint, which is still
             // empty unless a branch set it.
-            r = ou.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
+            r = docServico.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
             r.InnerText = "Problemas ao executar a operação. " + urlEndPoint;
             nRet = r.OuterXml;
 
@@ -749,7 +736,7 @@ namespace spedapi
             // because a buffered transport rejects a buffer size smaller than the received message
             // size.
             transport.MaxBufferSize = int.MaxValue;
-            transport.MaxReceivedMessageSize = 2147483647;
+            transport.MaxReceivedMessageSize = int.MaxValue;
             // If the certificate is missing, the handshake fails and the call throws; the calling
             // branch catches that exception.
             transport.RequireClientCertificate = true;
