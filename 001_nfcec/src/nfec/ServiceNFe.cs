@@ -72,9 +72,9 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                // 2147483647 is int.MaxValue. It lifts WCF's default 65536-byte
-                                // limit so that large replies are not refused.
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                // int.MaxValue lifts WCF's default 65536-byte limit so that large
+                                // replies are not refused.
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 // SecurityProtocol is a setting for the whole process. Assigning
                                 // it here also changes it for every other HTTPS connection in the
                                 // application, and TLS 1.2 becomes the only protocol allowed.
@@ -93,8 +93,8 @@ namespace nfec
                                 EndpointAddress tmpAdd = new EndpointAddress(url.Trim());
                                 StatusServicoSVCAN.NFeStatusServico4SoapClient tmpClient = new StatusServicoSVCAN.NFeStatusServico4SoapClient(tmpBinding, tmpAdd);
                                 // The second argument is true only for status and for the
-                                // sefazvirtual void call. Every other call passes false. What that
-                                // flag changes inside BuscaNroSerie is not shown here.
+                                // sefazvirtual void call. Every other call passes false. The flag
+                                // is BuscaNroSerie's avisaExpira parameter.
                                 tmpClient.ClientCredentials.ClientCertificate.Certificate=cert.BuscaNroSerie(dados.SerieCertificado,true, dados.Trace);
                                 return tmpClient.nfeStatusServicoNF(msg);
                             }
@@ -104,7 +104,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                                 if (dados.TipoAmbiente == "1")
@@ -139,7 +139,7 @@ namespace nfec
                                 var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                                 if (dados.TipoAmbiente == "1")
@@ -157,14 +157,6 @@ namespace nfec
                             else if (dados.UF == "MG")
                             {
                                 // MG
-                                var tmpBinding1 = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                // This binding is configured but never passed to anything. The MG
-                                // client below is an ASMX proxy that only uses Url and
-                                // ClientCertificates, so timeout and size settings made here have
-                                // no effect on it.
-                                tmpBinding1.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                tmpBinding1.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding1.MaxReceivedMessageSize = 2147483647;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.fazenda.mg.gov.br/nfce/services/NFeStatusServico4?WSDL";
@@ -176,8 +168,8 @@ namespace nfec
                                 // The MG proxy takes and returns wrapper objects whose Any array
                                 // holds raw XML nodes, not a bare XmlNode.
                                 var tmpClient = new StatusServicoMG.NFeStatusServico4();
-                                var codigoStatus = new StatusServicoMG.nfeDadosMsg();
-                                var resultado1 = new StatusServicoMG.nfeResultMsg();
+                                var dadosMsg = new StatusServicoMG.nfeDadosMsg();
+                                StatusServicoMG.nfeResultMsg resultado;
                                 tmpClient.Url = url;
                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, true, dados.Trace));
                                 // The XML declaration is removed from the caller's own document,
@@ -191,16 +183,13 @@ namespace nfec
                                     if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                         msg.OwnerDocument.RemoveChild(tmpChild);
                                 }
-                                XmlNode tmpNode = msg.OwnerDocument;
                                 // The whole document is sent, not msg itself. If msg is not the
-                                // document element, its siblings and ancestors go out as well. The
-                                // next assignment writes the same node a second time.
-                                codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                codigoStatus.Any[0] = tmpNode;
-                                resultado1 = tmpClient.nfeStatusServicoNF(codigoStatus);
+                                // document element, its siblings and ancestors go out as well.
+                                dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                resultado = tmpClient.nfeStatusServicoNF(dadosMsg);
                                 // Only the first node of the reply is returned. If Any is null or
                                 // empty this throws, and the catch turns that into an error node.
-                                return resultado1.Any[0];
+                                return resultado.Any[0];
                                 
                             }
 
@@ -224,23 +213,16 @@ namespace nfec
                                 // The request wrapper for MS is a type named nfeResultMsg, and the
                                 // reply uses nfeResultMsg1. These names come from the generated
                                 // proxy, and the call signature depends on them.
-                                var codigoStatus = new StatusServicoMS.nfeResultMsg();
-                                var resultado = new StatusServicoMS.nfeResultMsg1();
+                                var dadosMsg = new StatusServicoMS.nfeResultMsg();
+                                StatusServicoMS.nfeResultMsg1 resultado;
                                 foreach (XmlNode tmpChild in msg.OwnerDocument)
                                 {
                                     if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                         msg.OwnerDocument.RemoveChild(tmpChild);
                                 }
-                                XmlNode tmpNode = msg.OwnerDocument;
-                                codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                codigoStatus.Any[0] = tmpNode;
-                                resultado = tmpClient.nfeStatusServicoNF(codigoStatus);
-                                // Any[0] is already typed as an XmlNode, so the cast does not
-                                // convert anything. The result is XML and not JSON, whatever the
-                                // variable name says.
-                                var json = resultado.Any[0];
-                                var tmpNodeJson = (XmlNode)json;
-                                return tmpNodeJson;
+                                dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                resultado = tmpClient.nfeStatusServicoNF(dadosMsg);
+                                return resultado.Any[0];
                             }
 
                             // MT = 51
@@ -249,7 +231,7 @@ namespace nfec
                                 var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefaz.mt.gov.br/nfcews/services/NfeStatusServico4?WSDL";
@@ -269,7 +251,7 @@ namespace nfec
                                 var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefa.pr.gov.br/nfce/NFeStatusServico4?WSDL";
@@ -289,7 +271,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefazrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
@@ -306,14 +288,6 @@ namespace nfec
                             // SP = 35
                             else if (dados.UF == "SP")
                             {
-                                // This binding and the EndpointAddress below are never used. The
-                                // SP call goes through an ASMX proxy whose target is set only by
-                                // Url.
-                                BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-
-                                tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                                 // The SP status URLs have no ?WSDL suffix, unlike the SP URLs in
@@ -324,7 +298,6 @@ namespace nfec
                                     url = "https://homologacao.nfce.fazenda.sp.gov.br/ws/NFeStatusServico4.asmx";
                                 if (dados.Trace)
                                     MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'StatusServico' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress tmpAdd = new EndpointAddress(url.Trim());
 
                                 // SP and AM in status mode share the same ASMX proxy type,
                                 // NFeStatusServico4. Only the Url assigned to it tells the two
@@ -359,7 +332,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.svrs.rs.gov.br/ws/NfeStatusServico/NfeStatusServico4.asmx?WSDL";
@@ -378,7 +351,7 @@ namespace nfec
                         // state. The message box has already been shown and url is still empty, so
                         // the returned element has empty text.
                         auxNode = tmpDoc.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        auxNode.InnerText = url.ToString();
+                        auxNode.InnerText = url;
                         return auxNode;
                     }
                     catch (Exception ex)
@@ -407,7 +380,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://www.sefazvirtual.fazenda.gov.br/NFeAutorizacao4/NFeAutorizacao4.asmx?WSDL";
@@ -426,7 +399,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
@@ -454,7 +427,7 @@ namespace nfec
                                 var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                                 if (dados.TipoAmbiente == "1")
@@ -472,10 +445,6 @@ namespace nfec
                             else if (dados.UF == "MG")
                             {
                                 // MG
-                                var tmpBinding1 = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                tmpBinding1.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                tmpBinding1.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding1.MaxReceivedMessageSize = 2147483647;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.fazenda.mg.gov.br/nfce/services/NFeAutorizacao4?WSDL";
@@ -485,8 +454,8 @@ namespace nfec
                                     MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
 
                                 var tmpClient = new AutorizacaoMG.NFeAutorizacao4();
-                                var codigoStatus = new AutorizacaoMG.nfeDadosMsg();
-                                var resultado1 = new AutorizacaoMG.nfeResultMsg();
+                                var dadosMsg = new AutorizacaoMG.nfeDadosMsg();
+                                AutorizacaoMG.nfeResultMsg resultado;
                                 tmpClient.Url = url;
                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                                 foreach (XmlNode tmpChild in msg.OwnerDocument)
@@ -494,11 +463,9 @@ namespace nfec
                                     if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                         msg.OwnerDocument.RemoveChild(tmpChild);
                                 }
-                                XmlNode tmpNode = msg.OwnerDocument;
-                                codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                codigoStatus.Any[0] = tmpNode;
-                                resultado1 = tmpClient.nfeAutorizacaoLote(codigoStatus);
-                                return resultado1.Any[0];
+                                dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                resultado = tmpClient.nfeAutorizacaoLote(dadosMsg);
+                                return resultado.Any[0];
                             }
 
                             // MS = 50
@@ -515,20 +482,16 @@ namespace nfec
                                 var tmpClient = new AutorizacaoMS.NFeAutorizacao4();
                                 tmpClient.Url = url;
                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
-                                var codigoStatus = new AutorizacaoMS.nfeResultMsg();
-                                var resultado = new AutorizacaoMS.nfeResultMsg1();
+                                var dadosMsg = new AutorizacaoMS.nfeResultMsg();
+                                AutorizacaoMS.nfeResultMsg1 resultado;
                                 foreach (XmlNode tmpChild in msg.OwnerDocument)
                                 {
                                     if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                         msg.OwnerDocument.RemoveChild(tmpChild);
                                 }
-                                XmlNode tmpNode = msg.OwnerDocument;
-                                codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                codigoStatus.Any[0] = tmpNode;
-                                resultado = tmpClient.nfeAutorizacaoLote(codigoStatus);
-                                var json = resultado.Any[0];
-                                var tmpNodeJson = (XmlNode)json;
-                                return tmpNodeJson;
+                                dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                resultado = tmpClient.nfeAutorizacaoLote(dadosMsg);
+                                return resultado.Any[0];
                             }
 
                             // MT = 51
@@ -537,7 +500,7 @@ namespace nfec
                                 var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefaz.mt.gov.br/nfcews/services/NfeAutorizacao4?WSDL";
@@ -575,7 +538,7 @@ namespace nfec
                                 var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefazrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
@@ -592,10 +555,6 @@ namespace nfec
                             // SP = 35
                             else if (dados.UF == "SP")
                             {
-                                BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.fazenda.sp.gov.br/ws/NFeAutorizacao4.asmx?WSDL";
@@ -603,7 +562,6 @@ namespace nfec
                                     url = "https://homologacao.nfce.fazenda.sp.gov.br/ws/NFeAutorizacao4.asmx?WSDL";
                                 if (dados.Trace)
                                     MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'Autorizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress tmpAdd = new EndpointAddress(url.Trim());
                                 // SP, PR and AM all reuse the same NFeAutorizacao4 proxy type, so
                                 // that one proxy has to be able to handle all three hosts.
                                 var tmpClient = new NFeAutorizacao4.NFeAutorizacao4();
@@ -633,7 +591,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.svrs.rs.gov.br/ws/NfeAutorizacao/NFeAutorizacao4.asmx?WSDL";
@@ -675,7 +633,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://www.sefazvirtual.fazenda.gov.br/NFeRetAutorizacao4/NFeRetAutorizacao4.asmx?WSDL";
@@ -694,7 +652,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
@@ -722,7 +680,7 @@ namespace nfec
                                 var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                                 if (dados.TipoAmbiente == "1")
@@ -740,10 +698,6 @@ namespace nfec
                             else if (dados.UF == "MG")
                             {
                                 // MG
-                                var tmpBinding1 = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                tmpBinding1.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                tmpBinding1.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding1.MaxReceivedMessageSize = 2147483647;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.fazenda.mg.gov.br/nfce/services/NFeRetAutorizacao4?WSDL";
@@ -753,8 +707,8 @@ namespace nfec
                                     MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
 
                                 var tmpClient = new RetAutorizacaoMG.NFeRetAutorizacao4();
-                                var codigoStatus = new RetAutorizacaoMG.nfeDadosMsg();
-                                var resultado1 = new RetAutorizacaoMG.nfeResultMsg();
+                                var dadosMsg = new RetAutorizacaoMG.nfeDadosMsg();
+                                RetAutorizacaoMG.nfeResultMsg resultado;
                                 tmpClient.Url = url;
                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                                 foreach (XmlNode tmpChild in msg.OwnerDocument)
@@ -762,11 +716,9 @@ namespace nfec
                                     if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                         msg.OwnerDocument.RemoveChild(tmpChild);
                                 }
-                                XmlNode tmpNode = msg.OwnerDocument;
-                                codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                codigoStatus.Any[0] = tmpNode;
-                                resultado1 = tmpClient.nfeRetAutorizacaoLote(codigoStatus);
-                                return resultado1.Any[0];
+                                dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                resultado = tmpClient.nfeRetAutorizacaoLote(dadosMsg);
+                                return resultado.Any[0];
 
                             }
 
@@ -787,20 +739,16 @@ namespace nfec
                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                                 // Unlike the other MS calls, this one uses a nfeDadosMsg request
                                 // and a nfeResultMsg reply type.
-                                var codigoStatus = new RetAutorizacaoMS.nfeDadosMsg();
-                                var resultado = new RetAutorizacaoMS.nfeResultMsg();
+                                var dadosMsg = new RetAutorizacaoMS.nfeDadosMsg();
+                                RetAutorizacaoMS.nfeResultMsg resultado;
                                 foreach (XmlNode tmpChild in msg.OwnerDocument)
                                 {
                                     if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                         msg.OwnerDocument.RemoveChild(tmpChild);
                                 }
-                                XmlNode tmpNode = msg.OwnerDocument;
-                                codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                codigoStatus.Any[0] = tmpNode;
-                                resultado = tmpClient.nfeRetAutorizacaoLote(codigoStatus);
-                                var json = resultado.Any[0];
-                                var tmpNodeJson = (XmlNode)json;
-                                return tmpNodeJson;
+                                dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                resultado = tmpClient.nfeRetAutorizacaoLote(dadosMsg);
+                                return resultado.Any[0];
                             }
 
                             // MT = 51
@@ -809,7 +757,7 @@ namespace nfec
                                 var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefaz.mt.gov.br/nfcews/services/NfeRetAutorizacao4?wsdl";
@@ -829,7 +777,7 @@ namespace nfec
                                 var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefa.pr.gov.br/nfce/NFeRetAutorizacao4?wsdl";
@@ -849,7 +797,7 @@ namespace nfec
                                 var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefazrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
@@ -866,10 +814,6 @@ namespace nfec
                             // SP = 35
                             else if (dados.UF == "SP")
                             {
-                                BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.fazenda.sp.gov.br/ws/NFeRetAutorizacao4.asmx?WSDL";
@@ -877,7 +821,6 @@ namespace nfec
                                     url = "https://homologacao.nfce.fazenda.sp.gov.br/ws/NFeRetAutorizacao4.asmx?WSDL";
                                 if (dados.Trace)
                                     MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "RetAutorizacao - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress tmpAdd = new EndpointAddress(url.Trim());
                                 var tmpClient = new NFeRetAutorizacao4.NFeRetAutorizacao4();
                                 tmpClient.Url = url;
                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
@@ -905,7 +848,7 @@ namespace nfec
                                 var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.svrs.rs.gov.br/ws/NfeRetAutorizacao/NFeRetAutorizacao4.asmx?WSDL";
@@ -948,7 +891,7 @@ namespace nfec
                                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                                 if (dados.TipoAmbiente == "1")
                                                     url = "https://www.sefazvirtual.fazenda.gov.br/NFeRecepcaoEvento4/NFeRecepcaoEvento4.asmx?WSDL";
@@ -968,7 +911,7 @@ namespace nfec
                                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                                 if (dados.TipoAmbiente == "1")
                                                     url = "https://nfce.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
@@ -996,7 +939,7 @@ namespace nfec
                                                 var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                                                 if (dados.TipoAmbiente == "1")
@@ -1015,10 +958,6 @@ namespace nfec
                                             else if (dados.UF == "MG")
                                             {
                                                 // MG
-                                                var tmpBinding1 = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                                tmpBinding1.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                                tmpBinding1.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                                tmpBinding1.MaxReceivedMessageSize = 2147483647;
                                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                                 if (dados.TipoAmbiente == "1")
                                                     url = "https://nfce.fazenda.mg.gov.br/nfce/services/NFeRecepcaoEvento4?WSDL";
@@ -1028,8 +967,8 @@ namespace nfec
                                                     MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
 
                                                 var tmpClient = new RecepcaoEventoMG.NFeRecepcaoEvento4();
-                                                var codigoStatus = new RecepcaoEventoMG.nfeDadosMsg();
-                                                var resultado1 = new RecepcaoEventoMG.nfeResultMsg();
+                                                var dadosMsg = new RecepcaoEventoMG.nfeDadosMsg();
+                                                RecepcaoEventoMG.nfeResultMsg resultado;
                                                 tmpClient.Url = url;
                                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                                                 foreach (XmlNode tmpChild in msg.OwnerDocument)
@@ -1037,11 +976,9 @@ namespace nfec
                                                     if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                                         msg.OwnerDocument.RemoveChild(tmpChild);
                                                 }
-                                                XmlNode tmpNode = msg.OwnerDocument;
-                                                codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                                codigoStatus.Any[0] = tmpNode;
-                                                resultado1 = tmpClient.nfeRecepcaoEvento(codigoStatus);
-                                                return resultado1.Any[0];
+                                                dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                                resultado = tmpClient.nfeRecepcaoEvento(dadosMsg);
+                                                return resultado.Any[0];
                                             }
 
                                             // MS = 50
@@ -1058,20 +995,16 @@ namespace nfec
                                                 var tmpClient = new RecepcaoEventoMS.NFeRecepcaoEvento4();
                                                 tmpClient.Url = url;
                                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
-                                                var codigoStatus = new RecepcaoEventoMS.nfeResultMsg();
-                                                var resultado = new RecepcaoEventoMS.nfeResultMsg1();
+                                                var dadosMsg = new RecepcaoEventoMS.nfeResultMsg();
+                                                RecepcaoEventoMS.nfeResultMsg1 resultado;
                                                 foreach (XmlNode tmpChild in msg.OwnerDocument)
                                                 {
                                                     if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                                         msg.OwnerDocument.RemoveChild(tmpChild);
                                                 }
-                                                XmlNode tmpNode = msg.OwnerDocument;
-                                                codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                                codigoStatus.Any[0] = tmpNode;
-                                                resultado = tmpClient.nfeRecepcaoEvento(codigoStatus);
-                                                var json = resultado.Any[0];
-                                                var tmpNodeJson = (XmlNode)json;
-                                                return tmpNodeJson;
+                                                dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                                resultado = tmpClient.nfeRecepcaoEvento(dadosMsg);
+                                                return resultado.Any[0];
                                             }
 
                                             // MT = 51
@@ -1080,7 +1013,7 @@ namespace nfec
                                                 var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                                 if (dados.TipoAmbiente == "1")
                                                     url = "https://nfce.sefaz.mt.gov.br/nfcews/services/RecepcaoEvento4?WSDL";
@@ -1100,7 +1033,7 @@ namespace nfec
                                                 var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                                 if (dados.TipoAmbiente == "1")
                                                     url = "https://nfce.sefa.pr.gov.br/nfce/NFeRecepcaoEvento4?WSDL";
@@ -1120,7 +1053,7 @@ namespace nfec
                                                 var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                                 if (dados.TipoAmbiente == "1")
                                                     url = "https://nfce.sefazrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
@@ -1137,10 +1070,6 @@ namespace nfec
                                             // SP = 35
                                             else if (dados.UF == "SP")
                                             {
-                                                BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                                tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                                tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                                tmpBinding.MaxReceivedMessageSize = 2147483647;
                                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                                 if (dados.TipoAmbiente == "1")
                                                     url = "https://nfce.fazenda.sp.gov.br/ws/NFeRecepcaoEvento4.asmx?WSDL";
@@ -1148,7 +1077,6 @@ namespace nfec
                                                     url = "https://homologacao.nfce.fazenda.sp.gov.br/ws/NFeRecepcaoEvento4.asmx?WSDL";
                                                 if (dados.Trace)
                                                     MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'RecepcaoEvento' - Ambiente (" + dados.TipoAmbiente + ")");
-                                                EndpointAddress tmpAdd = new EndpointAddress(url.Trim());
                                                 var tmpClient = new NFeRecepcaoEvento4.NFeRecepcaoEvento4();
                                                 tmpClient.Url = url;
                                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
@@ -1176,7 +1104,7 @@ namespace nfec
                                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                                 if (dados.TipoAmbiente == "1")
                                                     url = "https://nfce.svrs.rs.gov.br/ws/recepcaoevento/recepcaoevento4.asmx?WSDL";
@@ -1221,7 +1149,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://www.sefazvirtual.fazenda.gov.br/NFeConsultaProtocolo4/NFeConsultaProtocolo4.asmx?WSDL";
@@ -1240,7 +1168,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
@@ -1268,7 +1196,7 @@ namespace nfec
                                 var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                                 if (dados.TipoAmbiente == "1")
@@ -1286,10 +1214,6 @@ namespace nfec
                             else if (dados.UF == "MG")
                             {
                                 // MG
-                                var tmpBinding1 = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                tmpBinding1.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                tmpBinding1.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding1.MaxReceivedMessageSize = 2147483647;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.fazenda.mg.gov.br/nfce/services/NFeConsultaProtocolo4?WSDL";
@@ -1299,8 +1223,8 @@ namespace nfec
                                     MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
 
                                 var tmpClient = new ConsultaMG.NFeConsultaProtocolo4();
-                                var codigoStatus = new ConsultaMG.nfeDadosMsg();
-                                var resultado1 = new ConsultaMG.nfeResultMsg();
+                                var dadosMsg = new ConsultaMG.nfeDadosMsg();
+                                ConsultaMG.nfeResultMsg resultado;
                                 tmpClient.Url = url;
                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                                 foreach (XmlNode tmpChild in msg.OwnerDocument)
@@ -1308,11 +1232,9 @@ namespace nfec
                                     if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                         msg.OwnerDocument.RemoveChild(tmpChild);
                                 }
-                                XmlNode tmpNode = msg.OwnerDocument;
-                                codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                codigoStatus.Any[0] = tmpNode;
-                                resultado1 = tmpClient.nfeConsultaNF(codigoStatus);
-                                return resultado1.Any[0];
+                                dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                resultado = tmpClient.nfeConsultaNF(dadosMsg);
+                                return resultado.Any[0];
 
                             }
 
@@ -1330,20 +1252,16 @@ namespace nfec
                                 var tmpClient = new ConsultaMS.NFeConsultaProtocolo4();
                                 tmpClient.Url = url;
                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
-                                var codigoStatus = new ConsultaMS.nfeResultMsg();
-                                var resultado = new ConsultaMS.nfeResultMsg1();
+                                var dadosMsg = new ConsultaMS.nfeResultMsg();
+                                ConsultaMS.nfeResultMsg1 resultado;
                                 foreach (XmlNode tmpChild in msg.OwnerDocument)
                                 {
                                     if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                         msg.OwnerDocument.RemoveChild(tmpChild);
                                 }
-                                XmlNode tmpNode = msg.OwnerDocument;
-                                codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                codigoStatus.Any[0] = tmpNode;
-                                resultado = tmpClient.nfeConsultaNF(codigoStatus);
-                                var json = resultado.Any[0];
-                                var tmpNodeJson = (XmlNode)json;
-                                return tmpNodeJson;
+                                dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                resultado = tmpClient.nfeConsultaNF(dadosMsg);
+                                return resultado.Any[0];
                             }
 
                             // MT = 51
@@ -1352,7 +1270,7 @@ namespace nfec
                                 var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefaz.mt.gov.br/nfcews/services/NfeConsulta4?WSDL";
@@ -1372,7 +1290,7 @@ namespace nfec
                                 var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefa.pr.gov.br/nfce/NFeConsultaProtocolo4?WSDL";
@@ -1392,7 +1310,7 @@ namespace nfec
                                 var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.sefazrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
@@ -1409,10 +1327,6 @@ namespace nfec
                             // SP = 35
                             else if (dados.UF == "SP")
                             {
-                                BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.fazenda.sp.gov.br/ws/NFeConsultaProtocolo4.asmx?WSDL";
@@ -1420,7 +1334,6 @@ namespace nfec
                                     url = "https://homologacao.nfce.fazenda.sp.gov.br/ws/NFeConsultaProtocolo4.asmx?WSDL";
                                 if (dados.Trace)
                                     MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'Consulta' - Ambiente (" + dados.TipoAmbiente + ")");
-                                EndpointAddress tmpAdd = new EndpointAddress(url.Trim());
                                 var tmpClient = new NFeConsultaProtocolo4.NFeConsultaProtocolo4();
                                 tmpClient.Url= url;
                                 tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
@@ -1449,7 +1362,7 @@ namespace nfec
                                 BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                 tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                 tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                 if (dados.TipoAmbiente == "1")
                                     url = "https://nfce.svrs.rs.gov.br/ws/NfeConsulta/NfeConsulta4.asmx?WSDL";
@@ -1489,7 +1402,7 @@ namespace nfec
                             BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                             tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                             tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                            tmpBinding.MaxReceivedMessageSize = 2147483647;
+                            tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                                 url = "https://nfe.sefaz.ba.gov.br/webservices/CadConsultaCadastro4/CadConsultaCadastro4.asmx?WSDL";
@@ -1508,7 +1421,7 @@ namespace nfec
                             BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                             tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                             tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                            tmpBinding.MaxReceivedMessageSize = 2147483647;
+                            tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                             // CE has a single URL, used no matter what TipoAmbiente is. The trace
@@ -1528,7 +1441,7 @@ namespace nfec
                             var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                             tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                             tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                            tmpBinding.MaxReceivedMessageSize = 2147483647;
+                            tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                             if (dados.TipoAmbiente == "1")
@@ -1565,9 +1478,7 @@ namespace nfec
                                 if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                     msg.OwnerDocument.RemoveChild(tmpChild);
                             }
-                            XmlNode tmpNode = msg.OwnerDocument;
-                            var resultado = tmpClient.consultaCadastro(tmpNode);
-                            return resultado;
+                            return tmpClient.consultaCadastro(msg.OwnerDocument);
                         }
 
                         // MT = 51
@@ -1576,7 +1487,7 @@ namespace nfec
                             var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                             tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                             tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                            tmpBinding.MaxReceivedMessageSize = 2147483647;
+                            tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                                 url = "https://nfe.sefaz.mt.gov.br/nfews/v2/services/CadConsultaCadastro4?WSDL";
@@ -1596,7 +1507,7 @@ namespace nfec
                             var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                             tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                             tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                            tmpBinding.MaxReceivedMessageSize = 2147483647;
+                            tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                                 url = "https://nfce.sefa.pr.gov.br/nfce/CadConsultaCadastro4?WSDL";
@@ -1624,7 +1535,7 @@ namespace nfec
                             NFeCadastro2.nfeCabecMsg tmpCab = new NFeCadastro2.nfeCabecMsg();
 
                             // cUF is the numeric IBGE code returned by util.CodUFIBGE, turned into
-                            // a string, for example "43" for RS according to the branch comment.
+                            // a string, for example "43" for RS.
                             tmpCab.cUF = util.CodUFIBGE(dados.UF).ToString();
                             tmpCab.versaoDados = "2.00";
 
@@ -1639,10 +1550,6 @@ namespace nfec
                         // SP = 35
                         else if (dados.UF == "SP")
                         {
-                            BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                            tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                            tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                            tmpBinding.MaxReceivedMessageSize = 2147483647;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             if (dados.TipoAmbiente == "1")
                                 url = "https://nfe.fazenda.sp.gov.br/ws/cadconsultacadastro4.asmx?WSDL";
@@ -1650,7 +1557,6 @@ namespace nfec
                                 url = "https://homologacao.nfe.fazenda.sp.gov.br/ws/cadconsultacadastro4.asmx?WSDL";
                             if (dados.Trace)
                                 MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'ConsultaCadastro' - Ambiente (" + dados.TipoAmbiente + ")");
-                            EndpointAddress tmpAdd = new EndpointAddress(url.Trim());
                             var tmpClient = new CadConsultaCadastro4.CadConsultaCadastro4();
                             tmpClient.Url = url;
                             tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
@@ -1700,7 +1606,7 @@ namespace nfec
                             BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                             tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                             tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                            tmpBinding.MaxReceivedMessageSize = 2147483647;
+                            tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                             // Every state not named above uses one fixed svrs cadastro URL,
                             // whatever the environment.
@@ -1730,7 +1636,7 @@ namespace nfec
                         BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                         tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                         tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                        tmpBinding.MaxReceivedMessageSize = 2147483647;
+                        tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                         ServicePointManager.Expect100Continue = true;
                         ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                         if (dados.TipoAmbiente == "1")
@@ -1767,7 +1673,7 @@ namespace nfec
                                     BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                     tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                     tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                    tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                    tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                     if (dados.TipoAmbiente == "1")
                                         url = "https://www.sefazvirtual.fazenda.gov.br/NFeInutilizacao4/NFeInutilizacao4.asmx?WSDL";
@@ -1798,7 +1704,7 @@ namespace nfec
                                     var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                     tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                     tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                    tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                    tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
                                     if (dados.TipoAmbiente == "1")
@@ -1816,10 +1722,6 @@ namespace nfec
                                 else if (dados.UF == "MG")
                                 {
                                     // MG
-                                    var tmpBinding1 = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                    tmpBinding1.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                    tmpBinding1.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                    tmpBinding1.MaxReceivedMessageSize = 2147483647;
                                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                     if (dados.TipoAmbiente == "1")
                                         url = "https://nfce.fazenda.mg.gov.br/nfce/services/NFeInutilizacao4?WSDL";
@@ -1829,8 +1731,8 @@ namespace nfec
                                         MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
 
                                     var tmpClient = new InutilizacaoMG.NFeInutilizacao4();
-                                    var codigoStatus = new InutilizacaoMG.nfeDadosMsg();
-                                    var resultado1 = new InutilizacaoMG.nfeResultMsg();
+                                    var dadosMsg = new InutilizacaoMG.nfeDadosMsg();
+                                    InutilizacaoMG.nfeResultMsg resultado;
                                     tmpClient.Url = url;
                                     tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
                                     foreach (XmlNode tmpChild in msg.OwnerDocument)
@@ -1838,11 +1740,9 @@ namespace nfec
                                         if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                             msg.OwnerDocument.RemoveChild(tmpChild);
                                     }
-                                    XmlNode tmpNode = msg.OwnerDocument;
-                                    codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                    codigoStatus.Any[0] = tmpNode;
-                                    resultado1 = tmpClient.nfeInutilizacaoNF(codigoStatus);
-                                    return resultado1.Any[0];
+                                    dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                    resultado = tmpClient.nfeInutilizacaoNF(dadosMsg);
+                                    return resultado.Any[0];
                                 }
 
                                 // MS = 50
@@ -1859,20 +1759,16 @@ namespace nfec
                                     var tmpClient = new InutilizacaoMS.NFeInutilizacao4();
                                     tmpClient.Url = url;
                                     tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
-                                    var codigoStatus = new InutilizacaoMS.nfeResultMsg();
-                                    var resultado = new InutilizacaoMS.nfeResultMsg1();
+                                    var dadosMsg = new InutilizacaoMS.nfeResultMsg();
+                                    InutilizacaoMS.nfeResultMsg1 resultado;
                                     foreach (XmlNode tmpChild in msg.OwnerDocument)
                                     {
                                         if (tmpChild.NodeType == XmlNodeType.XmlDeclaration)
                                             msg.OwnerDocument.RemoveChild(tmpChild);
                                     }
-                                    XmlNode tmpNode = msg.OwnerDocument;
-                                    codigoStatus.Any = new XmlNode[] { msg.OwnerDocument };
-                                    codigoStatus.Any[0] = tmpNode;
-                                    resultado = tmpClient.nfeInutilizacaoNF(codigoStatus);
-                                    var json = resultado.Any[0];
-                                    var tmpNodeJson = (XmlNode)json;
-                                    return tmpNodeJson;
+                                    dadosMsg.Any = new XmlNode[] { msg.OwnerDocument };
+                                    resultado = tmpClient.nfeInutilizacaoNF(dadosMsg);
+                                    return resultado.Any[0];
                                 }
 
                                 // MT = 51
@@ -1881,7 +1777,7 @@ namespace nfec
                                     var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                     tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                     tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                    tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                    tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                     if (dados.TipoAmbiente == "1")
                                         url = "https://nfce.sefaz.mt.gov.br/nfcews/services/NfeInutilizacao4?WSDL";
@@ -1901,7 +1797,7 @@ namespace nfec
                                     var tmpBinding = new WSHttpBinding(SecurityMode.Transport);
                                     tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                     tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                    tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                    tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                     if (dados.TipoAmbiente == "1")
                                         url = "https://nfce.sefa.pr.gov.br/nfce/NFeInutilizacao4?WSDL";
@@ -1921,7 +1817,7 @@ namespace nfec
                                     var tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                     tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                     tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                    tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                    tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                     if (dados.TipoAmbiente == "1")
                                         url = "https://nfce.sefazrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx?WSDL";
@@ -1938,10 +1834,6 @@ namespace nfec
                                 // SP = 35
                                 else if (dados.UF == "SP")
                                 {
-                                    BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
-                                    tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
-                                    tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                    tmpBinding.MaxReceivedMessageSize = 2147483647;
                                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                     if (dados.TipoAmbiente == "1")
                                         url = "https://nfce.fazenda.sp.gov.br/ws/NFeInutilizacao4.asmx?WSDL";
@@ -1949,7 +1841,6 @@ namespace nfec
                                         url = "https://homologacao.nfce.fazenda.sp.gov.br/ws/NFeInutilizacao4.asmx?WSDL";
                                     if (dados.Trace)
                                         MessageBox.Show(url + "\r\n" + auxNode.OuterXml, "Serviço 'Inutilizacao' - Ambiente (" + dados.TipoAmbiente + ")");
-                                    EndpointAddress tmpAdd = new EndpointAddress(url.Trim());
                                     var tmpClient = new NFeInutilizacao4.NFeInutilizacao4();
                                     tmpClient.Url = url;
                                     tmpClient.ClientCertificates.Add(cert.BuscaNroSerie(dados.SerieCertificado, false, dados.Trace));
@@ -1977,7 +1868,7 @@ namespace nfec
                                     BasicHttpBinding tmpBinding = new BasicHttpBinding(BasicHttpSecurityMode.Transport);
                                     tmpBinding.Security.Transport.ClientCredentialType = HttpClientCredentialType.Certificate;
                                     tmpBinding.ReceiveTimeout = TimeSpan.FromMinutes(dados.WsTimeOut);
-                                    tmpBinding.MaxReceivedMessageSize = 2147483647;
+                                    tmpBinding.MaxReceivedMessageSize = int.MaxValue;
                                     ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                                     if (dados.TipoAmbiente == "1")
                                         url = "https://nfce.svrs.rs.gov.br/ws/nfeinutilizacao/nfeinutilizacao4.asmx?WSDL";
@@ -1992,7 +1883,7 @@ namespace nfec
                                 }
                             }
                         auxNode = tmpDoc.CreateNode(XmlNodeType.Element, tipo.ToString(), null);
-                        auxNode.InnerText = url.ToString();
+                        auxNode.InnerText = url;
                         return auxNode;
                     }
                     catch (Exception ex)
