@@ -99,7 +99,7 @@ namespace nfec
 				XmlNodeList xnList = doc.GetElementsByTagName(tag);
 				foreach (XmlNode SubNode in xnList)
 				{
-					return SubNode.OuterXml.ToString();
+					return SubNode.OuterXml;
 				}
 			}
 			catch (Exception er)
@@ -156,12 +156,12 @@ namespace nfec
 		{
 			try
 			{
-				byte[] i = System.Text.Encoding.UTF8.GetBytes(textoQRCode);
+				byte[] dados = System.Text.Encoding.UTF8.GetBytes(textoQRCode);
 				using (System.Security.Cryptography.RSACryptoServiceProvider rsa =
 					(System.Security.Cryptography.RSACryptoServiceProvider)X509Cert.PrivateKey)
 				{
 					byte[] signature =
-						rsa.SignData(i, "SHA1");
+						rsa.SignData(dados, "SHA1");
 					return Convert.ToBase64String(signature);
 				}
 			}
@@ -277,30 +277,29 @@ namespace nfec
 
 		public static string LimpaTexto(string strTexto)
 		{
-			var varible = strTexto;
-			if (varible != null || varible != string.Empty)
+			var texto = strTexto;
+			if (texto != null || texto != string.Empty)
 			{
-				varible = varible.Replace(".", string.Empty);
-				varible = varible.Replace("/", string.Empty);
-				varible = varible.Replace("(", string.Empty);
-				varible = varible.Replace(")", string.Empty);
-				varible = varible.Replace("*", string.Empty);
-				varible = varible.Replace("@", string.Empty);
-				varible = varible.Replace("#", string.Empty);
-				varible = varible.Replace("$", string.Empty);
-				varible = varible.Replace("$", string.Empty);
-				varible = varible.Replace("~", string.Empty);
-				varible = varible.Replace("^", string.Empty);
-				varible = varible.Replace("`", string.Empty);
-				varible = varible.Replace("-", string.Empty);
-				varible = varible.Replace("´", string.Empty);
-				varible = varible.Replace("&", "&amp;");
-				varible = varible.Replace("<", "&lt;");
-				varible = varible.Replace(">", "&gt;");
-				varible = varible.Replace("\"", "&quot;");
-				varible = varible.Replace("'", "&#39;");
+				texto = texto.Replace(".", string.Empty);
+				texto = texto.Replace("/", string.Empty);
+				texto = texto.Replace("(", string.Empty);
+				texto = texto.Replace(")", string.Empty);
+				texto = texto.Replace("*", string.Empty);
+				texto = texto.Replace("@", string.Empty);
+				texto = texto.Replace("#", string.Empty);
+				texto = texto.Replace("$", string.Empty);
+				texto = texto.Replace("~", string.Empty);
+				texto = texto.Replace("^", string.Empty);
+				texto = texto.Replace("`", string.Empty);
+				texto = texto.Replace("-", string.Empty);
+				texto = texto.Replace("´", string.Empty);
+				texto = texto.Replace("&", "&amp;");
+				texto = texto.Replace("<", "&lt;");
+				texto = texto.Replace(">", "&gt;");
+				texto = texto.Replace("\"", "&quot;");
+				texto = texto.Replace("'", "&#39;");
 			}
-			return retiraAcentos(varible.Trim());
+			return retiraAcentos(texto.Trim());
 		}
 		public static string CortaTexto(string texto, int digitos)
 		{
@@ -312,29 +311,28 @@ namespace nfec
 
 		public static string LimpaTextoSemHifen(string strTexto)
 		{
-			var varible = strTexto;
-			if (varible != null || varible != string.Empty)
+			var texto = strTexto;
+			if (texto != null || texto != string.Empty)
 			{
-				varible = varible.Replace(".", string.Empty);
-				varible = varible.Replace("/", string.Empty);
-				varible = varible.Replace("(", string.Empty);
-				varible = varible.Replace(")", string.Empty);
-				varible = varible.Replace("*", string.Empty);
-				varible = varible.Replace("@", string.Empty);
-				varible = varible.Replace("#", string.Empty);
-				varible = varible.Replace("$", string.Empty);
-				varible = varible.Replace("$", string.Empty);
-				varible = varible.Replace("~", string.Empty);
-				varible = varible.Replace("^", string.Empty);
-				varible = varible.Replace("`", string.Empty);
-				varible = varible.Replace("´", string.Empty);
-				varible = varible.Replace("&", "&amp;");
-				varible = varible.Replace("<", "&lt;");
-				varible = varible.Replace(">", "&gt;");
-				varible = varible.Replace("\"", "&quot;");
-				varible = varible.Replace("'", "&#39;");
+				texto = texto.Replace(".", string.Empty);
+				texto = texto.Replace("/", string.Empty);
+				texto = texto.Replace("(", string.Empty);
+				texto = texto.Replace(")", string.Empty);
+				texto = texto.Replace("*", string.Empty);
+				texto = texto.Replace("@", string.Empty);
+				texto = texto.Replace("#", string.Empty);
+				texto = texto.Replace("$", string.Empty);
+				texto = texto.Replace("~", string.Empty);
+				texto = texto.Replace("^", string.Empty);
+				texto = texto.Replace("`", string.Empty);
+				texto = texto.Replace("´", string.Empty);
+				texto = texto.Replace("&", "&amp;");
+				texto = texto.Replace("<", "&lt;");
+				texto = texto.Replace(">", "&gt;");
+				texto = texto.Replace("\"", "&quot;");
+				texto = texto.Replace("'", "&#39;");
 			}
-			return retiraAcentos(varible.Trim());
+			return retiraAcentos(texto.Trim());
 		}
 
 		public static string CortaTextoEsquerda(string texto, int digitos)
@@ -349,13 +347,13 @@ namespace nfec
 		{
 			if (valor.Trim() == string.Empty)
 				valor = "0";
-			var type = string.Empty;
+			var zeros = string.Empty;
 			try
 			{
 				for (int i = 0; i < decimais; i++)
-					type += "0";
+					zeros += "0";
 
-				return string.Format("{0:0." + type + "}", Convert.ToDouble(valor.Replace(".", ","))).Replace(",", ".");
+				return string.Format("{0:0." + zeros + "}", Convert.ToDouble(valor.Replace(".", ","))).Replace(",", ".");
 			}
 			catch (Exception)
 			{
@@ -371,132 +369,132 @@ namespace nfec
 		}
 		public static string TirarAcentos(string texto)
 		{
-			var variable = "";
+			var semAcentos = "";
 			for (int i = 0; i < texto.Length; i++)
 			{
 				if (texto[i].ToString() == "ã")
-					variable += "a";
+					semAcentos += "a";
 				else
 		if (texto[i].ToString() == "á")
-					variable += "a";
+					semAcentos += "a";
 				else
 		if (texto[i].ToString() == "à")
-					variable += "a";
+					semAcentos += "a";
 				else
 		if (texto[i].ToString() == "â")
-					variable += "a";
+					semAcentos += "a";
 				else
 		if (texto[i].ToString() == "ä")
-					variable += "a";
+					semAcentos += "a";
 				else
 		if (texto[i].ToString() == "é")
-					variable += "e";
+					semAcentos += "e";
 				else
 		if (texto[i].ToString() == "è")
-					variable += "e";
+					semAcentos += "e";
 				else
 		if (texto[i].ToString() == "ê")
-					variable += "e";
+					semAcentos += "e";
 				else
 		if (texto[i].ToString() == "ë")
-					variable += "e";
+					semAcentos += "e";
 				else
 		if (texto[i].ToString() == "í")
-					variable += "i";
+					semAcentos += "i";
 				else
 		if (texto[i].ToString() == "ì")
-					variable += "i";
+					semAcentos += "i";
 				else
 		if (texto[i].ToString() == "ï")
-					variable += "i";
+					semAcentos += "i";
 				else
 		if (texto[i].ToString() == "õ")
-					variable += "o";
+					semAcentos += "o";
 				else
 		if (texto[i].ToString() == "ó")
-					variable += "o";
+					semAcentos += "o";
 				else
 		if (texto[i].ToString() == "ò")
-					variable += "o";
+					semAcentos += "o";
 				else
 		if (texto[i].ToString() == "ö")
-					variable += "o";
+					semAcentos += "o";
 				else
 		if (texto[i].ToString() == "ú")
-					variable += "u";
+					semAcentos += "u";
 				else
 		if (texto[i].ToString() == "ù")
-					variable += "u";
+					semAcentos += "u";
 				else
 		if (texto[i].ToString() == "ü")
-					variable += "u";
+					semAcentos += "u";
 				else
 		if (texto[i].ToString() == "ç")
-					variable += "c";
+					semAcentos += "c";
 				else
 		if (texto[i].ToString() == "Ã")
-					variable += "A";
+					semAcentos += "A";
 				else
 		if (texto[i].ToString() == "Á")
-					variable += "A";
+					semAcentos += "A";
 				else
 		if (texto[i].ToString() == "À")
-					variable += "A";
+					semAcentos += "A";
 				else
 		if (texto[i].ToString() == "Â")
-					variable += "A";
+					semAcentos += "A";
 				else
 		if (texto[i].ToString() == "Ä")
-					variable += "A";
+					semAcentos += "A";
 				else
 		if (texto[i].ToString() == "É")
-					variable += "E";
+					semAcentos += "E";
 				else
 		if (texto[i].ToString() == "È")
-					variable += "E";
+					semAcentos += "E";
 				else
 		if (texto[i].ToString() == "Ê")
-					variable += "E";
+					semAcentos += "E";
 				else
 		if (texto[i].ToString() == "Ë")
-					variable += "E";
+					semAcentos += "E";
 				else
 		if (texto[i].ToString() == "Í")
-					variable += "I";
+					semAcentos += "I";
 				else
 		if (texto[i].ToString() == "Ì")
-					variable += "I";
+					semAcentos += "I";
 				else
 		if (texto[i].ToString() == "Ï")
-					variable += "I";
+					semAcentos += "I";
 				else
 		if (texto[i].ToString() == "Õ")
-					variable += "O";
+					semAcentos += "O";
 				else
 		if (texto[i].ToString() == "Ó")
-					variable += "O";
+					semAcentos += "O";
 				else
 		if (texto[i].ToString() == "Ò")
-					variable += "O";
+					semAcentos += "O";
 				else
 		if (texto[i].ToString() == "Ö")
-					variable += "O";
+					semAcentos += "O";
 				else
 		if (texto[i].ToString() == "Ú")
-					variable += "U";
+					semAcentos += "U";
 				else
 		if (texto[i].ToString() == "Ù")
-					variable += "U";
+					semAcentos += "U";
 				else
 		if (texto[i].ToString() == "Ü")
-					variable += "U";
+					semAcentos += "U";
 				else
 		if (texto[i].ToString() == "Ç")
-					variable += "C";
+					semAcentos += "C";
 				else
-					variable += texto[i].ToString();
+					semAcentos += texto[i].ToString();
 			}
-			return variable;
+			return semAcentos;
 		}
 
 		public static string ParametroConfig(string chave, string chDefault)
@@ -505,7 +503,7 @@ namespace nfec
 		}
 		public static string ParametroConfig(string path, string chave, string chDefault)
 		{
-			var variable = string.Empty;
+			var valor = string.Empty;
 			if (!string.IsNullOrEmpty(path))
 			{
 				path = "\\" + path;
@@ -513,26 +511,25 @@ namespace nfec
 			var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvPrm + path);
 			try
 			{
-				variable = key.GetValue(chave).ToString();
+				valor = key.GetValue(chave).ToString();
 			}
 			catch
 			{
-				variable = chDefault;
+				valor = chDefault;
 			}
 			finally
 			{
 				if (key != null)
 					key.Close();
 			}
-			return variable;
+			return valor;
 		}
 
 		public string NfeDataCert(string noSerieCert)
 		{
 			var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvPrm, true);
-			X509Certificate2 cert = new X509Certificate2();
 			var certificado = new Certificado();
-			cert = certificado.BuscaNroSerie(noSerieCert, false, true);
+			var cert = certificado.BuscaNroSerie(noSerieCert, false, true);
 			string data = cert.GetExpirationDateString().Substring(0, 10);
 			key.Close();
 			return data;
@@ -713,7 +710,7 @@ namespace nfec
 				nfeCabecMsg.versaoDados = key.GetValue("VerProc").ToString();
 				nfeAutorizacao.nfeCabecMsgValue = nfeCabecMsg;
 
-				if (tipoEmissao == 6)
+				if (tipoEmissao == liTipoEmissao.teContingSVCAN)
 				{
 					if (key.GetValue("Ambiente").ToString() == "1")
 						nfeAutorizacao.Url = @"https://www.svc.fazenda.gov.br/NfeAutorizacao/NfeAutorizacao.asmx";
@@ -782,9 +779,9 @@ namespace nfec
 			if (trace)
 				MessageBox.Show(retorno.InnerText, "Retorno de Msg - NFeAutorizacao");
 
-			var pathXmlFile = key.GetValue("PathPrincipal").ToString();
+			var pathPrincipal = key.GetValue("PathPrincipal").ToString();
 
-			var path = (pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) +@"\nfce\retornos\" + NomeArquivo(RetornaValorTag(resp, "nRec")) + "-rec.xml";
+			var path = (pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) +@"\nfce\retornos\" + NomeArquivo(RetornaValorTag(resp, "nRec")) + "-rec.xml";
 			var sw = new System.IO.StreamWriter(path);
 			sw.WriteLine("<retEnviNFe versao=\"" + key.GetValue("VerProc").ToString() + "\">" + resp + "</retEnviNFe>");
 			sw.Close();
@@ -793,7 +790,7 @@ namespace nfec
 			if (resp.IndexOf("sucesso") > 0)
 			{
 				string arqLote = pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1, 20);
-				System.IO.File.Move(pathLoteXML, (pathXmlFile == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) +
+				System.IO.File.Move(pathLoteXML, (pathPrincipal == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) +
 					@"\nfce\lotes\transmitidos\" + arqLote + "-nRec" + NomeArquivo(RetornaValorTag(resp, "nRec")) + ".xml");
 			}
 			key.Close();
@@ -989,7 +986,7 @@ namespace nfec
 					hostWS = key.GetValue("NFeRetAutorizacao").ToString().Substring(0, hostWS.IndexOf("#"));
 				}
 				nfeRetAutorizacao.nfeCabecMsgValue = nfeCabecMsg;
-				if (tipoEmissao == 6)
+				if (tipoEmissao == liTipoEmissao.teContingSVCAN)
 				{
 					if (key.GetValue("Ambiente").ToString() == "1")
 						nfeRetAutorizacao.Url = @"https://www.svc.fazenda.gov.br/NfeRetAutorizacao/NfeRetAutorizacao.asmx";
@@ -1037,8 +1034,8 @@ namespace nfec
 					MessageBox.Show(nrrec, "Retorno de Msg (3) - NFeRetAutorizacao");
 			}
 
-			var pathXmlFile = key.GetValue("PathPrincipal").ToString();
-			var sw = new System.IO.StreamWriter((pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(resp, "nRec").Replace("<nRec xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty)) + "-pro-rec.xml" + "");
+			var pathPrincipal = key.GetValue("PathPrincipal").ToString();
+			var sw = new System.IO.StreamWriter((pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(resp, "nRec").Replace("<nRec xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty)) + "-pro-rec.xml");
 			sw.WriteLine("<retConsReciNFe versao=\"" + key.GetValue("VerProc").ToString() + "\">" + resp + "</retConsReciNFe>");
 			sw.Close();
 
@@ -1095,7 +1092,7 @@ namespace nfec
 				}
 				catch
 				{ }
-				if (tipoEmissao == 6)
+				if (tipoEmissao == liTipoEmissao.teContingSVCAN)
 				{
 					if (key.GetValue("Ambiente").ToString() == "1")
 						nfeRetRecepcao2.Url = @"https://www.svc.fazenda.gov.br/NfeRetAutorizacao/NfeRetAutorizacao.asmx";
@@ -1164,8 +1161,8 @@ namespace nfec
 				if (trace)
 					MessageBox.Show(nrrec, "Retorno de Msg (3) - NFeRetRecepcao2");
 
-				var pathXmlFile = key.GetValue("PathPrincipal").ToString();
-				var sw = new System.IO.StreamWriter((pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(resp, "nRec").Replace("<nRec xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty)) + "-pro-rec.xml" + @"");
+				var pathPrincipal = key.GetValue("PathPrincipal").ToString();
+				var sw = new System.IO.StreamWriter((pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(resp, "nRec").Replace("<nRec xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty)) + "-pro-rec.xml");
 				sw.WriteLine("<retConsReciNFe versao=\"" + nfeCabecMsg.versaoDados + "\">" + resp + "</retConsReciNFe>");
 				sw.Close();
 
@@ -1202,8 +1199,8 @@ namespace nfec
 				if (trace)
 					MessageBox.Show(retorno, "Retorno de Msg - NfeInutilizacao");
 
-				var pathXmlFile = key.GetValue("PathPrincipal").ToString();
-				var sw = new System.IO.StreamWriter((pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(retorno, "nRec")) + "-pro-rec.xml" + @"");
+				var pathPrincipal = key.GetValue("PathPrincipal").ToString();
+				var sw = new System.IO.StreamWriter((pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(retorno, "nRec")) + "-pro-rec.xml");
 				sw.WriteLine(retorno);
 				sw.Close();
 #pragma warning disable IDE0090 // Use 'new(...)'
@@ -1382,15 +1379,10 @@ namespace nfec
 			}
 			resp = (retorno.InnerXml == string.Empty) ? retorno.InnerText : retorno.InnerXml;
 			resp = resp.Replace("ns4:", string.Empty).Replace(":ns4", string.Empty);
-#pragma warning disable IDE0090 // Use 'new(...)'
-			String msg = string.Empty;
-#pragma warning restore IDE0090 // Use 'new(...)'
-
-			msg = resp;
 			string path = (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfce\arquivos\assinado\inutilizacao\";
 			if (!System.IO.Directory.Exists(path))
 				System.IO.Directory.CreateDirectory(path);
-			var sw = new System.IO.StreamWriter(path + NomeArquivo(RetornaValorTag(msg, "ano") + RetornaValorTag(msg, "CNPJ") + RetornaValorTag(msg, "mod") + RetornaValorTag(msg, "nNFIni") + RetornaValorTag(msg, "nNFFin")) + "-inu.xml");
+			var sw = new System.IO.StreamWriter(path + NomeArquivo(RetornaValorTag(resp, "ano") + RetornaValorTag(resp, "CNPJ") + RetornaValorTag(resp, "mod") + RetornaValorTag(resp, "nNFIni") + RetornaValorTag(resp, "nNFFin")) + "-inu.xml");
 			sw.WriteLine(resp);
 			sw.Close();
 			key.Close();
@@ -1465,8 +1457,8 @@ namespace nfec
 				var resp = (retorno.InnerXml == string.Empty) ? retorno.InnerText : retorno.InnerXml;
 				resp = resp.Replace("ns4:", string.Empty).Replace(":ns4", string.Empty);
 
-				var pathXmlFile = key.GetValue("PathPrincipal").ToString();
-				var sw = new System.IO.StreamWriter((pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) + @"\nfce\retornos\" + RetornaValorTag(doc.DocumentElement.InnerXml, "chNFe") + "-can.xml");
+				var pathPrincipal = key.GetValue("PathPrincipal").ToString();
+				var sw = new System.IO.StreamWriter((pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) + @"\nfce\retornos\" + RetornaValorTag(doc.DocumentElement.InnerXml, "chNFe") + "-can.xml");
 				sw.WriteLine(resp);
 				sw.Close();
 				nfeCancelamento.Dispose();
@@ -1490,10 +1482,10 @@ namespace nfec
 						procCan.Append("</procCancNFe>");
 						try
 						{
-							var pathLote = (pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) + @"\nfce\arquivos\procNFe\" + DateTime.Now.Year.ToString() + string.Format("{0:D2}", DateTime.Now.Month) + @"\";
-							if (!System.IO.Directory.Exists(pathLote))
-								System.IO.Directory.CreateDirectory(pathLote);
-							using (sw = new System.IO.StreamWriter(pathLote + NomeArquivo(RetornaValorTag(resp, "chNFe")) + "-procCancNFe.xml"))
+							var pathProcNFe = (pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) + @"\nfce\arquivos\procNFe\" + DateTime.Now.Year.ToString() + string.Format("{0:D2}", DateTime.Now.Month) + @"\";
+							if (!System.IO.Directory.Exists(pathProcNFe))
+								System.IO.Directory.CreateDirectory(pathProcNFe);
+							using (sw = new System.IO.StreamWriter(pathProcNFe + NomeArquivo(RetornaValorTag(resp, "chNFe")) + "-procCancNFe.xml"))
 								sw.Write(procCan.ToString());
 						}
 						catch (Exception ex)
@@ -1509,11 +1501,11 @@ namespace nfec
 				key.Close();
 
 				var posNome = pathXML.LastIndexOf("\\") + 1;
-				var source = pathXML.Substring(0, posNome) + @"cancelamento\" + pathXML.Substring(posNome, pathXML.Length - posNome);
-				if (System.IO.File.Exists(source))
-					System.IO.File.Delete(source);
+				var destino = pathXML.Substring(0, posNome) + @"cancelamento\" + pathXML.Substring(posNome, pathXML.Length - posNome);
+				if (System.IO.File.Exists(destino))
+					System.IO.File.Delete(destino);
 
-				System.IO.File.Move(pathXML, source);
+				System.IO.File.Move(pathXML, destino);
 
 				var cStat = RetornaValorTag(resp, "cStat").Trim().Replace("<cStat xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty);
 				if (cStat != string.Empty)
@@ -1542,8 +1534,8 @@ namespace nfec
 				if (trace)
 					MessageBox.Show(retorno, "Retorno de Msg - NfeCancelamento");
 
-				var pathXmlFile = key.GetValue("PathPrincipal").ToString();
-				var sw = new System.IO.StreamWriter((pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) + @"\nfce\retornos\" + RetornaValorTag(consulta, "chNFe") + "-can.xml");
+				var pathPrincipal = key.GetValue("PathPrincipal").ToString();
+				var sw = new System.IO.StreamWriter((pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) + @"\nfce\retornos\" + RetornaValorTag(consulta, "chNFe") + "-can.xml");
 				sw.WriteLine(retorno);
 				sw.Close();
 				key.Close();
@@ -1591,7 +1583,7 @@ namespace nfec
 					nfeCabecMsg.versaoDados = key.GetValue("NfeConsultaProtocolo").ToString().Substring(hostWS.IndexOf("#") + 1, 4);
 				}
 				nfeConsulta.nfeCabecMsgValue = nfeCabecMsg;
-				if (tipoEmissao == 6)
+				if (tipoEmissao == liTipoEmissao.teContingSVCAN)
 				{
 					if (key.GetValue("Ambiente").ToString() == "1")
 						nfeConsulta.Url = @"https://www.svc.fazenda.gov.br/NfeConsulta2/NfeConsulta2.asmx";
@@ -1803,7 +1795,7 @@ namespace nfec
 				doc.LoadXml(consulta);
 
 				if (trace)
-					MessageBox.Show("Cabeçalho: " + nfeCabecMsg + "\r\nCorpo Mensagem: " + consulta, "Envio de Msg - NfeConsulta - " + vr + @"");
+					MessageBox.Show("Cabeçalho: " + nfeCabecMsg + "\r\nCorpo Mensagem: " + consulta, "Envio de Msg - NfeConsulta - " + vr);
 				retorno = nfeConsulta.nfeConsultaNF(doc.DocumentElement);
 				nfeConsulta.Dispose();
 			}
@@ -1819,15 +1811,15 @@ namespace nfec
 			if (posicao > 0)
 				resp = resp.Substring(posicao);
 			var nProt = RetornaValorTag(resp, "nProt").Trim();
-			resp = Convert.ToString(RetornaValorTag(resp, "xMotivo") + "\r\n" + RetornaValorTag(resp, "dhRecbto")).Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Replace("<dhRecbto xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Trim() + (nProt == string.Empty ? string.Empty : "\r\nProtocolo: #" + nProt);
+			resp = (RetornaValorTag(resp, "xMotivo") + "\r\n" + RetornaValorTag(resp, "dhRecbto")).Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Replace("<dhRecbto xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Trim() + (nProt == string.Empty ? string.Empty : "\r\nProtocolo: #" + nProt);
 
 			var cStat = RetornaValorTag(retorno.InnerXml, "cStat").Replace("<cStat xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty);
 			if (cStat == "100")
 			{
-				var nInview = new nfcec.nfcecsharp();
+				var nfcecSharp = new nfcec.nfcecsharp();
 				try
 				{
-					nInview.DistribuicaoNFe(chNFe);
+					nfcecSharp.DistribuicaoNFe(chNFe);
 				}
 				catch (Exception ex)
 				{
@@ -1960,14 +1952,14 @@ namespace nfec
 			{ }
 			if (tls == "1.2")
 			{
-				var serviceNfe = new Dados();
-				serviceNfe.HostUrl = hst;
-				serviceNfe.SerieCertificado = noSerieCert;
-				serviceNfe.TipoAmbiente = key.GetValue("Ambiente").ToString().Trim();
-				serviceNfe.TipoEmissao = tipoEmissao;
-				serviceNfe.Trace = trace;
-				serviceNfe.UF = UF;
-				serviceNfe.WsTimeOut = 2;
+				var ws = new Dados();
+				ws.HostUrl = hst;
+				ws.SerieCertificado = noSerieCert;
+				ws.TipoAmbiente = key.GetValue("Ambiente").ToString().Trim();
+				ws.TipoEmissao = tipoEmissao;
+				ws.Trace = trace;
+				ws.UF = UF;
+				ws.WsTimeOut = 2;
 				try
 				{					
 					string val = key.GetValue("WsTimeOut").ToString().Trim();
@@ -1976,7 +1968,7 @@ namespace nfec
 					int time = Convert.ToInt32(val);
 					if (time > 10) time = 10;
 					else if (time < 1) time = 1;
-					serviceNfe.WsTimeOut = time;
+					ws.WsTimeOut = time;
 				}
 				catch
 				{ }
@@ -1986,7 +1978,7 @@ namespace nfec
 
 				if (trace)
 					MessageBox.Show(xml.DocumentElement.InnerXml, "Envio de Msg - NfeCadastro");
-				retorno = ServiceNFe.WsMetodo(serviceNfe, ServiceNFe.servico.ConsultaCadastro, xml.DocumentElement, certificado);
+				retorno = ServiceNFe.WsMetodo(ws, ServiceNFe.servico.ConsultaCadastro, xml.DocumentElement, certificado);
 				if (trace)
 					MessageBox.Show(retorno.InnerXml, "Retorno de Msg - NfeCadastro");
 				resp = retorno.InnerXml;
@@ -2226,7 +2218,7 @@ namespace nfec
 				}
 				catch
 				{ }
-				if (tipoEmissao == 6)
+				if (tipoEmissao == liTipoEmissao.teContingSVCAN)
 				{
 					if (key.GetValue("Ambiente").ToString() == "1")
 						nfeStatus.Url = @"https://www.svc.fazenda.gov.br/NfeStatusServico2/NfeStatusServico2.asmx";
@@ -2303,20 +2295,6 @@ namespace nfec
 				nfeCabecMsg.cUF = CodUFIBGE(key.GetValue("UnidadeFederada").ToString()).ToString();
 				nfeCabecMsg.versaoDados = key.GetValue("VerProc").ToString();
 				nfeStatus.nfeCabecMsgValue = nfeCabecMsg;
-				int serieCodigo = 1;
-				try
-				{
-					serieCodigo = Convert.ToInt32(key.GetValue("Serie").ToString());
-				}
-				catch
-				{ }
-				int tipoEmissao = 0;
-				try
-				{
-					tipoEmissao = Convert.ToInt32(key.GetValue("TipoEmissao").ToString());
-				}
-				catch
-				{ }
 
 				Microsoft.Win32.RegistryKey keyProxy = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvPrm + @"\proxy");
 				var uri = @"http://" + keyProxy.GetValue("Host").ToString() + ":" + keyProxy.GetValue("Porta").ToString();
@@ -2361,13 +2339,6 @@ namespace nfec
 			{
 				if (key.GetValue("TLS") != null)
 					tls = key.GetValue("TLS").ToString().Trim();
-				int serieCodigo = 1;
-				try
-				{
-					serieCodigo = Convert.ToInt32(key.GetValue("Serie").ToString());
-				}
-				catch
-				{ }
 				int tipoEmissao = 0;
 				try
 				{
@@ -2564,15 +2535,13 @@ namespace nfec
 					sw.Close();
 				}
 			}
-			var respRecepcaoEvento = retorno.InnerXml;
-			return respRecepcaoEvento.ToString();
+			return retorno.InnerXml;
 		}
 
 		public string CCeRecepcao(string noSerieCert, string hostWS, string Path, bool trace)
 		{
 			var certificado = new Certificado();
 			XmlNode retorno;
-			string tls = ParametroConfig("TLS", "1.1");
 			if (ParametroConfig("VerProc", "4.0") == "4.00")
 			{
 				if (ParametroConfig("TLS", "1.1") == "1.1")
@@ -2693,8 +2662,7 @@ namespace nfec
 					sw.Close();
 				}
 			}
-			var respCCeRecepcao = retorno.InnerXml;
-			return respCCeRecepcao.ToString();
+			return retorno.InnerXml;
 		}
 
 		public string Descompacta(string compressedText)
@@ -2728,7 +2696,6 @@ namespace nfec
 		{
 			var key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvPrm, true);
 			var certificado = new Certificado();
-			var retornoss = "";
 			var servico = new NFeDistribuicaoNFe.NFeDistribuicaoDFe();
 			servico.Url = hostWS;
 			Microsoft.Win32.RegistryKey keyProxy = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvPrm + @"\proxy");
@@ -2821,8 +2788,8 @@ namespace nfec
 			if (trace)
 				MessageBox.Show("Retorno webservices:\r\n" + retorno.InnerXml, "WS Consulta NF-e Destinadas", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			var response = retorno.InnerXml;
-			var arqDistNFe = (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfce\retornos\ConsultaDest-rec.xml";
-			var sw = new System.IO.StreamWriter(arqDistNFe);
+			var arqRetorno = (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfce\retornos\ConsultaDest-rec.xml";
+			var sw = new System.IO.StreamWriter(arqRetorno);
 			sw.WriteLine("<retConsultaDest versao=\"" + cabec.versaoDados + "\">" + response + "</retConsultaDest>");
 			sw.Close();
 			return RetornaValorTag(response, "cStat") + RetornaValorTag(response, "xMotivo") + "#" +
@@ -2867,11 +2834,11 @@ namespace nfec
 			if (trace)
 				MessageBox.Show("Retorno webservices:\r\n" + retorno.InnerXml, "WS Download NF-e", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			var response = retorno.InnerXml;
-			var arqDistNFe = (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfce\retornos\download-rec.xml";
-			var sw = new System.IO.StreamWriter(arqDistNFe);
+			var arqRetorno = (key.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : key.GetValue("PathPrincipal").ToString()) + @"\nfce\retornos\download-rec.xml";
+			var sw = new System.IO.StreamWriter(arqRetorno);
 			sw.WriteLine("<retDownloadNFe versao=\"" + cabec.versaoDados + "\">" + response + "</retDownloadNFe>");
 			sw.Close();
-			return arqDistNFe;
+			return arqRetorno;
 		}
 
 		public string NfeRecepcao(string noSerieCert, string hostWS, string pathLoteXML, bool trace)
@@ -2907,7 +2874,7 @@ namespace nfec
 				}
 				catch
 				{ }
-				if (tipoEmissao == 6)
+				if (tipoEmissao == liTipoEmissao.teContingSVCAN)
 				{
 					if (key.GetValue("Ambiente").ToString() == "1")
 						nfeRecepcao.Url = @"https://www.svc.fazenda.gov.br/NfeRecepcao2/NfeRecepcao2.asmx";
@@ -2972,15 +2939,15 @@ namespace nfec
 				if (trace)
 					MessageBox.Show(retorno.InnerText, "Retorno de Msg - NFeRecepcao2");
 
-				var pathXmlFile = key.GetValue("PathPrincipal").ToString();
-				var sw = new System.IO.StreamWriter((pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(resp, "nRec")) + "-rec.xml");
+				var pathPrincipal = key.GetValue("PathPrincipal").ToString();
+				var sw = new System.IO.StreamWriter((pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(resp, "nRec")) + "-rec.xml");
 				sw.WriteLine("<retEnviNFe versao=\"" + versao + "\">" + resp + "</retEnviNFe>");
 				sw.Close();
 
 				if (resp.IndexOf("sucesso") > 0)
 				{
 					string arqLote = pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1, 20);
-					System.IO.File.Move(pathLoteXML, (pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) +
+					System.IO.File.Move(pathLoteXML, (pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) +
 						@"\nfce\lotes\transmitidos\" + arqLote + "-nRec" + NomeArquivo(RetornaValorTag(resp, "nRec")) + ".xml");
 				}
 				key.Close();
@@ -3011,15 +2978,15 @@ namespace nfec
 				if (trace)
 					MessageBox.Show(retorno, "Retorno de Msg - NfeRecepcao");
 
-				var pathXmlFile = key.GetValue("PathPrincipal").ToString();
-				var sw = new System.IO.StreamWriter((pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(retorno, "nRec")) + "-rec.xml");
+				var pathPrincipal = key.GetValue("PathPrincipal").ToString();
+				var sw = new System.IO.StreamWriter((pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) + @"\nfce\retornos\" + NomeArquivo(RetornaValorTag(retorno, "nRec")) + "-rec.xml");
 				sw.WriteLine(retorno);
 				sw.Close();
 
 				if (retorno.IndexOf("sucesso") > 0)
 				{
 					string arqLote = pathLoteXML.Substring(pathLoteXML.LastIndexOf("\\") + 1, 20);
-					System.IO.File.Move(pathLoteXML, (pathXmlFile == string.Empty ? Application.StartupPath : pathXmlFile) +
+					System.IO.File.Move(pathLoteXML, (pathPrincipal == string.Empty ? Application.StartupPath : pathPrincipal) +
 						@"\nfce\lotes\transmitidos\" + arqLote + "-nRec" + NomeArquivo(RetornaValorTag(retorno, "nRec")) + ".xml");
 				}
 				key.Close();
@@ -3035,9 +3002,8 @@ namespace nfec
 			var arqXMLMot = soapSrMot.ReadToEnd();
 			soapSrMot.Close();
 			var assinatura = new AssinaturaDigital();
-			X509Certificate2 cert = new X509Certificate2();
 			var certificado = new Certificado();
-			cert = certificado.BuscaNroSerie(noSerieCert == "xxx" ? string.Empty : noSerieCert, false, false);
+			var cert = certificado.BuscaNroSerie(noSerieCert == "xxx" ? string.Empty : noSerieCert, false, false);
 			int retornoAssinatura = assinatura.Assinar(arqXMLMot, tagUri, cert);
 			if (retornoAssinatura == 0)
 			{
@@ -3106,8 +3072,7 @@ namespace nfec
 		}
 		private static bool CheckSignatureNFe(XmlNodeList tagVal)
 		{
-			XmlNodeList NodeSigNFe = tagVal;
-			string stringNFe = NodeSigNFe[0].OuterXml.ToString();
+			string stringNFe = tagVal[0].OuterXml;
 			XmlDocument xmlDoc = new XmlDocument
 			{
 				PreserveWhitespace = true
