@@ -30,7 +30,7 @@ namespace nfcec
                 ws.Url = pathServico;
 
                 //proxy
-                Microsoft.Win32.RegistryKey chave_proxy = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("nfce\\proxy");
+                Microsoft.Win32.RegistryKey chave_proxy = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(chvprm + "\\proxy");
                 // The proxy key and its four values must exist. GetValue returning null makes
                 // ToString throw before the emptiness check runs.
                 string proxyUri = "http://" + chave_proxy.GetValue("Host").ToString() + ":" + chave_proxy.GetValue("Porta").ToString();
@@ -61,9 +61,9 @@ namespace nfcec
 
                 XmlDocument docXmlEnv_sceConsultaDPEC = new XmlDocument();
                 docXmlEnv_sceConsultaDPEC.LoadXml(xmlEntrada_sceConsultaDPEC);
-                if (ativaTrace) MessageBox.Show(docXmlEnv_sceConsultaDPEC.DocumentElement.InnerXml, "Envio de Msg - DPECConsulta - v1.4.0");
+                if (ativaTrace) MessageBox.Show(docXmlEnv_sceConsultaDPEC.DocumentElement.InnerXml, "Envio de Msg - DPECConsulta - " + vr);
                 XmlNode ret_sceConsultaDPEC = ws.sceConsultaDPEC(docXmlEnv_sceConsultaDPEC.DocumentElement);
-                if (ativaTrace) MessageBox.Show(ret_sceConsultaDPEC.InnerXml, "Retorno de Msg - DPECConsulta - v1.4.0");
+                if (ativaTrace) MessageBox.Show(ret_sceConsultaDPEC.InnerXml, "Retorno de Msg - DPECConsulta - " + vr);
 
                 ws.Dispose();
 
@@ -76,15 +76,15 @@ namespace nfcec
                 sw.Close();
                 chave.Close();
 
-                string xmlretono_sceConsultaDPEC = ret_sceConsultaDPEC.InnerXml == string.Empty ? ret_sceConsultaDPEC.InnerText : ret_sceConsultaDPEC.InnerXml;
+                string xmlRetorno_sceConsultaDPEC = ret_sceConsultaDPEC.InnerXml == string.Empty ? ret_sceConsultaDPEC.InnerText : ret_sceConsultaDPEC.InnerXml;
                 // The ns4 prefix is stripped, so the plain tag lookups below match.
-                xmlretono_sceConsultaDPEC = xmlretono_sceConsultaDPEC.Replace("ns4:", string.Empty).Replace(":ns4", string.Empty);
+                xmlRetorno_sceConsultaDPEC = xmlRetorno_sceConsultaDPEC.Replace("ns4:", string.Empty).Replace(":ns4", string.Empty);
                 // When an authorised-cancel status (101) appears after the start, parsing begins
                 // there, so nProt and xMotivo are taken from that section.
-                int ii = xmlretono_sceConsultaDPEC.IndexOf("<cStat>101</cStat>");
-                if (ii > 0) xmlretono_sceConsultaDPEC = xmlretono_sceConsultaDPEC.Substring(ii);
-                var nProt_sceConsultaDPEC = RetornaValorTag(xmlretono_sceConsultaDPEC, "nProt").Trim();
-                xmlretono_sceConsultaDPEC = Convert.ToString(RetornaValorTag(xmlretono_sceConsultaDPEC, "xMotivo") + " " + RetornaValorTag(xmlretono_sceConsultaDPEC, "dhRecbto")).Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Trim() + (nProt_sceConsultaDPEC == string.Empty ? string.Empty : "#" + nProt_sceConsultaDPEC);
+                int ii = xmlRetorno_sceConsultaDPEC.IndexOf("<cStat>101</cStat>");
+                if (ii > 0) xmlRetorno_sceConsultaDPEC = xmlRetorno_sceConsultaDPEC.Substring(ii);
+                var nProt_sceConsultaDPEC = RetornaValorTag(xmlRetorno_sceConsultaDPEC, "nProt").Trim();
+                xmlRetorno_sceConsultaDPEC = (RetornaValorTag(xmlRetorno_sceConsultaDPEC, "xMotivo") + " " + RetornaValorTag(xmlRetorno_sceConsultaDPEC, "dhRecbto")).Replace("<xMotivo xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty).Trim() + (nProt_sceConsultaDPEC == string.Empty ? string.Empty : "#" + nProt_sceConsultaDPEC);
                 var cStat_sceConsultaDPEC = RetornaValorTag(ret_sceConsultaDPEC.InnerXml, "cStat").Replace("<cStat xmlns=\"http://www.portalfiscal.inf.br/nfe\">", string.Empty);
                 // For statuses 126 and 127, the distribution file is built. A failure there is
                 // only shown and does not change the result returned.
@@ -96,14 +96,14 @@ namespace nfcec
                     }
                     catch (Exception e)
                     {
-                        MessageBox.Show(e.Message, "chaveRegDPEC - v1.4.0");
+                        MessageBox.Show(e.Message, "chaveRegDPEC - " + vr);
                     }
                 }
                 if (cStat_sceConsultaDPEC != string.Empty) cStat_sceConsultaDPEC += "-";
 
                 // The result has the form "cStat-xMotivo dhRecbto#nProt". The raw reply text is
                 // returned when nothing could be extracted.
-                return xmlretono_sceConsultaDPEC == string.Empty ? ret_sceConsultaDPEC.InnerText : cStat_sceConsultaDPEC + xmlretono_sceConsultaDPEC;
+                return xmlRetorno_sceConsultaDPEC == string.Empty ? ret_sceConsultaDPEC.InnerText : cStat_sceConsultaDPEC + xmlRetorno_sceConsultaDPEC;
             }
             else return "Falha na consulta.";
         }
@@ -140,13 +140,13 @@ namespace nfcec
                 // Signing has to follow closing the writer, so the whole file is on disk. The web
                 // service then reads the "-assinado" copy that signing produces under assinado.
                 AssinarArquivoXML(path, "infCanc");
-                string certNomeEmp_u = string.Empty;
+                string hostWS = string.Empty;
                 // An optional registry value: if it is missing, the resulting null makes ToString
                 // throw, and that is absorbed here as empty.
-                try { certNomeEmp_u = chave.GetValue("NfeCancelamento").ToString().Trim(); }
-                catch { certNomeEmp_u = string.Empty; }
+                try { hostWS = chave.GetValue("NfeCancelamento").ToString().Trim(); }
+                catch { hostWS = string.Empty; }
                 nfec.util objWebService = new nfec.util();
-                retorno = objWebService.NfeCancelamento(chave.GetValue("Ambiente").ToString(), chave.GetValue("NoSerieCertificado").ToString(), certNomeEmp_u, (chave.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : chave.GetValue("PathPrincipal").ToString()) + "\\nfce\\arquivos\\assinado\\" + chNFe + "-ped-can-assinado.xml", (chave.GetValue("AtivaTrace").ToString() == "1"));
+                retorno = objWebService.NfeCancelamento(chave.GetValue("Ambiente").ToString(), chave.GetValue("NoSerieCertificado").ToString(), hostWS, (chave.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : chave.GetValue("PathPrincipal").ToString()) + "\\nfce\\arquivos\\assinado\\" + chNFe + "-ped-can-assinado.xml", (chave.GetValue("AtivaTrace").ToString() == "1"));
             }
             catch (Exception erro)
             {
@@ -236,13 +236,13 @@ namespace nfcec
                     if (System.IO.File.Exists(pathArqAssinado))
                     {
                         //criando nome do arquivo
-                        string zpathNfe = pathPrincipal + "\\nfce\\arquivos\\assinado\\cancelamento\\" + chnfe + "-ped-can-assinado.xml";
+                        string pathLote = pathPrincipal + "\\nfce\\arquivos\\assinado\\cancelamento\\" + chnfe + "-ped-can-assinado.xml";
                         System.Text.StringBuilder arqAssinado = new System.Text.StringBuilder();
                         System.IO.StreamReader sr = new System.IO.StreamReader(pathArqAssinado);
                         bool escreveu = true;
                         try
                         {
-                            sw = new System.IO.StreamWriter(zpathNfe);
+                            sw = new System.IO.StreamWriter(pathLote);
                             //cabeçalho idlote 999 padrao para cancelamentos
                             //https://www.nfe.fazenda.gov.br/portal/listaConteudo.aspx?tipoConteudo=l9pbo/lDo94=
                             sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
@@ -257,7 +257,7 @@ namespace nfcec
                         }
                         catch (Exception ex)
                         {
-                            MessageBox.Show("Falha na tentativa de escrita do arquivo de Cancelamento de NF-e.\r\nContate o administrador de sistemas.\r\n" + zpathNfe + "\r\n" + ex.Message, "Cancelamento NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                            MessageBox.Show("Falha na tentativa de escrita do arquivo de Cancelamento de NF-e.\r\nContate o administrador de sistemas.\r\n" + pathLote + "\r\n" + ex.Message, "Cancelamento NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                             escreveu = false;
                         }
                         finally
@@ -268,7 +268,7 @@ namespace nfcec
                         if (escreveu)
                         {
                             //enviar arquivo para SEFAZ
-                            retornoAssinatura = objWebService.CCeRecepcao(nfec.util.ParametroConfig("NoSerieCertificado", "xxx"), nfec.util.ParametroConfig("NFeRecepcaoEvento", ""), zpathNfe, ativaTrace);
+                            retornoAssinatura = objWebService.CCeRecepcao(nfec.util.ParametroConfig("NoSerieCertificado", "xxx"), nfec.util.ParametroConfig("NFeRecepcaoEvento", ""), pathLote, ativaTrace);
                             // Success is detected by the word "registrado" in the lowercased reply
                             // text, not by parsing a status code.
                             if (retornoAssinatura.ToLower().IndexOf("registrado") > 0) //idLote recebido com sucesso
@@ -480,7 +480,6 @@ namespace nfcec
                                    retDoc = nodeRet.Item(i);
                            }
                            node = retDoc;
-                           string requisicao = node.InnerXml;
                            // Only statuses 100 and 150 produce a distribution file. Any other
                            // status shows the reason and returns an empty path.
                            if (nfec.util.RetornaValorTag(node.InnerXml, "cStat") != "100" && nfec.util.RetornaValorTag(node.InnerXml, "cStat") != "150")
@@ -538,12 +537,11 @@ namespace nfcec
 		public bool EnviaEmail(string emailDest, string assunto, string msg, string pathFile)
         {
             if (nfec.util.Autentica()) {
-                RegistryKey email = Registry.CurrentUser.OpenSubKey("nfce\\eMail");
+                RegistryKey email = Registry.CurrentUser.OpenSubKey(chvprm + "\\eMail");
                 System.Net.Mail.MailMessage msgM = new System.Net.Mail.MailMessage();
                 try
                 {
-                    System.Net.Mail.SmtpClient sEmail = default(System.Net.Mail.SmtpClient);
-                    sEmail = new System.Net.Mail.SmtpClient(email.GetValue("ServidorSMTP").ToString());
+                    System.Net.Mail.SmtpClient sEmail = new System.Net.Mail.SmtpClient(email.GetValue("ServidorSMTP").ToString());
                     sEmail.EnableSsl = (email.GetValue("SSL").ToString() == "1");
                     sEmail.UseDefaultCredentials = false;
                     sEmail.Credentials = new System.Net.NetworkCredential(email.GetValue("eMail").ToString(), email.GetValue("Senha").ToString());
@@ -553,11 +551,11 @@ namespace nfcec
                     msgM.From = new System.Net.Mail.MailAddress(email.GetValue("eMail").ToString(), email.GetValue("NomeExibicao").ToString());
                     // Multiple recipients are separated by ';'. Empty entries from leading,
                     // trailing or doubled separators are skipped.
-                    string[] mescote = emailDest.Split(Convert.ToChar(";"));
-                    for (int i = 0; i < mescote.Length; i++)
+                    string[] destinatarios = emailDest.Split(Convert.ToChar(";"));
+                    for (int i = 0; i < destinatarios.Length; i++)
                     {
-                        if (mescote[i] != string.Empty)
-                            msgM.To.Add(mescote[i]);
+                        if (destinatarios[i] != string.Empty)
+                            msgM.To.Add(destinatarios[i]);
                     }
                     msgM.Headers.Add("Disposition-Notification-To", "<" + email.GetValue("eMail").ToString() + ">");
                     msgM.Subject = assunto;
@@ -566,15 +564,15 @@ namespace nfcec
                     msgM.IsBodyHtml = true;
                     msgM.Priority = System.Net.Mail.MailPriority.Normal;
 
-                    string[] mesanexo = (pathFile ?? "").Split(Convert.ToChar(";"));
-                    for (int i = 0; i < mesanexo.Length; i++)
+                    string[] anexos = (pathFile ?? "").Split(Convert.ToChar(";"));
+                    for (int i = 0; i < anexos.Length; i++)
                         if (pathFile != "" && pathFile != null)
-                            if (mesanexo[i] != string.Empty)
+                            if (anexos[i] != string.Empty)
                             {
-                                if (!System.IO.File.Exists(mesanexo[i])) { MessageBox.Show("Anexo não encontrado!\r\n" + mesanexo[i]); }
+                                if (!System.IO.File.Exists(anexos[i])) { MessageBox.Show("Anexo não encontrado!\r\n" + anexos[i]); }
                                 else
                                 {
-                                    System.Net.Mail.Attachment arquivoAnexo = new System.Net.Mail.Attachment(mesanexo[i]);
+                                    System.Net.Mail.Attachment arquivoAnexo = new System.Net.Mail.Attachment(anexos[i]);
                                     msgM.Attachments.Add(arquivoAnexo);
                                 }
                             }

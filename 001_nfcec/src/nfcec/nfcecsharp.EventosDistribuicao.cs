@@ -52,8 +52,8 @@ namespace nfcec
                 Texto.Append("</evento>");
 
                 // --- ASSINA XML... INICIO
-                String patchPrincipal = util.ParametroConfig("PathPrincipal", Application.StartupPath);
-                String arqEnvCCe = patchPrincipal + @"\nfce\arquivos\CCe" + chnfe + ".xml";
+                String pathPrincipal = util.ParametroConfig("PathPrincipal", Application.StartupPath);
+                String arqEnvCCe = pathPrincipal + @"\nfce\arquivos\CCe" + chnfe + ".xml";
                 // The unsigned event is written to disk first because AssinarArquivoXML works on a
                 // file path and writes the signed copy under the assinado folder, which is read
                 // back below.
@@ -66,11 +66,11 @@ namespace nfcec
                 if (auxRetorno.IndexOf("sucesso") > 0)
                 {
                     // --- GERA XML PARA ENVIO NA SEFAZ-RS -> INICIO
-                    String arq = patchPrincipal + @"\nfce\arquivos\assinado\CCe" + chnfe + "-assinado.xml";
+                    String arq = pathPrincipal + @"\nfce\arquivos\assinado\CCe" + chnfe + "-assinado.xml";
                     if (File.Exists(arq))
                     {
                         var auxText = new StringBuilder();
-                        string arqCCeLote = patchPrincipal + @"\nfce\arquivos\CCe\" + chnfe + "-CCe.xml";
+                        string arqCCeLote = pathPrincipal + @"\nfce\arquivos\CCe\" + chnfe + "-CCe.xml";
                         var sr = new StreamReader(arq);
                         bool auxOk = true;
                         try
@@ -113,22 +113,22 @@ namespace nfcec
                             // Only a non-empty return from CCeRecepcao builds the processed file;
                             // an empty return falls through and the method returns that empty
                             // string.
-                            if (auxRetorno.ToString() != string.Empty)
+                            if (auxRetorno != string.Empty)
                             {
                                 // This fixed text is appended to every non-empty return before the
                                 // response file is read, whatever the authority actually answered.
                                 auxRetorno += "  ## 135#Evento registrado e vinculado a NF-e";
 
                                 // --- ARQUIVO CCe processado -- INICIO
-                                StringBuilder AuxVarStr = new StringBuilder();
+                                StringBuilder procEvento = new StringBuilder();
 
-                                AuxVarStr.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-                                AuxVarStr.AppendLine("<procEventoNFe versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
-                                AuxVarStr.AppendLine(auxText.ToString().Trim());
+                                procEvento.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
+                                procEvento.AppendLine("<procEventoNFe versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
+                                procEvento.AppendLine(auxText.ToString().Trim());
 
-                                AuxVarStr.AppendLine("<retEvento versao=\"1.00\">");
+                                procEvento.AppendLine("<retEvento versao=\"1.00\">");
                                 XmlDocument xmlDoc = new XmlDocument();
-                                String arqCCeRet = patchPrincipal + @"\nfce\retornos\ret-CCe.xml";
+                                String arqCCeRet = pathPrincipal + @"\nfce\retornos\ret-CCe.xml";
                                 xmlDoc.Load(arqCCeRet);
                                 XmlNodeList lst = xmlDoc.DocumentElement.ChildNodes;
                                 // The processed-event file takes the seventh child node of the
@@ -136,22 +136,21 @@ namespace nfcec
                                 // order or number of its child elements (including whitespace or
                                 // comment nodes, which count as children) shifts which node
                                 // becomes retEvento.
-                                var xmlRet = lst.Item(6);
-                                var retEvento = xmlRet;
+                                var retEvento = lst.Item(6);
 
                                 // When the returned node does not already contain an infEvento
                                 // element, one is opened here and closed after the inner XML, so
                                 // the procEventoNFe file always holds retEvento > infEvento.
                                 if (!(retEvento.InnerXml.IndexOf("infEvento") > 0))
-                                    AuxVarStr.AppendLine("<infEvento xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
+                                    procEvento.AppendLine("<infEvento xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
 
-                                AuxVarStr.AppendLine(retEvento.InnerXml);
+                                procEvento.AppendLine(retEvento.InnerXml);
 
                                 if (!(retEvento.InnerXml.IndexOf("infEvento") > 0))
-                                    AuxVarStr.AppendLine("</infEvento>");
+                                    procEvento.AppendLine("</infEvento>");
 
-                                AuxVarStr.AppendLine("</retEvento>");
-                                AuxVarStr.AppendLine("</procEventoNFe>");
+                                procEvento.AppendLine("</retEvento>");
+                                procEvento.AppendLine("</procEventoNFe>");
                                 // --- ARQUIVO CCe processado -- FIM
 
 
@@ -164,11 +163,11 @@ namespace nfcec
                                     // The year folder is "20" followed by characters 2 to 5 of the
                                     // access key, read as year and month; for a key whose
                                     // characters 2 to 5 are "2403" the folder is procNFe\202403.
-                                    auxArqProc = patchPrincipal + @"\nfe\arquivos\procNFe\20" + chnfe.Substring(2, 4) + @"\";
+                                    auxArqProc = pathPrincipal + @"\nfe\arquivos\procNFe\20" + chnfe.Substring(2, 4) + @"\";
                                     if (!Directory.Exists(auxArqProc)) Directory.CreateDirectory(auxArqProc);
                                     auxArqProc = auxArqProc + tpEvento + "-" + chnfe + "-procEventoNfe.xml";
                                     sw = new System.IO.StreamWriter(auxArqProc);
-                                    sw.WriteLine(AuxVarStr.ToString());
+                                    sw.WriteLine(procEvento.ToString());
                                     sw.Close();
 
                                     return "Envio concluído." + "\r\n" +
@@ -265,8 +264,8 @@ namespace nfcec
                 Texto.Append("</evento>");
 
                 // --- ASSINA XML... INICIO
-                String patchPrincipal = util.ParametroConfig("PathPrincipal", Application.StartupPath);
-                String arqEnvCCe = patchPrincipal + @"\nfce\arquivos\ConfRecebto" + chnfe + ".xml";
+                String pathPrincipal = util.ParametroConfig("PathPrincipal", Application.StartupPath);
+                String arqEnvCCe = pathPrincipal + @"\nfce\arquivos\ConfRecebto" + chnfe + ".xml";
                 var sw = new StreamWriter(arqEnvCCe);
                 try { sw.Write(Texto.ToString()); }
                 finally { sw.Close(); }
@@ -274,13 +273,13 @@ namespace nfcec
                 if (auxRetorno.IndexOf("sucesso") > 0)
                 {
                     // --- GERA XML PARA ENVIO NA SEFAZ-RS -> INICIO
-                    String arq = patchPrincipal + @"\nfce\arquivos\assinado\ConfRecebto" + chnfe + "-assinado.xml";
+                    String arq = pathPrincipal + @"\nfce\arquivos\assinado\ConfRecebto" + chnfe + "-assinado.xml";
                     if (File.Exists(arq))
                     {
                         var auxText = new StringBuilder();
                         // Unlike the correction letter, this batch file is written under the
                         // assinado folder.
-                        string arqCCeLote = patchPrincipal + @"\nfce\arquivos\assinado\ConfRecebto\" + chnfe + "-ConfRecebto.xml";
+                        string arqCCeLote = pathPrincipal + @"\nfce\arquivos\assinado\ConfRecebto\" + chnfe + "-ConfRecebto.xml";
                         var sr = new StreamReader(arq);
                         bool auxOk = true;
                         try
@@ -403,22 +402,17 @@ namespace nfcec
 
                 Texto.Append("</distDFeInt>");
 
-                String patchPrincipal = util.ParametroConfig("PathPrincipal", Application.StartupPath);
-                String arqConsProt = patchPrincipal + @"\nfce\arquivos\DistribuicaoDFe.xml";
+                String pathPrincipal = util.ParametroConfig("PathPrincipal", Application.StartupPath);
+                String arqConsProt = pathPrincipal + @"\nfce\arquivos\DistribuicaoDFe.xml";
                 var sw = new StreamWriter(arqConsProt);
                 try { sw.Write(Texto.ToString()); }
                 finally { sw.Close(); }
 
                 string auxRetorno = string.Empty;
-                bool auxOk = false;
                 // The request file was just written, so this check only matters if the write left
                 // no file; the service is then skipped and an empty string returned.
                 if (File.Exists(arqConsProt))
                 {
-                    var auxText = new StringBuilder();
-
-                    auxOk = true;
-
                     var NFE = new util();
                     auxRetorno = NFE.NFEDistribuicaoDFe(util.ParametroConfig("NoSerieCertificado", "xxx"), util.ParametroConfig("NFeDistribuicaoDFe", ""),
                                                                                                                arqConsProt, util.ParametroConfig("AtivaTrace", "0") == "1" ? true : false);
@@ -453,21 +447,15 @@ namespace nfcec
 
                 Texto.Append("</consNFeDest>");
 
-                String patchPrincipal = util.ParametroConfig("PathPrincipal", Application.StartupPath);
-                String arqConsProt = patchPrincipal + @"\nfce\arquivos\ConsultaDest.xml";
+                String pathPrincipal = util.ParametroConfig("PathPrincipal", Application.StartupPath);
+                String arqConsProt = pathPrincipal + @"\nfce\arquivos\ConsultaDest.xml";
                 var sw = new StreamWriter(arqConsProt);
                 try { sw.Write(Texto.ToString()); }
                 finally { sw.Close(); }
 
                 string auxRetorno = string.Empty;
-                bool auxOk = false;
                 if (File.Exists(arqConsProt))
                 {
-                    var auxText = new StringBuilder();
-
-
-                    auxOk = true;
-
                     // --- CONSULTA RECIBO PARA SEFAZ -> INICIO
                     var NFE = new util();
                     auxRetorno = NFE.NFeConsultaDest(util.ParametroConfig("NoSerieCertificado", "xxx"),
@@ -505,15 +493,15 @@ namespace nfcec
                 Texto.Append("</downloadNFe>");
 
 
-                String patchPrincipal = util.ParametroConfig("PathPrincipal", Application.StartupPath);
-                String arqEnvDownloadNF = patchPrincipal + @"\nfce\arquivos\DownloadNFe" + chNFe + ".xml";
+                String pathPrincipal = util.ParametroConfig("PathPrincipal", Application.StartupPath);
+                String arqEnvDownloadNF = pathPrincipal + @"\nfce\arquivos\DownloadNFe" + chNFe + ".xml";
                 String arqRetDownloadNF = string.Empty;
 
                 // An empty pathNFe sends the result to DownloadNFe\<key>.xml under the main path;
                 // any other value is used as the full target path.
                 if (pathNFe == string.Empty)
                 {
-                    arqRetDownloadNF = patchPrincipal + @"\nfce\arquivos\DownloadNFe\" + chNFe + ".xml";
+                    arqRetDownloadNF = pathPrincipal + @"\nfce\arquivos\DownloadNFe\" + chNFe + ".xml";
                 }
                 else
                 {
@@ -528,7 +516,6 @@ namespace nfcec
                 bool auxOk = false;
                 if (File.Exists(arqEnvDownloadNF))
                 {
-                    var auxText = new StringBuilder();
                     auxOk = true;
 
                     if (auxOk)

@@ -218,7 +218,7 @@ namespace nfcec
                                 string[] modOrigem = ide[33].Split(Convert.ToChar(";"));
                                 string[] serieOrigem = ide[34].Split(Convert.ToChar(";"));
                                 string[] nNFOrigem = ide[35].Split(Convert.ToChar(";"));
-                                string[] cteMNFOrigem = ide[36].Split(Convert.ToChar(";"));
+                                string[] refCTeOrigem = ide[36].Split(Convert.ToChar(";"));
 
                                 for (int i = 0; i < nNFOrigem.Length; i++)
                                 {
@@ -232,7 +232,7 @@ namespace nfcec
                                     arqXML.WriteLine("        <mod>" + modOrigem[i] + "</mod>");
                                     arqXML.WriteLine("        <serie>" + serieOrigem[i] + "</serie>");
                                     arqXML.WriteLine("        <nNF>" + nNFOrigem[i] + "</nNF>");
-                                    if (!string.IsNullOrEmpty(cteMNFOrigem[i])) arqXML.WriteLine("        <refCTe>" + cteMNFOrigem[i] + "</refCTe>");
+                                    if (!string.IsNullOrEmpty(refCTeOrigem[i])) arqXML.WriteLine("        <refCTe>" + refCTeOrigem[i] + "</refCTe>");
                                     arqXML.WriteLine("      </refNFP>");
                                     arqXML.WriteLine("</NFref>");
                                 }
@@ -241,17 +241,17 @@ namespace nfcec
                             {
                                 // ide[13] may mix access keys and coupon numbers in one
                                 // ";"-separated list.
-                                string[] numNFRerf = ide[13].Split(Convert.ToChar(";"));
-                                for (int i = 0; i < numNFRerf.Length; i++)
+                                string[] numNFRef = ide[13].Split(Convert.ToChar(";"));
+                                for (int i = 0; i < numNFRef.Length; i++)
                                 {
                                     // Entries longer than 40 characters are taken as a full access
                                     // key and go into refNFe. Shorter ones are treated as a coupon
                                     // number and paired by position with the model in ide[17] and
                                     // the ECF number in ide[18].
-                                    if (numNFRerf[i].Length > 40)
+                                    if (numNFRef[i].Length > 40)
                                     {
                                         arqXML.WriteLine("<NFref>");
-                                        arqXML.WriteLine("       <refNFe>" + numNFRerf[i] + "</refNFe>");
+                                        arqXML.WriteLine("       <refNFe>" + numNFRef[i] + "</refNFe>");
                                         arqXML.WriteLine("</NFref>");
                                     }
                                     else
@@ -265,7 +265,7 @@ namespace nfcec
                                         arqXML.WriteLine("      <refECF>");
                                         arqXML.WriteLine("        <mod>" + modRef[i].Trim() + "</mod>");
                                         arqXML.WriteLine("        <nECF>" + ECFRef[i].Trim() + "</nECF>");
-                                        arqXML.WriteLine("        <nCOO>" + numNFRerf[i].Trim() + "</nCOO>");
+                                        arqXML.WriteLine("        <nCOO>" + numNFRef[i].Trim() + "</nCOO>");
                                         arqXML.WriteLine("      </refECF>");
                                         arqXML.WriteLine("</NFref>");
                                     }
@@ -276,11 +276,11 @@ namespace nfcec
                         // inside a single gPagAntecipado group.
                         if (!string.IsNullOrEmpty(ide[43]))
                         {
-                            string[] chAgAntecipada = ide[43].Split(Convert.ToChar(";"));
+                            string[] chPagAntecipado = ide[43].Split(Convert.ToChar(";"));
                             arqXML.WriteLine("            <gPagAntecipado>");
-                            for (int i = 0; i < chAgAntecipada.Length; i++)
+                            for (int i = 0; i < chPagAntecipado.Length; i++)
                             {
-                                arqXML.WriteLine("                <refNFe>" + chAgAntecipada[i] + "</refNFe>");
+                                arqXML.WriteLine("                <refNFe>" + chPagAntecipado[i] + "</refNFe>");
                             }
                             arqXML.WriteLine("            </gPagAntecipado>");
 
@@ -641,14 +641,14 @@ namespace nfcec
                                 string[] qLote = detProd[iItem, 72].Split(';');
                                 string[] dFab = detProd[iItem, 73].Split(';');
                                 string[] dVal = detProd[iItem, 74].Split(';');
-                                string[] cAPA = detProd[iItem, 185].Split(';');
+                                string[] cProdANVISA = detProd[iItem, 185].Split(';');
                                 string[] xMotivo = detProd[iItem, 205].Split(';');
                                 string[] vPMC = detProd[iItem, 75].Split(';');
                                 
-                                for (int i = 0; i < cAPA.Length; i++)
+                                for (int i = 0; i < cProdANVISA.Length; i++)
                                 {
                                     arqXML.WriteLine("           <med>");
-                                    arqXML.WriteLine("            <cProdANVISA>" + cAPA[i] + "</cProdANVISA>");
+                                    arqXML.WriteLine("            <cProdANVISA>" + cProdANVISA[i] + "</cProdANVISA>");
                                     arqXML.WriteLine("            <xMotivoIsencao>" + xMotivo[i] + "</xMotivoIsencao>");
                                     if (!string.IsNullOrEmpty(nLote[i]) && key.GetValue("VerProc").ToString() == "3.10") arqXML.WriteLine("            <nLote>" + nLote[i] + "</nLote>");
                                     if (!string.IsNullOrEmpty(qLote[i]) && key.GetValue("VerProc").ToString() == "3.10") arqXML.WriteLine("            <qLote>" + qLote[i] + "</qLote>");
@@ -1210,7 +1210,6 @@ namespace nfcec
                             }
 
                             // PIS
-                            string CST_PIS = detProd[iItem, 31];
 
 
                             arqXML.WriteLine("     <PIS>");
@@ -1622,7 +1621,7 @@ namespace nfcec
 
                         //TOTAIS ISSQN
                         if (total[14] != "")
-                            if (Convert.ToDouble(total[14].ToString()) > 0)
+                            if (Convert.ToDouble(total[14]) > 0)
                             {
                                 arqXML.WriteLine("\t\t\t<ISSQNtot>");
                                 if (total[14] != "")
@@ -1758,7 +1757,7 @@ namespace nfcec
                             }
                             if (transp[2] != "")
                                 arqXML.WriteLine("\t\t\t\t<xNome>" + nfec.util.CortaTexto(nfec.util.LimpaTexto(transp[2]), 60) + "</xNome>");
-                            if (transp[3] != "" && transp[3] != "")
+                            if (transp[3] != "")
                                 arqXML.WriteLine("\t\t\t\t<IE>" + nfec.util.LimpaTexto(transp[3]) + "</IE>");
                             // The address is written only when the carrier's state (transp[6]) is
                             // also filled.
@@ -1766,7 +1765,7 @@ namespace nfcec
                                 arqXML.WriteLine("\t\t\t\t<xEnder>" + nfec.util.LimpaTexto(transp[4]) + "</xEnder>");
                             if (transp[5] != "")
                                 arqXML.WriteLine("\t\t\t\t<xMun>" + nfec.util.LimpaTexto(transp[5]) + "</xMun>");
-                            if (transp[6] != "" && transp[6] != "")
+                            if (transp[6] != "")
                                 arqXML.WriteLine("\t\t\t\t<UF>" + transp[6] + "</UF>");
                             arqXML.WriteLine("\t\t\t</transporta>");
                         }
@@ -1886,7 +1885,7 @@ namespace nfcec
                         string[] pagcard_CNPJ = pag[3].Split(Convert.ToChar(";"));
                         string[] pagcard_tBand = pag[4].Split(Convert.ToChar(";"));
                         string[] pagcard_cAut = pag[5].Split(Convert.ToChar(";"));
-                        string[] pagcard_indPag = pag[7].Split(Convert.ToChar(";"));
+                        string[] pag_indPag = pag[7].Split(Convert.ToChar(";"));
 
                         // PAGAMENTO
                         if (!string.IsNullOrEmpty(pag[0]))
@@ -1898,7 +1897,7 @@ namespace nfcec
                                     arqXML.WriteLine("\t\t    <detPag>");
                                     // A per-payment indPag wins. Otherwise the invoice-level
                                     // ide[3] is used, but only for layout 4.00.
-                                    if (i <= pagcard_indPag.Length - 1 && pagcard_indPag[i] != "") arqXML.WriteLine("\t\t\t<indPag>" + pagcard_indPag[i] + "</indPag>");
+                                    if (i <= pag_indPag.Length - 1 && pag_indPag[i] != "") arqXML.WriteLine("\t\t\t<indPag>" + pag_indPag[i] + "</indPag>");
                                     else if (!string.IsNullOrEmpty(ide[3]) && key.GetValue("VerProc").ToString() == "4.00") arqXML.WriteLine("\t\t\t<indPag>" + ide[3] + "</indPag>");
                                     if (i <= pagTipo.Length - 1)
                                         arqXML.WriteLine("\t\t\t\t<tPag>" + pagTipo[i] + "</tPag>");
@@ -1930,33 +1929,33 @@ namespace nfcec
                                         // empty card element.
                                         StringBuilder card = new StringBuilder();
                                         card.AppendLine("  <card>");
-                                        bool pixCard = false;
+                                        bool temCard = false;
                                         if (i <= pagcard_tpIntegra.Length - 1)
                                             if (pagcard_tpIntegra[i] != "")
                                             {
                                                 card.AppendLine("      <tpIntegra>" + pagcard_tpIntegra[i] + "</tpIntegra>");
-                                                pixCard = true;
+                                                temCard = true;
                                             }
                                         if (i <= pagcard_CNPJ.Length - 1)
                                             if (pagcard_CNPJ[i] != "")
                                             {
                                                 card.AppendLine("      <CNPJ>" + pagcard_CNPJ[i] + "</CNPJ>");
-                                                pixCard = true;
+                                                temCard = true;
                                             }
                                         if (i <= pagcard_tBand.Length - 1)
                                             if (pagcard_tBand[i] != "")
                                             {
                                                 card.AppendLine("      <tBand>" + pagcard_tBand[i] + "</tBand>");
-                                                pixCard = true;
+                                                temCard = true;
                                             }
                                         if (i <= pagcard_cAut.Length - 1)
                                             if (pagcard_cAut[i] != "")
                                             {
                                                 card.AppendLine("      <cAut>" + pagcard_cAut[i] + "</cAut>");
-                                                pixCard = true;
+                                                temCard = true;
                                             }
                                         card.AppendLine("  </card>");
-                                        if (pixCard)
+                                        if (temCard)
                                             arqXML.WriteLine(card.ToString());
                                     }
                                     arqXML.WriteLine("\t\t    </detPag>");

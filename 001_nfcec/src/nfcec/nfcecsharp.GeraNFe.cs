@@ -45,7 +45,7 @@ namespace nfcec
 
                 // An empty PathPrincipal falls back to the application folder. The "nfce\arquivos"
                 // subfolder must already exist, because StreamWriter does not create directories.
-                string texto_nota = (myKey.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : myKey.GetValue("PathPrincipal").ToString()) +
+                string pathNota = (myKey.GetValue("PathPrincipal").ToString() == string.Empty ? Application.StartupPath : myKey.GetValue("PathPrincipal").ToString()) +
                     "\\nfce\\arquivos\\" + _chave + ".xml";
                 // Passing false overwrites any earlier file with the same key. The writer is
                 // created inside the try, so a failure to open it still closes myKey.
@@ -54,7 +54,7 @@ namespace nfcec
                 // the key. A partly written file can remain on disk, and it is not signed.
                 try
                 {                    
-                    xml = new StreamWriter(texto_nota, false);
+                    xml = new StreamWriter(pathNota, false);
                     xml.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
                     xml.WriteLine("<NFe xmlns =\"http://www.portalfiscal.inf.br/nfe\" >");
                     // The versao attribute reads VerProc, the same registry value that is written
@@ -104,7 +104,7 @@ namespace nfcec
                             xml.WriteLine("       <nNF>"+ ide[24] + "</nNF>");
                             xml.WriteLine("      </refNF>");                            
                         }
-                        else if (System.Convert.ToString(ide[13]).Length>40) //NFe 2.00 ou superior.
+                        else if (ide[13].Length>40) //NFe 2.00 ou superior.
                         {                            
                             xml.WriteLine("       <refNFe>" + ide[13] + "</refNFe>");
                         }
@@ -679,7 +679,6 @@ namespace nfcec
 								}
 							}
 
-							string vpisst = detProd[ia, 31];						
 							xml.WriteLine("     <PIS>");
 
 							// PIS CST 01 and 02 use the rate form, 03 uses the quantity form, and
@@ -815,7 +814,7 @@ namespace nfcec
                         if (total[26] != string.Empty) xml.WriteLine("\t\t\t\t<vTotTrib>" + total[26] + "</vTotTrib>");//Incluido na Versao 3.10
                         xml.WriteLine("\t\t\t</ICMSTot>");
 						//Aglutinando o ISS.
-						if (total[14] != string.Empty)  if (System.Convert.ToDouble(total[14].ToString()) > 0)
+						if (total[14] != string.Empty)  if (System.Convert.ToDouble(total[14]) > 0)
                         {
                             xml.WriteLine("\t\t\t<ISSQNtot>");
 													if (total[14] != string.Empty) xml.WriteLine("\t\t\t\t<vServ>" + nfec.util.FormataValor(total[14],2) + "</vServ>");
@@ -859,7 +858,7 @@ namespace nfcec
                         string[] vspaValor = PagList[1].Split(Convert.ToChar(";"));
                         string[] vspaCNPJ = PagList[2].Split(Convert.ToChar(";"));
                         string[] vspaBandeira = PagList[3].Split(Convert.ToChar(";"));
-                        string[] vspaAAut = PagList[4].Split(Convert.ToChar(";"));
+                        string[] vspaCAut = PagList[4].Split(Convert.ToChar(";"));
                         string[] vspaIntegracao = PagList[5].Split(Convert.ToChar(";"));
                         
 						for (int ic=0;ic<vspag.Length;ic++)
@@ -878,7 +877,7 @@ namespace nfcec
                                     xml.WriteLine("      <tpIntegra>"+ vspaIntegracao[ic] + "</tpIntegra>");
                                     xml.WriteLine("      <CNPJ>"+ vspaCNPJ[ic] + "</CNPJ>");
                                     xml.WriteLine("      <tBand>"+ vspaBandeira[ic] + "</tBand>");
-                                    xml.WriteLine("      <cAut>"+ vspaAAut[ic] + "</cAut>");
+                                    xml.WriteLine("      <cAut>"+ vspaCAut[ic] + "</cAut>");
                                     xml.WriteLine("  </card>");
                                 }
                                 xml.WriteLine("</pag>");
@@ -953,9 +952,9 @@ namespace nfcec
                     // file does not exist, signing is skipped silently.
                     if (assinar)
                     {										
-                        if (File.Exists(texto_nota))
+                        if (File.Exists(pathNota))
                         {
-                            AssinarArquivoXML(texto_nota, "infNFe");                            
+                            AssinarArquivoXML(pathNota, "infNFe");                            
                         }
                     }
                     return _chave;

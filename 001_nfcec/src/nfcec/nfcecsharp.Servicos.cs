@@ -35,9 +35,7 @@ namespace nfcec
                 byte[] tHash = obj.ComputeHash(tb);
                 // SHA-1 always yields 20 bytes, so the Base64 result is always 28 characters,
                 // ending in one '='.
-                string hex = Convert.ToBase64String(tHash);
-
-                return hex;
+                return Convert.ToBase64String(tHash);
             }
             catch (Exception exH)
             {
@@ -91,11 +89,11 @@ namespace nfcec
                             // example "4.00" and "4.01" both map to leiauteNFe_v4.00.xsd. Any
                             // other first character leaves xsdVer empty, so the path below points
                             // at the schemas folder itself.
-                            if (numVer.Substring(0, 1).ToString() == "2")
+                            if (numVer.Substring(0, 1) == "2")
                                 xsdVer = "leiauteNFe_v2.00.xsd";
-                            else if (numVer.Substring(0, 1).ToString() == "3")
+                            else if (numVer.Substring(0, 1) == "3")
                                 xsdVer = "leiauteNFe_v3.10.xsd";
-                            else if (numVer.Substring(0, 1).ToString() == "4")
+                            else if (numVer.Substring(0, 1) == "4")
                                 xsdVer = "leiauteNFe_v4.00.xsd";
                             else
                                 MessageBox.Show("Falha ao identificar xsd de documentação (chave VerProc).", "NFCeDLL - ValidarArquivoXML", MessageBoxButtons.OK, MessageBoxIcon.Warning);
@@ -211,14 +209,13 @@ namespace nfcec
             if (nfec.util.Autentica())
             {
                 string ret = "";
-                string pathEnvio = pathLoteXML;
 
                 XmlDocument doc = new XmlDocument();
-                doc.Load(pathEnvio);
-                XmlNodeList protNFe = doc.GetElementsByTagName("enviNFe");
+                doc.Load(pathLoteXML);
+                XmlNodeList nos = doc.GetElementsByTagName("enviNFe");
                 // The lot must contain an enviNFe element with an idLote child; otherwise this
                 // throws before the try block, so no message is shown.
-                string idLote = protNFe[0]["idLote"].InnerText;
+                string idLote = nos[0]["idLote"].InnerText;
 
                 string pathFile = util.ParametroConfig("PathPrincipal", @"c:\nfce-app") + "\\nfce\\arquivos\\" + idLote + "-env-epec.xml";
                 StreamWriter sw = new StreamWriter(pathFile);
@@ -236,29 +233,29 @@ namespace nfcec
                     x.Append("<IE>" + util.ParametroConfig("IE", "") + "</IE>");
                     x.Append("</ideDec>");
 
-                    protNFe = doc.GetElementsByTagName("NFe");
+                    nos = doc.GetElementsByTagName("NFe");
 
-                    for (int i = 0; i < protNFe.Count; i++)
+                    for (int i = 0; i < nos.Count; i++)
                     {
                         x.Append("<resNFe>");
                         // The Id attribute is "NFe" followed by the 44-digit access key, so
                         // characters 3 to 46 are the key itself.
-                        x.Append("<chNFe>" + protNFe[i]["infNFe"].GetAttribute("Id").Substring(3, 44) + "</chNFe>");
+                        x.Append("<chNFe>" + nos[i]["infNFe"].GetAttribute("Id").Substring(3, 44) + "</chNFe>");
                         // The recipient is identified by CNPJ when the element is present,
                         // otherwise by CPF. A recipient with neither makes this throw and fail the
                         // whole file.
-                        if (protNFe[i]["infNFe"]["dest"].GetElementsByTagName("CNPJ").Count != 0)
+                        if (nos[i]["infNFe"]["dest"].GetElementsByTagName("CNPJ").Count != 0)
                         {
-                            x.Append("<CNPJ>" + protNFe[i]["infNFe"]["dest"]["CNPJ"].InnerText + "</CNPJ>");
+                            x.Append("<CNPJ>" + nos[i]["infNFe"]["dest"]["CNPJ"].InnerText + "</CNPJ>");
                         }
                         else
                         {
-                            x.Append("<CPF>" + protNFe[i]["infNFe"]["dest"]["CPF"].InnerText + "</CPF>");
+                            x.Append("<CPF>" + nos[i]["infNFe"]["dest"]["CPF"].InnerText + "</CPF>");
                         }
-                        x.Append("<UF>" + protNFe[i]["infNFe"]["dest"]["enderDest"]["UF"].InnerText.ToString() + "</UF>");
-                        x.Append("<vNF>" + protNFe[i]["infNFe"]["total"]["ICMSTot"]["vNF"].InnerText.ToString() + "</vNF>");
-                        x.Append("<vICMS>" + protNFe[i]["infNFe"]["total"]["ICMSTot"]["vICMS"].InnerText.ToString() + "</vICMS>");
-                        x.Append("<vST>" + protNFe[i]["infNFe"]["total"]["ICMSTot"]["vST"].InnerText.ToString() + "</vST>");
+                        x.Append("<UF>" + nos[i]["infNFe"]["dest"]["enderDest"]["UF"].InnerText + "</UF>");
+                        x.Append("<vNF>" + nos[i]["infNFe"]["total"]["ICMSTot"]["vNF"].InnerText + "</vNF>");
+                        x.Append("<vICMS>" + nos[i]["infNFe"]["total"]["ICMSTot"]["vICMS"].InnerText + "</vICMS>");
+                        x.Append("<vST>" + nos[i]["infNFe"]["total"]["ICMSTot"]["vST"].InnerText + "</vST>");
                         x.Append("</resNFe>");
                     }
                     x.Append("</infEPEC>");
@@ -390,24 +387,24 @@ namespace nfcec
                         // Each value is read in its own try block, so a missing registry value is
                         // passed on as empty, or as false for trace, instead of aborting the whole
                         // call.
-                        string amtb;
+                        string ambiente;
                         try
                         {
-                            amtb = key.GetValue("Ambiente").ToString();
+                            ambiente = key.GetValue("Ambiente").ToString();
                         }
                         catch
                         {
-                            amtb = string.Empty;
+                            ambiente = string.Empty;
                         }
 
-                        string srie;
+                        string serieCert;
                         try
                         {
-                            srie = key.GetValue("NoSerieCertificado").ToString();
+                            serieCert = key.GetValue("NoSerieCertificado").ToString();
                         }
                         catch
                         {
-                            srie = string.Empty;
+                            serieCert = string.Empty;
                         }
 
                         string serv;
@@ -442,7 +439,7 @@ namespace nfcec
 
                         // The web service is given the numeric IBGE state code, not the two-letter
                         // state abbreviation.
-                        ret = obj.NfeStatusServico(util.CodUFIBGE(uf).ToString(), amtb, srie, serv, trace);
+                        ret = obj.NfeStatusServico(util.CodUFIBGE(uf).ToString(), ambiente, serieCert, serv, trace);
                     }
                     catch (Exception ex)
                     {
@@ -642,7 +639,7 @@ namespace nfcec
                 catch (Exception ex)
                 {
                     if (nfec.util.ParametroConfig("MsgExcecao", "1") == "1")
-                        MessageBox.Show("Erro 98 - NfeRetAutorização." + "\r\n" + ex.Message + "\r\n" + nRec.ToString(), "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                        MessageBox.Show("Erro 98 - NfeRetAutorização." + "\r\n" + ex.Message + "\r\n" + nRec, "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                     ret = "Erro 98 " + ex.Message;
                 }
@@ -679,7 +676,7 @@ namespace nfcec
             catch (Exception ex)
             {
                 if (nfec.util.ParametroConfig("MsgExcecao", "1") == "1")
-                    MessageBox.Show("Erro 98 - NfeRetRecepcao." + "\r\n" + ex.Message + "\r\n" + nRec.ToString(), "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    MessageBox.Show("Erro 98 - NfeRetRecepcao." + "\r\n" + ex.Message + "\r\n" + nRec, "NF-e", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
                 // Unlike NfeRetAutorizacao, the exception message is not appended here.
                 ret = "Erro 98";
@@ -792,7 +789,7 @@ namespace nfcec
                 // The return value has the form "cStat-xMotivo#nRegDPEC".
                 RegistryKey key = Registry.CurrentUser.OpenSubKey(chvprm, true);
                 nfec.Certificado cert = new nfec.Certificado();
-                string srieCert = nfec.util.ParametroConfig("NoSerieCertificado", "xxx");
+                string serieCert = nfec.util.ParametroConfig("NoSerieCertificado", "xxx");
                 string uri = nfec.util.ParametroConfig("NfeRecepcaoDPEC", "");
                 string trace = nfec.util.ParametroConfig("AtivaTrace", "");
                 bool lTrace = false;
@@ -810,7 +807,7 @@ namespace nfcec
 
                 // The proxy key must exist and contain all four values; otherwise this throws, and
                 // with no try block here the exception reaches the caller.
-                RegistryKey rgProxy = Registry.CurrentUser.OpenSubKey("nfce\\proxy");
+                RegistryKey rgProxy = Registry.CurrentUser.OpenSubKey(chvprm + "\\proxy");
                 string strProxy = "http://" + rgProxy.GetValue("Host").ToString() + ":" + rgProxy.GetValue("Porta").ToString();
                 string strProxyUser = rgProxy.GetValue("Usuario").ToString();
                 string strProxyPass = rgProxy.GetValue("Senha").ToString();
@@ -825,11 +822,11 @@ namespace nfcec
                     System.Uri newUri = new System.Uri(strProxy);
 
                     proxyServer.Address = newUri;
-                    proxyServer.Credentials = (ICredentials)credential;
-                    WSDPEC.Proxy = (IWebProxy)proxyServer;
+                    proxyServer.Credentials = credential;
+                    WSDPEC.Proxy = proxyServer;
                 }
 
-                WSDPEC.ClientCertificates.Add(cert.BuscaNroSerie(srieCert, false, lTrace));
+                WSDPEC.ClientCertificates.Add(cert.BuscaNroSerie(serieCert, false, lTrace));
                 string strXML = string.Empty;
                 StreamReader reader = new StreamReader(pathDPECXml);
 
