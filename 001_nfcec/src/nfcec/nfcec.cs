@@ -158,14 +158,14 @@ namespace nfcec
                 // Any earlier file for the same key is overwritten.
                 string arqxml = path +  @"\nfce\arquivos\" + chnfe + @"-envEvento.xml"; 
 
-                StreamWriter SW_2 = new StreamWriter(arqxml);
+                StreamWriter sw = new StreamWriter(arqxml);
                 try
                 {
-                    SW_2.Write(sb.ToString());
+                    sw.Write(sb.ToString());
                 }
                 finally
                 {
-                    SW_2.Close();
+                    sw.Close();
                 }
                 nfec.util Util = new nfec.util();
                 string retEnvEvento = Util.AssinarXML(arqxml, nfec.util.ParametroConfig("NoSerieCertificado", "xxx"),
@@ -188,25 +188,25 @@ namespace nfcec
 
                         StringBuilder sb2 = new StringBuilder();
 
-                        StreamReader SR_2 = new StreamReader(arqAssinado);
+                        StreamReader sr = new StreamReader(arqAssinado);
 
                         // This flag stays true only when the batch file was written completely.
                         // Only then is it sent.
-                        bool error = true;
+                        bool gravado = true;
                         try
                         {
-                            SW_2 = new StreamWriter(arqLoteEvento);
-                            SW_2.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-                            SW_2.WriteLine("<envEvento versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
-                            SW_2.WriteLine("<idLote>" + idLote + "</idLote>");
+                            sw = new StreamWriter(arqLoteEvento);
+                            sw.WriteLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
+                            sw.WriteLine("<envEvento versao=\"1.00\" xmlns=\"http://www.portalfiscal.inf.br/nfe\">");
+                            sw.WriteLine("<idLote>" + idLote + "</idLote>");
 
                             // The signed event is copied line by line into envEvento, after idLote
                             // and before the closing tag.
-                            while (!SR_2.EndOfStream)
-                                sb2.AppendLine(SR_2.ReadLine());
+                            while (!sr.EndOfStream)
+                                sb2.AppendLine(sr.ReadLine());
 
-                            SW_2.WriteLine(sb2.ToString());
-                            SW_2.WriteLine("</envEvento>");
+                            sw.WriteLine(sb2.ToString());
+                            sw.WriteLine("</envEvento>");
                         }
                         catch (Exception ex1)
                         {
@@ -214,17 +214,17 @@ namespace nfcec
                                 "\r\n" + "Contate o administrador de sistemas.\r\n" + arqLoteEvento
                                             + "\r\n" + ex1.Message, "EventoConcFinanceira", MessageBoxButtons.OK, 
                                                                                     MessageBoxIcon.Warning);
-                            error = false;
+                            gravado = false;
                         }
                         finally
                         {
-                            SW_2.Close();
-                            SR_2.Close();
+                            sw.Close();
+                            sr.Close();
                         }
 
-                        if (error)
+                        if (gravado)
                         {
-                            string nProt = string.Empty;
+                            string nProt;
 
                             // The sent batch's response replaces the signing message in
                             // retEnvEvento.
@@ -332,7 +332,7 @@ namespace nfcec
             // line breaks.
             Regex rx = new Regex("<" + tag + @"\b[^>]*>(.*?)</" + tag + ">");
             Match m = rx.Match(xml);
-            return m.Value.Replace("</" + tag + ">", string.Empty).Replace("<" + tag + ">", string.Empty).ToString().Trim();
+            return m.Value.Replace("</" + tag + ">", string.Empty).Replace("<" + tag + ">", string.Empty).Trim();
         }
     }
 }

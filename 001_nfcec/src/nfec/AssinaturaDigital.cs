@@ -57,23 +57,23 @@ namespace nfec
 
                 // With a null certificate the thumbprint stays empty, the store lookup matches
                 // nothing and the method returns 2 before touching the XML.
-                string X509Serie = "";
+                string X509Thumbprint = "";
 
                 if (X509Cert != null)
                 {
                     // The passed certificate is only used for its thumbprint; the key that signs
                     // comes from the store copy of that very certificate.
-                    X509Serie = X509Cert.Thumbprint;
+                    X509Thumbprint = X509Cert.Thumbprint;
                 }
 
                 //Busca o certificado
-                var X509Cert2 = new X509Certificate2();
+                X509Certificate2 X509Cert2;
                 var store = new X509Store("MY", StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
                 var certCollection = store.Certificates;
                 // The search is by thumbprint, so another certificate with the same subject (for
                 // example an expired one and its renewal) is never taken in its place.
-                var findCert = certCollection.Find(X509FindType.FindByThumbprint, X509Serie, false);
+                var findCert = certCollection.Find(X509FindType.FindByThumbprint, X509Thumbprint, false);
 
                 // Code 2 returns at once; nothing has been parsed and XMLDocAssinado keeps
                 // whatever an earlier call left in it.
@@ -85,8 +85,6 @@ namespace nfec
                 }
 
                 X509Cert2 = findCert[0];
-
-                string AlgorithmoCert = X509Cert2.GetKeyAlgorithm().ToString();
 
                 // Create a new XML document.
                 System.Xml.XmlDocument XMLDoc = new XmlDocument();
@@ -134,12 +132,12 @@ namespace nfec
                             reference.DigestMethod = SignedXml.XmlDsigSHA1Url;
 
                             // pega o uri que deve ser assinada
-                            XmlAttributeCollection _Uri = XMLDoc.GetElementsByTagName(RefUri).Item(0).Attributes;
+                            XmlAttributeCollection atributos = XMLDoc.GetElementsByTagName(RefUri).Item(0).Attributes;
                             // If the element has no Id attribute the reference stays empty, which
                             // by the XML signature rules covers the whole document rather than the
                             // one element.
                             reference.Uri = string.Empty;
-                            foreach (XmlAttribute _atributo in _Uri)
+                            foreach (XmlAttribute _atributo in atributos)
                             {
                                 if (_atributo.Name == "Id")
                                 {
@@ -182,8 +180,6 @@ namespace nfec
                             // is outside the signed content.
                             XmlElement digSig = signedXml.GetXml();
 
-                            // This lookup is not used further in the method.
-                            XmlNode evento = XMLDoc.DocumentElement.GetElementsByTagName("evento").Item(0);
                             // Only invoice signing (infNFe) gets the QR code block; other tags
                             // such as events or cancellations are signed without it.
                             if (RefUri.Equals("infNFe"))
@@ -192,21 +188,18 @@ namespace nfec
                                 // This value is read and never used; the state for the lookup
                                 // addresses comes from configuration instead, not from the
                                 // invoice.
-                                string cUf = util.retornaXmlNodeByTag(xIde, "cuf").InnerText;
+                                string cUf = util.retornaXmlNodeByTag(xIde, "cUF").InnerText;
 
                                 // The QR code needs the DigestValue of this very signature, so it
                                 // can only be built after ComputeSignature.
-                                XmlNode qrCode = GetXMLinfNFeSupl(XMLDoc, util.retornaValorTagXMLElement(digSig, "DigestValue"), X509Cert2);
+                                XmlNode infNFeSupl = GetXMLinfNFeSupl(XMLDoc, util.retornaValorTagXMLElement(digSig, "DigestValue"), X509Cert2);
                                 // infNFeSupl is appended before the Signature element, so the
                                 // document ends with the QR block and then the signature.
-                                XMLDoc.DocumentElement.AppendChild(XMLDoc.ImportNode(qrCode, true));
+                                XMLDoc.DocumentElement.AppendChild(XMLDoc.ImportNode(infNFeSupl, true));
                             }
 
                             XMLDoc.DocumentElement.AppendChild(XMLDoc.ImportNode(digSig, true));
-                            this.XMLDoc = new XmlDocument();
-                            this.XMLDoc.PreserveWhitespace = false;
-                            // The signed document replaces the field only on success; the empty
-                            // document created just before is discarded.
+                            // The signed document replaces the field only on success.
                             this.XMLDoc = XMLDoc;
 
                         }
@@ -616,13 +609,13 @@ namespace nfec
 
             // The ICMSTot element is taken so vICMS is read from the totals and not from any
             // item-level ICMS tag.
-            XmlElement dtEmi  = (XmlElement)util.retornaXmlNodeByTag(pDoc, "ICMSTot");
+            XmlElement icmsTot = (XmlElement)util.retornaXmlNodeByTag(pDoc, "ICMSTot");
             
             String dEmi       = util.retornaValorTagXMLDocument(pDoc, "dhEmi");
             String tpEmi      = util.retornaValorTagXMLDocument(pDoc, "tpEmis");
             String tpAmb      = util.retornaValorTagXMLDocument(pDoc, "tpAmb");
             String vNF        = util.retornaValorTagXMLDocument(pDoc, "vNF");
-            String vICMS      = util.retornaValorTagXMLElement(dtEmi, "vICMS");
+            String vICMS      = util.retornaValorTagXMLElement(icmsTot, "vICMS");
             // The CSC identifier defaults to 000001 when no Token is configured; the CSC itself
             // defaults to empty.
             String CSCiD      = util.ParametroConfig("Impressao", "Token", "000001");

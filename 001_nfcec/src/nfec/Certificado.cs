@@ -25,10 +25,10 @@ namespace nfec
             {
                 X509Store store = new X509Store("MY", StoreLocation.CurrentUser);
                 store.Open(OpenFlags.OpenExistingOnly);
-                X509Certificate2Collection storeslls = store.Certificates;
+                X509Certificate2Collection storeCerts = store.Certificates;
                 // Only certificates valid right now and allowing digital signatures are offered or
                 // matched, so an expired certificate is never returned.
-                X509Certificate2Collection fcollection = storeslls.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
+                X509Certificate2Collection fcollection = storeCerts.Find(X509FindType.FindByTimeValid, DateTime.Now, false);
                 X509Certificate2Collection fcollection1 = fcollection.Find(X509FindType.FindByKeyUsage, X509KeyUsageFlags.DigitalSignature, false);
 
                 // An empty name opens the Windows selection dialog, so this call needs an
@@ -59,7 +59,7 @@ namespace nfec
                     X509Certificate2Collection fcollection2 = fcollection1.Find(X509FindType.FindBySubjectDistinguishedName, Nome, false);
                     if (fcollection2.Count == 0)
                     {
-                        Console.WriteLine("Nenhum certificado válido foi encontrado com o nome informado: " + Nome + "");
+                        Console.WriteLine("Nenhum certificado válido foi encontrado com o nome informado: " + Nome);
                         X509Cert.Reset();
                     }
                     else
@@ -110,7 +110,7 @@ namespace nfec
                         if (collection3.Count == 0)
                         {
                             X509Cert.Reset();
-                            Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie + "");
+                            Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie);
                         }
                         else
                         {
@@ -129,7 +129,7 @@ namespace nfec
                         if (collection3.Count == 0)
                         {
                             X509Cert.Reset();
-                            Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie + "");
+                            Console.WriteLine("Nenhum certificado válido foi encontrado com o número de série informado: " + NroSerie);
                         }
                         else
                         {
