@@ -69,7 +69,7 @@ namespace spedapi
                                X509Certificate2 cert)
         {
             string urlEndPoint = string.Empty;
-            bool LPt = true;
+            bool tentar = true;
 
             // A timeout of zero or less is replaced with 2 minutes. The change is written back
             // into the caller's Dados object, so later calls see 2 as well. No binding reads
@@ -572,11 +572,11 @@ namespace spedapi
                             // retry, and a Retry answer runs the call again. Cancel leaves the
                             // exception message in nRetorno as the result. The loop blocks on a
                             // modal dialog, so it needs a UI context and can repeat without limit.
-                            while (LPt)
+                            while (tentar)
                             {
                                 try
                                 {
-                                    LPt = false;
+                                    tentar = false;
                                     nRetorno = serviceClient.cancelarNfse(xmlMsg);
                                 }
                                 catch (System.Exception g)
@@ -584,7 +584,7 @@ namespace spedapi
                                     // The dialog text includes the exception message, so the user
                                     // sees the reason before choosing to retry.
                                     if (System.Windows.Forms.MessageBox.Show("Falha na transmissão. Deseja fazer nova tentativa de envio?\r\n" + g.Message, "NFSe - Cancelamento", MessageBoxButtons.RetryCancel, MessageBoxIcon.Question) == DialogResult.Retry)
-                                       LPt = true;
+                                       tentar = true;
                                     nRetorno = g.Message;
                                 }
                             }                        
@@ -592,17 +592,17 @@ namespace spedapi
                             return nRet;
 
                         case Servico.Autorizacao:
-                            while (LPt)
+                            while (tentar)
                             {
                                 try
                                 {
-                                    LPt = false;
+                                    tentar = false;
                                     nRetorno = serviceClient.recepcionarLoteRpsSincrono(xmlMsg);
                                 }
                                 catch (System.Exception g)
                                 {
                                     if (System.Windows.Forms.MessageBox.Show("Falha na transmissão. Deseja fazer nova tentativa de envio?\r\n" + g.Message, "NFSe - Recepção Lote", MessageBoxButtons.RetryCancel, MessageBoxIcon.Question) == DialogResult.Retry)
-                                       LPt = true;
+                                       tentar = true;
                                     nRetorno = g.Message;
                                 }
                             }
@@ -610,17 +610,17 @@ namespace spedapi
                             return nRet;
 
                         case Servico.ConsultaProtocolo:
-                            while (LPt)
+                            while (tentar)
                             {
                                 try
                                 {
-                                    LPt = false;
+                                    tentar = false;
                                     nRetorno = serviceClient.consultarLoteRps(xmlMsg);
                                 }
                                 catch (System.Exception g)
                                 {
                                     if (System.Windows.Forms.MessageBox.Show("Falha na transmissão. Deseja fazer nova tentativa de envio?\r\n" + g.Message, "NFSe - Recepção Lote", MessageBoxButtons.RetryCancel, MessageBoxIcon.Question) == DialogResult.Retry)
-                                       LPt = true;
+                                       tentar = true;
                                     nRetorno = g.Message;
                                 }
                             }
@@ -652,11 +652,11 @@ namespace spedapi
                             // straight to the caller with no dialog shown.
                             xmlDoc.LoadXml(xmlMsg);
 
-                            while (LPt)
+                            while (tentar)
                             {
                                 try
                                 {
-                                    LPt = false;
+                                    tentar = false;
                                     System.Xml.XmlNode retorno = svMDFeStatusServico.mdfeStatusServicoMDF(ref objMDCm, xmlDoc.DocumentElement);
                                     // Here the whole returned node's OuterXml is used, whereas the
                                     // CTe branches return the InnerXml of the result.
@@ -665,7 +665,7 @@ namespace spedapi
                                 catch (System.Exception g)
                                 {
                                     if (System.Windows.Forms.MessageBox.Show("Falha na transmissão. Deseja fazer nova tentativa de envio?\r\n" + g.Message, "NFSe - Recepção Lote", MessageBoxButtons.RetryCancel, MessageBoxIcon.Question) == DialogResult.Retry)
-                                        LPt = true;
+                                        tentar = true;
                                     nRet = g.Message;
                                 }
                             }
@@ -679,11 +679,11 @@ namespace spedapi
                                 new mdfeAutorizacaoSinc.MDFeRecepcaoSincSoap12Client(bc_prot, ept);
                             svMDFeAutorizacaoSinc.ClientCredentials.ClientCertificate.Certificate = cert;
 
-                            while (LPt)
+                            while (tentar)
                             {
                                 try
                                 {
-                                    LPt = false;
+                                    tentar = false;
                                     // The synchronous MDFe reception receives the message
                                     // gzip-compressed and Base64-encoded, not as raw XML. The
                                     // compression is redone on every retry.
@@ -694,7 +694,7 @@ namespace spedapi
                                 catch (System.Exception g)
                                 {
                                     if (System.Windows.Forms.MessageBox.Show("Falha na transmissão. Deseja fazer nova tentativa de envio?\r\n" + g.Message, "NFSe - Recepção Lote", MessageBoxButtons.RetryCancel, MessageBoxIcon.Question) == DialogResult.Retry)
-                                        LPt = true;
+                                        tentar = true;
                                     nRet = g.Message;
                                 }
                             }
