@@ -1,5 +1,4 @@
 using System;
-using System.Net;
 using System.Xml;
 using System.Text;
 using System.Windows.Forms;
